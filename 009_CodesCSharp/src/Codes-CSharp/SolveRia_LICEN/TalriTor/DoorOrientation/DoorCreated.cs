@@ -1,0 +1,8 @@
+namespace TalriTor.DoorOrientation
+{
+    public enum DoorCreated
+    {
+        SwingTop,
+        SwingDown
+    }
+}
