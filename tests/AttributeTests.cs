@@ -133,13 +133,14 @@ namespace Solveria.Tests
             JObject written = new JObject
             {
                 ["theme"] = "dark", ["PROJECTNAME"] = "Villa", ["AUTHOR"] = "K. Dvorak", ["CLIENT_PREFIXTITLE"] = "Ing.", ["CLIENT_GIVENNAME"] = "Jan",
-                ["CLIENT_FAMILYNAME"] = "Novy", ["PLACE_LATITUDE"] = 49.2, ["PLACE_LONGITUDE"] = 16.6
+                ["CLIENT_FAMILYNAME"] = "Novy", ["PLACE_LATITUDE"] = 49.2, ["PLACE_LONGITUDE"] = 16.6, ["SITEFULLADDRESS"] = "Lidicka 5;602 00 Brno;CZ"
             };
             Assert.Equal(HttpStatusCode.OK, Post("settings", written.ToString()).StatusCode);
             JObject read = Json("settings");
             Assert.Equal("dark", (string)read["theme"]);
             Assert.Equal("Villa", (string)read["PROJECTNAME"]);
             Assert.Equal("K. Dvorak", (string)read["AUTHOR"]);
+            Assert.Equal("Lidicka 5;602 00 Brno;CZ", (string)read["SITEFULLADDRESS"]);
             Assert.Equal("Ing. Jan Novy", (string)read["CLIENT_GIVENNAME"]);
             Assert.Equal(49.2, (double)read["PLACE_LATITUDE"], 6);
             Assert.Equal(16.6, (double)read["PLACE_LONGITUDE"], 6);

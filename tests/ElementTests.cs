@@ -94,36 +94,38 @@ namespace Solveria.Tests
                 .Select(v => (double)v), new Tol());
         }
 
-        // W13: object info: position, angle, family, type, parameters.
+        // W13: object info: position, angle (the turn about Z), family, type, parameters.
         [Fact]
         public void ObjectInfoGivesPositionFamilyTypeParameters()
         {
             JObject o = Info("object", 80);
-            Assert.Equal(new[] { 2, 0, 0, System.Math.PI / 2 }, new[] { "X", "Y", "Z" }.Select(n => (double)o["Placement"]["Position"][n])
+            Assert.Equal(new[] { 2, 0, 0, 0.0 }, new[] { "X", "Y", "Z" }.Select(n => (double)o["Placement"]["Position"][n])
                 .Concat(new[] { (double)o["Placement"]["Angle"] }), new Tol());
             Assert.Equal(new[] { "Door", "Door 900x2100", "71" }, new[] { "ObjectDocument", "ObjectTypeId", "ObjectId" }.Select(n => (string)o["Attributes"][n]));
             Assert.Contains(o["Attributes"]["ObjectParameters"], p => (string)p["Name"] == "HOST_ID_PARAM" && (string)p["StringValue"] == "50");
         }
 
-        // W14: deleting walls and doors removes them (a wall with its inserts) from the model, as one transaction each.
+        // W14: deleting walls and doors removes them (a wall with its inserts) from the model, as one transaction each;
+        // the answer names only what is gone.
         [Fact]
         public void DeletingWallsAndDoorsRemovesThem()
         {
             Document doc = addin.OpenSample();
-            Assert.True(addin.Http.DeleteAsync("elements/door?ids=80").Result.IsSuccessStatusCode);
+            Assert.Equal("{\"deleted\":[\"80\"]}", addin.Http.DeleteAsync("elements/door?ids=80,999").Result.Content.ReadAsStringAsync().Result);
             Assert.True(addin.Http.DeleteAsync("elements/wall?ids=51").Result.IsSuccessStatusCode);
             Assert.Equal(new[] { 50L, 60L }, new[] { 50L, 51L, 60L, 80L, 81L, 82L }.Where(id => doc.GetElement(new ElementId(id)) != null));
             Assert.Equal("[\"50\"]", addin.Get("elements/wall"));
             addin.Host.CloseDocument(doc);
         }
 
-        // W15: placing an existing family in a wall and a generated ETICS-anchor family answers the new instances' ids.
+        // W15: placing an existing family in a wall (a request without batch bits: a batch of one) and a generated
+        // ETICS-anchor family answers the new instances' ids.
         [Fact]
         public void PlacingFamiliesCreatesInstancesWithParameters()
         {
             Document doc = addin.OpenSample();
             string door = Place("{'Header':{'Id':'','FloorIndex':10},'Attributes':{'ObjectDocument':'Door','ObjectTypeId':'Door 900x2100','ObjectParameters':["
-                + "{'Name':'host_element','StringValue':'50'},{'Name':'Comments','StringValue':'placed'}]},'Placement':{'Position':{'X':6,'Y':0,'Z':0},'XRatio':1,'YRatio':1}}", First | Last | One);
+                + "{'Name':'host_element','StringValue':'50'},{'Name':'Comments','StringValue':'placed'}]},'Placement':{'Position':{'X':6,'Y':0,'Z':0},'XRatio':1,'YRatio':1}}", 0);
             var fi = (FamilyInstance)doc.GetElement(new ElementId(long.Parse(door)));
             Assert.Equal(new object[] { 50L, "placed", "Door 900x2100" }, new object[] { fi.Host.Id.Value, fi.LookupParameter("Comments").AsString(), fi.Symbol.Name });
 

@@ -120,9 +120,10 @@ namespace Solveria.Tests
                 Download("sandwich", "SandwichCatalogue");
                 WallType wall = Named<WallType>(doc, "ETICS wall");
                 var layers = wall.GetCompoundStructure().GetLayers();
-                Assert.Equal(new[] { "ETICS insulation", "ETICS masonry" }, layers.Select(l => NameOf(doc, l.MaterialId)).ToArray());
+                Assert.Equal(new[] { "ETICS insulation", "ETICS masonry", "Vapour barrier" }, layers.Select(l => NameOf(doc, l.MaterialId)).ToArray());
                 Assert.Equal(0.15, UnitUtils.ConvertFromInternalUnits(layers[0].Width, UnitTypeId.Meters), 6);
-                Assert.Equal(MaterialFunctionAssignment.Insulation, layers[0].Function);
+                Assert.Equal(new[] { MaterialFunctionAssignment.Insulation, MaterialFunctionAssignment.Membrane }, new[] { layers[0].Function, layers[2].Function });
+                Assert.Equal(0, layers[2].Width);
                 Assert.Equal("Insulation hatch", NameOf(doc, Named<Autodesk.Revit.DB.Material>(doc, "ETICS insulation").CutForegroundPatternId));
                 Assert.Equal("Render", NameOf(doc, Named<Autodesk.Revit.DB.Material>(doc, "ETICS masonry").AppearanceAssetId));
                 Assert.Equal("Acme", wall.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString());

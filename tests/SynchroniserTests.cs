@@ -18,8 +18,8 @@ namespace Solveria.Tests
             this.addin = addin;
         }
 
-        // A sample copy with two free windows at the wall's middle, 1 m along X: 900 follows position, heading and existence;
-        // 901 length (into "Sync Length") and height. Reopened, so DocumentOpened runs Init.
+        // A sample copy with three free windows at the wall's middle, 1 m along X: 900 follows position, heading and existence;
+        // 901 length (into "Sync Length") and height; 902 heading only. Reopened, so DocumentOpened runs Init.
         Document Open()
         {
             Document doc = addin.OpenSample();
@@ -29,7 +29,7 @@ namespace Solveria.Tests
             model["nextId"] = 1000;
             string position = "SyncPosition=\"LCS\" PositionOrigin=\"0.5\" PositionOffsetX=\"1\" SyncHeading=\"true\" SyncExistence=\"true\"";
             string size = "SyncLength=\"true\" SyncLengthParameter=\"Sync Length\" SyncHeight=\"true\"";
-            foreach (var (id, sync) in new[] { (900, position), (901, size) })
+            foreach (var (id, sync) in new[] { (900, position), (901, size), (902, "SyncHeading=\"true\"") })
             {
                 string ud = "<SolveRiaUserData version=\"1\"><ElementSynchronization ParentElement=\"51\" " + sync + "/></SolveRiaUserData>";
                 ((JArray)model["elements"]).Add(JObject.FromObject(new
@@ -72,6 +72,9 @@ namespace Solveria.Tests
             var child = (FamilyInstance)doc.GetElement(new ElementId(900));
             Assert.True(child.HandOrientation.IsAlmostEqualTo(-XYZ.BasisX), child.HandOrientation.ToString());
             Assert.True(Point(doc, 900).IsAlmostEqualTo(new XYZ(X + 3 - 9.842519685039369 + M, 2, 0)), Point(doc, 900).ToString());
+            // heading only: turned about its own place
+            Assert.True(Point(doc, 902).IsAlmostEqualTo(before), Point(doc, 902).ToString());
+            Assert.True(((FamilyInstance)doc.GetElement(new ElementId(902))).HandOrientation.IsAlmostEqualTo(-XYZ.BasisX));
             addin.Host.CloseDocument(doc);
         }
 

@@ -2,12 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Solveria.Tests
@@ -55,12 +57,14 @@ namespace Solveria.Tests
             addin.Host.CloseDocument(doc);
         }
 
-        // T3: with the window-sill setting on, a dimension to a window gets "height (sill)" below it.
+        // T3: with the window-sill setting on, a dimension to a window gets "height (sill)" below it, also when a dimension
+        // with one reference is changed before it in the same transaction.
         [Fact]
         public void WindowDimensionGetsHeightAndSill()
         {
             SetSettings(true, "");
             Assert.Equal("1500 (900)", DimensionToWindow());
+            Assert.Equal("1500 (900)", DimensionToWindow(true));
         }
 
         // T4: the settings dialog saves the window-height parameter name that the updater then uses.
@@ -115,10 +119,23 @@ namespace Solveria.Tests
             settings["WinHeightParam"] = winHeightParam;
         }
 
-        /// <summary>A dimension between both sides of the window in the floor plan of a fresh sample; its text below.</summary>
-        string DimensionToWindow()
+        /// <summary>
+        /// A dimension between both sides of the window in the floor plan of a fresh sample; its text below. With
+        /// oneReferenceFirst the sample holds a dimension with one reference, and a second transaction changes it, then
+        /// clears the new dimension's text.
+        /// </summary>
+        string DimensionToWindow(bool oneReferenceFirst = false)
         {
             Document doc = addin.OpenSample();
+            if (oneReferenceFirst)
+            {
+                string path = doc.PathName;
+                addin.Host.CloseDocument(doc);
+                JObject model = JObject.Parse(File.ReadAllText(path));
+                ((JArray)model["elements"]).Add(JObject.FromObject(new { id = 98, @class = "Dimension", ownerViewId = 21, data = new { references = new[] { new { id = 81 } } } }));
+                File.WriteAllText(path, model.ToString());
+                doc = addin.Host.OpenDocument(path);
+            }
             Element window = doc.GetElement(new ElementId(81L));
             ReferenceArray refs = new ReferenceArray();
             refs.Append(new Reference(window));
@@ -133,6 +150,19 @@ namespace Solveria.Tests
                     return d;
                 }
             });
+            if (oneReferenceFirst)
+            {
+                addin.Host.Invoke(() =>
+                {
+                    using (Transaction t = new Transaction(doc, "both"))
+                    {
+                        t.Start();
+                        ((Dimension)doc.GetElement(new ElementId(98L))).Below = "x";
+                        dim.Below = "";
+                        t.Commit();
+                    }
+                });
+            }
             string below = dim.Below;
             addin.Host.CloseDocument(doc);
             return below;

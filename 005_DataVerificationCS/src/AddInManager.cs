@@ -518,7 +518,7 @@ namespace Solveria.Addon {
         private void SetElementRotation(Autodesk.Revit.DB.Element element, double rotation) {
             double cur = GetElementRotation(element);
             if (!IsAlmostEqual(cur, rotation)) {
-                element.Location.Rotate(Line.CreateUnbound(new XYZ(), XYZ.BasisZ), (rotation - cur));
+                element.Location.Rotate(Line.CreateUnbound(GetElementPosition(element, 0, false, (int)TPositionReference.Wire, 0), XYZ.BasisZ), (rotation - cur));
             }
         }
 

@@ -82,10 +82,13 @@
  *                                            The kind's T*Handler_CB (Get<Kind>Handler, asked per request) is used;
  *                                            without List/Delete the general ListElements/DeleteElements(kind) are;
  *                                            a missing callback answers 501, an unknown kind 404.
- *      DELETE /elements/<kind>?ids=a,b       delete (through AddonBaseCB_UndoableOperation) -> {"deleted":["a","b"]}
+ *      DELETE /elements/<kind>?ids=a,b       delete (through AddonBaseCB_UndoableOperation) -> {"deleted":["a",..]}: the
+ *                                            requested ids that the kind listed before and no longer lists
  *      GET    /elements/<kind>/<id>?details=n   info (DetailsType int, default -1 = all bits) -> the record JSON
  *      GET    /elements/<kind>/features?op=n    Features -> {"kind":k,"type":t,"features":mask[,"op":n,"supported":b]}
- *      POST   /elements/<kind>?details=n     SetInfo (body = record JSON) -> {"id": new id}
+ *      POST   /elements/<kind>?details=n     SetInfo (body = record JSON) -> {"id": new id}; n default 0xFFFF (all flags);
+ *                                            as the core does, n without batch bits (16 first, 17 last, count from
+ *                                            18) is a batch of one: both bits and count 1 are added
  *   POST /download?dir=<folder>           -> AddonBaseCB_ProcessFilesOfDirectory(folder, callable) -> {"result":0} when
  *                                            completed with code 0, else 500 {"error":code,"message":..}
  *   GET  /credentials?uri=..&proxy=0|1&realm=..&error=n -> AddonBaseCB_GetCredentialsForRealm ->

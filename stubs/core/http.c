@@ -1148,6 +1148,27 @@ static void json_ids(sbuf *b, const StrVec *v)
   sb_str(b, "]");
 }
 
+static int strvec_has(const StrVec *v, const char *s)
+{
+  int i;
+  for (i = 0; i < v->n; i++)
+    if (strcmp(v->items[i], s) == 0)
+      return 1;
+  return 0;
+}
+
+/* the kind's ids into v; 0 when the kind can't list */
+static int list_kind(TKindHandler_CB *cb, ElementReg *e, int k, StrVec *v)
+{
+  if (cb->List)
+    cb->List(v);
+  else if (e->list)
+    e->list(k, v);
+  else
+    return 0;
+  return 1;
+}
+
 static void element_default(ElementReg *e, Req *q, Resp *r)
 {
   char *segs[MAXSEG];
@@ -1170,11 +1191,7 @@ static void element_default(ElementReg *e, Req *q, Resp *r)
   {
     StrVec *v = strvec_new();
     sbuf b = {0};
-    if (cb.List)
-      cb.List(v);
-    else if (e->list)
-      e->list(k, v);
-    else
+    if (!list_kind(&cb, e, k, v))
     {
       strvec_free(v);
       resp_err(r, 501, "listing not supported for this kind");
@@ -1189,6 +1206,7 @@ static void element_default(ElementReg *e, Req *q, Resp *r)
     DeleteCtx d;
     char *ids = qget(q->query, "ids"), *p, *tok;
     sbuf b = {0};
+    StrVec *before, *after, *gone;
     if (!cb.Delete && !e->del)
     {
       free(ids);
@@ -1208,16 +1226,28 @@ static void element_default(ElementReg *e, Req *q, Resp *r)
         strvec_add(d.ids, p);
     }
     free(ids);
+    before = strvec_new();
+    list_kind(&cb, e, k, before);
     if (d.ids->n)
     {
       char name[64];
       snprintf(name, sizeof name, "Delete %s elements", g_kinds[k]);
       core_undoable(a, name, do_delete, &d);
     }
+    /* deleted: the requested ids that the kind listed before and no longer lists */
+    after = strvec_new();
+    gone = strvec_new();
+    list_kind(&cb, e, k, after);
+    for (i = 0; i < d.ids->n; i++)
+      if (strvec_has(before, d.ids->items[i]) && !strvec_has(after, d.ids->items[i]))
+        strvec_add(gone, d.ids->items[i]);
     sb_str(&b, "{\"deleted\":");
-    json_ids(&b, d.ids);
+    json_ids(&b, gone);
     sb_str(&b, "}");
     strvec_free(d.ids);
+    strvec_free(before);
+    strvec_free(after);
+    strvec_free(gone);
     resp_json(r, 200, sb_take(&b));
   }
   else if (ns == 3 && get && strcmp(segs[2], "features") == 0)
@@ -1268,6 +1298,7 @@ static void element_default(ElementReg *e, Req *q, Resp *r)
   {
     u16 *in, *slot, *id;
     char *s;
+    int details;
     sbuf b = {0};
     if (!cb.SetInfo)
     {
@@ -1275,7 +1306,10 @@ static void element_default(ElementReg *e, Req *q, Resp *r)
       goto end;
     }
     in = slot = bstr_from_utf8n(q->body, q->body_len);
-    id = cb.SetInfo(qint(q->query, "details", -1), &slot);
+    details = qint(q->query, "details", 0xFFFF);
+    if (!(details >> 16))
+      details |= 1 << 16 | 1 << 17 | 1 << 18;   /* no batch bits: a batch of one */
+    id = cb.SetInfo(details, &slot);
     if (slot != in)
       bstr_free(slot);
     bstr_free(in);

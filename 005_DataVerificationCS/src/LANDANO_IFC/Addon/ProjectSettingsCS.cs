@@ -61,7 +61,7 @@ namespace Solveria.Addon
 				generator.SaveSettingData(doc, jsonProperties.ToString(Formatting.None));
 
 			  if (jsonProperties.ContainsKey("PROJECTNAME")) { doc.ProjectInformation.Name = jsonProperties["PROJECTNAME"] != null ? jsonProperties["PROJECTNAME"].ToString() : String.Empty; }
-			  if (jsonProperties.ContainsKey("SITEFULLADDRESS")) { doc.ProjectInformation.Address = jsonProperties["SITEFULLADDRESS"] != null ? jsonProperties["SITEFULLADDRESS"].ToString().Replace(";", "\r") : String.Empty; }
+			  if (jsonProperties.ContainsKey("SITEFULLADDRESS")) { doc.ProjectInformation.Address = jsonProperties["SITEFULLADDRESS"] != null ? jsonProperties["SITEFULLADDRESS"].ToString().Replace(";", "\n") : String.Empty; }
 			  if (jsonProperties.ContainsKey("AUTHOR")) { doc.ProjectInformation.Author = jsonProperties["AUTHOR"] != null ? jsonProperties["AUTHOR"].ToString() : String.Empty; }
 			  try
 			  {

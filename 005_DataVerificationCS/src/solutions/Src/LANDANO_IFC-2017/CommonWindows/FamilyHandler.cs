@@ -80,7 +80,7 @@ namespace Solveria.Addon.Element
                 info.Placement.Reflected = fi.FacingFlipped;
                 info.Placement.XRatio = fi.GetTransform().Scale;
                 info.Placement.YRatio = fi.GetTransform().Scale;
-                info.Placement.Angle = fi.FacingOrientation.AngleOnPlaneTo(XYZ.BasisZ, XYZ.BasisX);
+                info.Placement.Angle = (fi.Location as LocationPoint)?.Rotation ?? 0;
                 LocationPoint l = fi.Location as LocationPoint;
                 if (l != null)
                 {

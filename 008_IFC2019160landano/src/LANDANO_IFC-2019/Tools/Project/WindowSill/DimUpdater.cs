@@ -103,7 +103,7 @@ namespace TalriTor.Tools.Project.WindowSill
                             }
                             else
                             {
-                                return;
+                                continue;
                             }
                         }
                         catch (Exception ex)

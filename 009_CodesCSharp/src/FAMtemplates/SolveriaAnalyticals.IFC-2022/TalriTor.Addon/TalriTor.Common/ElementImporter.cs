@@ -1106,7 +1106,7 @@ namespace TalriTor.Common
                 foreach (var layer in layers)
                 {
                     ElementId materialId = ImportMaterial(layer.Material, sandwichDoc);
-                    double width = UnitUtils.ConvertToInternalUnits(Math.Max(layer.Width, minThickness), UnitTypeId.Millimeters);
+                    double width = layer.Priority == 0 ? 0 : UnitUtils.ConvertToInternalUnits(Math.Max(layer.Width, minThickness), UnitTypeId.Millimeters);
                     rvtLayers.Add(new CompoundStructureLayer(width, layer.Priority == 0 ? MaterialFunctionAssignment.Membrane : (MaterialFunctionAssignment)layer.Priority, materialId));
                     progress.Increment(1);
                 }
