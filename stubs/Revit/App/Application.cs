@@ -1,6 +1,6 @@
 // Part of the Revit API stand-in: Autodesk.Revit.ApplicationServices (Application, ControlledApplication,
 // LanguageType) and Autodesk.Revit.DB.DocumentSet. The Application keeps the open documents, opens/creates them
-// from model files (Document.OpenFile / Document.CreateNew of the DB stand-in) and raises the document events;
+// from model files (Document.OpenFile of the DB stand-in) and raises the document events;
 // ControlledApplication is the view of the same Application that an add-in gets at start-up (its events are the
 // Application's events, so the sender of every document event is the Application, as in Revit).
 using System;
@@ -14,23 +14,8 @@ namespace Autodesk.Revit.ApplicationServices
 {
     public enum LanguageType
     {
-        Unknown = -1,
         English_USA = 0,
-        German = 1,
-        Spanish = 2,
-        French = 3,
-        Italian = 4,
-        Dutch = 5,
-        Chinese_Simplified = 6,
-        Chinese_Traditional = 7,
-        Japanese = 8,
-        Korean = 9,
-        Russian = 10,
-        Czech = 11,
-        Polish = 12,
-        Hungarian = 13,
-        Brazilian_Portuguese = 14,
-        English_GB = 15
+        Czech = 11
     }
 
     public partial class Application : IDisposable
@@ -75,14 +60,8 @@ namespace Autodesk.Revit.ApplicationServices
 
         public LanguageType Language { get; internal set; } = LanguageType.English_USA;
         public string VersionNumber => "2024";
-        public string SubVersionNumber => "2024.0";
         public string VersionName => "Autodesk Revit 2024";
         public string VersionBuild => "20230308_1635(x64)";
-        public string Username => Environment.UserName;
-        public bool IsQuiescent => true;
-        public double ShortCurveTolerance => 0.0025602455729166664;
-        public double VertexTolerance => 0.0005233832795;
-        public double AngleTolerance => 0.0017453292519943296;
 
         // ---- documents ----
 
@@ -127,12 +106,6 @@ namespace Autodesk.Revit.ApplicationServices
         public Document NewProjectDocument(string templateFileName)
         {
             return NewDocument(templateFileName, false, "Project");
-        }
-
-        public Document NewProjectDocument(UnitSystem unitSystem)
-        {
-            Document doc = Document.CreateNew(false, NextTitle("Project"));
-            return AddCreated(doc);
         }
 
         Document NewDocument(string templateFileName, bool family, string titleBase)
@@ -252,8 +225,6 @@ namespace Autodesk.Revit.ApplicationServices
         public void Dispose()
         {
         }
-
-        public bool IsValidObject => true;
     }
 
     /// <summary>The application as an add-in sees it during start-up; events and facts are the Application's.</summary>
@@ -266,25 +237,10 @@ namespace Autodesk.Revit.ApplicationServices
             this.app = app;
         }
 
-        /// <summary>Stand-in only: the Application behind this view.</summary>
-        internal Application Application => app;
-
         public LanguageType Language => app.Language;
         public string VersionNumber => app.VersionNumber;
-        public string SubVersionNumber => app.SubVersionNumber;
         public string VersionName => app.VersionName;
         public string VersionBuild => app.VersionBuild;
-        public string Username => app.Username;
-        public bool IsLateAddinLoading => false;
-        public Autodesk.Revit.Creation.Application Create => app.Create;
-
-        public string SharedParametersFilename
-        {
-            get { return app.SharedParametersFilename; }
-            set { app.SharedParametersFilename = value; }
-        }
-
-        public DefinitionFile OpenSharedParameterFile() => app.OpenSharedParameterFile();
 
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened
         {
@@ -304,12 +260,6 @@ namespace Autodesk.Revit.ApplicationServices
             remove { app.DocumentClosing -= value; }
         }
 
-        public event EventHandler<DocumentClosedEventArgs> DocumentClosed
-        {
-            add { app.DocumentClosed += value; }
-            remove { app.DocumentClosed -= value; }
-        }
-
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged
         {
             add { app.DocumentChanged += value; }
@@ -320,12 +270,6 @@ namespace Autodesk.Revit.ApplicationServices
         {
             add { app.ApplicationInitialized += value; }
             remove { app.ApplicationInitialized -= value; }
-        }
-
-        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing
-        {
-            add { app.FailuresProcessing += value; }
-            remove { app.FailuresProcessing -= value; }
         }
 
         public void Dispose()
@@ -346,16 +290,6 @@ namespace Autodesk.Revit.DB
             get { lock (items) { return items.Count; } }
         }
 
-        public bool IsEmpty => Size == 0;
-
-        public bool Contains(Document item)
-        {
-            lock (items)
-            {
-                return items.Contains(item);
-            }
-        }
-
         public bool Insert(Document item)
         {
             lock (items)
@@ -374,14 +308,6 @@ namespace Autodesk.Revit.DB
             lock (items)
             {
                 return items.Remove(item) ? 1 : 0;
-            }
-        }
-
-        public void Clear()
-        {
-            lock (items)
-            {
-                items.Clear();
             }
         }
 

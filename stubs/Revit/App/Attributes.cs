@@ -6,21 +6,12 @@ namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode
     {
-        Automatic = 0,
-        Manual = 1,
-        ReadOnly = 2
+        Manual = 1
     }
 
     public enum RegenerationOption
     {
-        Automatic = 0,
         Manual = 1
-    }
-
-    public enum JournalingMode
-    {
-        UsingCommandData = 0,
-        NoCommandData = 1
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
@@ -35,12 +26,5 @@ namespace Autodesk.Revit.Attributes
     {
         public RegenerationAttribute(RegenerationOption option) { Option = option; }
         public RegenerationOption Option { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
-    public partial class JournalingAttribute : Attribute
-    {
-        public JournalingAttribute(JournalingMode mode) { Mode = mode; }
-        public JournalingMode Mode { get; }
     }
 }

@@ -16,18 +16,17 @@
 //   host.AnswerPick("12", "cancel");                  // queued answers to PickObject ("<id>", "<id>@x,y,z", "cancel");
 //                                                     // none left = Esc (OperationCanceledException)
 //   host.AnswerTaskDialog(TaskDialogResult.No);       // queued answers to TaskDialog.Show (none left = its default)
-//   host.AnswerPlacement(new XYZ(0, 0, 0));           // points of the next family placement (none = Esc at once)
 //   Result r = host.RunCommand("TalriTor.LayersTag.CmdLayersTag", out string message);
 //                                                     // checks the button's availability class first (not available:
 //                                                     // Cancelled); a command's exception gives Failed + its message
 //   host.RunLoop(TimeSpan.FromSeconds(5));            // main loop: queued ExternalEvents, Idling, availability polling
 //                                                     // (every button with an availability class, the toolbar one too);
-//                                                     // at least one pass; also RunLoop(CancellationToken), Stop()
+//                                                     // at least one pass; also RunLoop(CancellationToken)
 //   host.CloseDocument();                             // DocumentClosing (sender = Application), no save
 //   host.Shutdown();                                  // OnShutdown of each started application
 //   host.SaveDocument("out.rvt", doc);                // writes the model file (works after Shutdown too)
 //   host.Dispose();                                   // ends the main thread
-// Also: Application, UIApplication, ActiveDocument, AddIns, Buttons, IsCommandAvailable(className), Invoke(action),
+// Also: Application, UIApplication, ActiveDocument, AddIns, Buttons, Invoke(action),
 // Notes (what the stand-in did instead of showing something: shown elements, placements), IdleInterval.
 using System;
 using System.Collections.Generic;
@@ -574,12 +573,6 @@ namespace Autodesk.Revit.Host
             }
         }
 
-        /// <summary>Queues one family placement: an instance at each point (no point: the user pressed Esc at once).</summary>
-        public void AnswerPlacement(params XYZ[] points)
-        {
-            session.EnqueuePlacement(points);
-        }
-
         // ---- commands ----
 
         public Result RunCommand(string fullClassName)
@@ -652,19 +645,6 @@ namespace Autodesk.Revit.Host
             }
             RunPostedPlacements();
             return result;
-        }
-
-        /// <summary>Asks the command's availability class now (without one: whether a document is open).</summary>
-        public bool IsCommandAvailable(string fullClassName)
-        {
-            return Invoke(() =>
-            {
-                PushButton button = session.Buttons.FirstOrDefault(b => b.ClassName == fullClassName);
-                AddInInfo tool = button == null ? AddIns.FirstOrDefault(i => i.Kind == "Command" && i.FullClassName == fullClassName) : null;
-                string assemblyPath = button != null ? button.AssemblyName : (tool != null ? tool.AssemblyPath : null);
-                string availability = button != null ? button.AvailabilityClassName : (tool != null ? tool.AvailabilityClassName : null);
-                return Available(assemblyPath, availability, button);
-            });
         }
 
         bool Available(string assemblyPath, string availabilityClassName, PushButton button)
@@ -808,12 +788,6 @@ namespace Autodesk.Revit.Host
                 Interlocked.Decrement(ref looping);
                 stopEvent.Reset();
             }
-        }
-
-        /// <summary>Ends the running RunLoop (from any thread, also from add-in code on the main thread).</summary>
-        public void Stop()
-        {
-            stopEvent.Set();
         }
 
         /// <summary>One pass of the main loop (on the main thread).</summary>

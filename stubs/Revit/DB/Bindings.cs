@@ -17,11 +17,6 @@ namespace Autodesk.Revit.DB
 
     public abstract partial class ElementBinding : Binding
     {
-        protected ElementBinding()
-        {
-            Categories = new CategorySet();
-        }
-
         protected ElementBinding(CategorySet categories)
         {
             Categories = categories ?? new CategorySet();
@@ -32,10 +27,6 @@ namespace Autodesk.Revit.DB
 
     public partial class InstanceBinding : ElementBinding
     {
-        public InstanceBinding()
-        {
-        }
-
         public InstanceBinding(CategorySet categories) : base(categories)
         {
         }
@@ -43,10 +34,6 @@ namespace Autodesk.Revit.DB
 
     public partial class TypeBinding : ElementBinding
     {
-        public TypeBinding()
-        {
-        }
-
         public TypeBinding(CategorySet categories) : base(categories)
         {
         }
@@ -68,10 +55,6 @@ namespace Autodesk.Revit.DB
         {
             this.document = document;
         }
-
-        public int Size => entries.Count;
-
-        public bool IsEmpty => entries.Count == 0;
 
         internal IEnumerable<KeyValuePair<Definition, Binding>> Entries() =>
             entries.Select(e => new KeyValuePair<Definition, Binding>(e.Definition, e.Binding)).ToList();
@@ -96,8 +79,6 @@ namespace Autodesk.Revit.DB
         public Binding this[Definition key] => get_Item(key);
 
         public Binding get_Item(Definition key) => Find(key)?.Binding;
-
-        public bool Insert(Definition key, Binding item) => Insert(key, item, GroupTypeId.Data);
 
         public bool Insert(Definition key, Binding item, BuiltInParameterGroup parameterGroup) =>
             Insert(key, item, ParameterGroupInfo.ToGroupTypeId(parameterGroup));
@@ -132,25 +113,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool ReInsert(Definition key, Binding item) => ReInsert(key, item, GroupTypeId.Data);
-
-        public bool ReInsert(Definition key, Binding item, BuiltInParameterGroup parameterGroup) =>
-            ReInsert(key, item, ParameterGroupInfo.ToGroupTypeId(parameterGroup));
-
-        public bool ReInsert(Definition key, Binding item, ForgeTypeId groupTypeId)
-        {
-            var e = Find(key);
-            if (e == null)
-            {
-                return Insert(key, item, groupTypeId);
-            }
-            document.EnsureModifiable();
-            e.Binding = item;
-            e.Definition.groupType = groupTypeId;
-            TouchBoundElements(item as ElementBinding);
-            return true;
-        }
-
         public bool Remove(Definition key)
         {
             var e = Find(key);
@@ -172,17 +134,6 @@ namespace Autodesk.Revit.DB
             }
             return true;
         }
-
-        public void Clear()
-        {
-            foreach (var e in entries.ToList())
-            {
-                Remove(e.Definition);
-            }
-        }
-
-        public DefinitionBindingMapIterator ForwardIterator() =>
-            new DefinitionBindingMapIterator(entries.Select(e => new KeyValuePair<Definition, Binding>(e.Definition, e.Binding)).ToList());
 
         public IEnumerator GetEnumerator() => entries.Select(e => e.Binding).ToList().GetEnumerator();
 
@@ -270,29 +221,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class DefinitionBindingMapIterator : IEnumerator, IDisposable
-    {
-        private readonly List<KeyValuePair<Definition, Binding>> items;
-        private int index = -1;
-
-        internal DefinitionBindingMapIterator(List<KeyValuePair<Definition, Binding>> items)
-        {
-            this.items = items;
-        }
-
-        public Definition Key => items[index].Key;
-
-        public object Current => items[index].Value;
-
-        public bool MoveNext() => ++index < items.Count;
-
-        public void Reset() => index = -1;
-
-        public void Dispose()
-        {
-        }
-    }
-
     /// <summary>The element behind a project parameter (ParameterElement) or shared parameter (SharedParameterElement).</summary>
     public partial class ParameterElement : Element
     {
@@ -300,13 +228,6 @@ namespace Autodesk.Revit.DB
 
         internal ParameterElement(Document document) : base(document)
         {
-        }
-
-        public InternalDefinition GetDefinition()
-        {
-            var spec = new ForgeTypeId((string)Data["spec"] ?? SpecTypeId.String.Text.TypeId);
-            var group = new ForgeTypeId((string)Data["group"] ?? GroupTypeId.Data.TypeId);
-            return new InternalDefinition(Name, BuiltInParameter.INVALID, spec, group) { guid = guid };
         }
 
         internal override void OnStateLoaded()
@@ -321,11 +242,6 @@ namespace Autodesk.Revit.DB
         internal SharedParameterElement(Document document) : base(document)
         {
         }
-
-        public Guid GuidValue => guid ?? Guid.Empty;
-
-        public static SharedParameterElement Lookup(Document document, Guid guid) =>
-            document?.AllElements().OfType<SharedParameterElement>().FirstOrDefault(e => e.guid == guid);
     }
 
     public partial class Document
@@ -355,10 +271,6 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
         public bool Insert(Category item)
         {
             if (item == null || Contains(item))
@@ -375,34 +287,11 @@ namespace Autodesk.Revit.DB
 
         internal List<long> Ids() => items.Select(c => c.Id.Value).ToList();
 
-        public int Erase(Category item) => items.RemoveAll(c => item != null && c.Id == item.Id);
-
-        public void Clear() => items.Clear();
-
         public IEnumerator GetEnumerator() => items.ToList().GetEnumerator();
-
-        public CategorySetIterator ForwardIterator() => new CategorySetIterator(items.ToList());
 
         public void Dispose()
         {
         }
-    }
-
-    public partial class CategorySetIterator : IEnumerator
-    {
-        private readonly List<Category> items;
-        private int index = -1;
-
-        internal CategorySetIterator(List<Category> items)
-        {
-            this.items = items;
-        }
-
-        public object Current => items[index];
-
-        public bool MoveNext() => ++index < items.Count;
-
-        public void Reset() => index = -1;
     }
 
     public partial class ElementSet : IEnumerable, IDisposable
@@ -413,49 +302,10 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
-        public bool Insert(Element item)
-        {
-            if (item == null || Contains(item))
-            {
-                return false;
-            }
-            items.Add(item);
-            return true;
-        }
-
-        public bool Contains(Element item) => item != null && items.Any(e => ReferenceEquals(e, item) || (e.Id == item.Id && e.Document == item.Document));
-
-        public int Erase(Element item) => items.RemoveAll(e => ReferenceEquals(e, item)) ;
-
-        public void Clear() => items.Clear();
-
         public IEnumerator GetEnumerator() => items.ToList().GetEnumerator();
-
-        public ElementSetIterator ForwardIterator() => new ElementSetIterator(items.ToList());
 
         public void Dispose()
         {
         }
-    }
-
-    public partial class ElementSetIterator : IEnumerator
-    {
-        private readonly List<Element> items;
-        private int index = -1;
-
-        internal ElementSetIterator(List<Element> items)
-        {
-            this.items = items;
-        }
-
-        public object Current => items[index];
-
-        public bool MoveNext() => ++index < items.Count;
-
-        public void Reset() => index = -1;
     }
 }

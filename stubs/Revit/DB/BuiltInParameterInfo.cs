@@ -129,13 +129,6 @@ namespace Autodesk.Revit.DB
         internal static ForgeTypeId GroupOf(BuiltInParameter bip) =>
             ParameterGroupInfo.ToGroupTypeId(infos.TryGetValue(bip, out var i) ? i.Group : BuiltInParameterGroup.INVALID);
 
-        internal static ForgeTypeId TypeIdOf(BuiltInParameter bip)
-        {
-            var s = bip.ToString().ToLowerInvariant().Split('_');
-            var camel = s[0] + string.Concat(s.Skip(1).Select(w => w.Length == 0 ? w : char.ToUpperInvariant(w[0]) + w.Substring(1)));
-            return new ForgeTypeId("autodesk.revit.parameter:" + camel + "-1.0.0");
-        }
-
         /// <summary>The implicit parameter an element carries for a built-in value (stored on first access), or null.</summary>
         internal static Parameter CreateImplicit(Element e, BuiltInParameter bip)
         {

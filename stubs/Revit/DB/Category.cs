@@ -20,8 +20,7 @@ namespace Autodesk.Revit.DB
 
     public enum GraphicsStyleType
     {
-        Projection = 1,
-        Cut = 2
+        Projection = 1
     }
 
     public partial class Category : IDisposable
@@ -31,7 +30,6 @@ namespace Autodesk.Revit.DB
         internal Category parent;
         internal Color lineColor;
         internal int? lineWeightProjection;
-        internal int? lineWeightCut;
         internal ElementId materialId = ElementId.InvalidElementId;
         internal readonly List<Category> subCategories = new List<Category>();
 
@@ -66,20 +64,10 @@ namespace Autodesk.Revit.DB
 
         public CategoryType CategoryType => parent?.CategoryType ?? CategoryInfo.TypeOf(BuiltInCategory);
 
-        public bool IsTagCategory => (parent == null ? BuiltInCategory.ToString() : parent.BuiltInCategory.ToString()).EndsWith("Tags", StringComparison.Ordinal);
-
         public bool AllowsBoundParameters => parent == null && CategoryType == CategoryType.Model
             || parent == null && CategoryInfo.AllowsParameters(BuiltInCategory);
 
         public bool CanAddSubcategory => parent == null;
-
-        public bool IsCuttable => CategoryType == CategoryType.Model;
-
-        public bool HasMaterialQuantities => CategoryType == CategoryType.Model;
-
-        public bool IsVisibleInUI => true;
-
-        public bool IsValid => true;
 
         public CategoryNameMap SubCategories
         {
@@ -114,56 +102,11 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public int? GetLineWeight(GraphicsStyleType graphicsStyleType) =>
-            graphicsStyleType == GraphicsStyleType.Cut ? lineWeightCut : lineWeightProjection ?? 1;
-
-        public void SetLineWeight(int lineWeight, GraphicsStyleType graphicsStyleType)
-        {
-            document.EnsureModifiable();
-            if (graphicsStyleType == GraphicsStyleType.Cut)
-            {
-                lineWeightCut = lineWeight;
-            }
-            else
-            {
-                lineWeightProjection = lineWeight;
-            }
-        }
-
-        public ElementId GetLinePatternId(GraphicsStyleType graphicsStyleType) => ElementId.InvalidElementId;
-
-        public void SetLinePatternId(ElementId linePatternId, GraphicsStyleType graphicsStyleType)
-        {
-        }
-
         /// <summary>The GraphicsStyle element of this category (created on first use).</summary>
         public GraphicsStyle GetGraphicsStyle(GraphicsStyleType graphicsStyleType) => document.GetGraphicsStyle(this, graphicsStyleType);
 
-        public static Category GetCategory(Document document, ElementId categoryId) => document?.GetCategory(categoryId);
-
-        public static Category GetCategory(Document document, BuiltInCategory categoryId) =>
-            document?.Settings.Categories.get_Item(categoryId);
-
-        public static ForgeTypeId GetBuiltInCategoryTypeId(BuiltInCategory categoryId) =>
-            new ForgeTypeId("autodesk.revit.category.family:" + CategoryInfo.Slug(categoryId) + "-1.0.0");
-
-        public static BuiltInCategory GetBuiltInCategory(ForgeTypeId categoryTypeId)
-        {
-            foreach (BuiltInCategory c in Enum.GetValues(typeof(BuiltInCategory)))
-            {
-                if (c != BuiltInCategory.INVALID && GetBuiltInCategoryTypeId(c).SameTypeIdAs(categoryTypeId))
-                {
-                    return c;
-                }
-            }
-            return BuiltInCategory.INVALID;
-        }
-
         public static bool IsBuiltInCategory(ForgeTypeId categoryTypeId) =>
             categoryTypeId != null && categoryTypeId.TypeId.StartsWith("autodesk.revit.category", StringComparison.Ordinal);
-
-        public static bool IsBuiltInCategoryValid(BuiltInCategory builtInCategory) =>
-            builtInCategory != BuiltInCategory.INVALID && Enum.IsDefined(typeof(BuiltInCategory), builtInCategory);
 
         public void Dispose()
         {
@@ -334,16 +277,6 @@ namespace Autodesk.Revit.DB
         }
 
         internal static bool AllowsParameters(BuiltInCategory c) => parameterHosts.Contains(c);
-
-        internal static string Slug(BuiltInCategory c)
-        {
-            var s = c.ToString();
-            if (s.StartsWith("OST_", StringComparison.Ordinal))
-            {
-                s = s.Substring(4);
-            }
-            return s.Length == 0 ? s : char.ToLowerInvariant(s[0]) + s.Substring(1);
-        }
     }
 
     /// <summary>Document.Settings.Categories: every built-in category plus the document's subcategories.</summary>
@@ -358,28 +291,7 @@ namespace Autodesk.Revit.DB
             this.document = document;
         }
 
-        public int Size => Enum.GetValues(typeof(BuiltInCategory)).Length - 1;
-
-        public bool IsEmpty => false;
-
         public Category get_Item(BuiltInCategory categoryId) => GetById(new ElementId(categoryId));
-
-        public Category get_Item(string name)
-        {
-            foreach (BuiltInCategory c in Enum.GetValues(typeof(BuiltInCategory)))
-            {
-                if (c != BuiltInCategory.INVALID && CategoryInfo.NameOf(c) == name)
-                {
-                    return get_Item(c);
-                }
-            }
-            return null;
-        }
-
-        [System.Runtime.CompilerServices.IndexerName("Items")]
-        public Category this[string name] => get_Item(name);
-
-        public bool Contains(string name) => get_Item(name) != null;
 
         /// <summary>A category or subcategory by id, or null.</summary>
         internal Category GetById(ElementId id)
@@ -453,16 +365,6 @@ namespace Autodesk.Revit.DB
                 }
             }
             return list.GetEnumerator();
-        }
-
-        public CategoryNameMapIterator ForwardIterator()
-        {
-            var map = new CategoryNameMap();
-            foreach (Category c in this)
-            {
-                map.Insert(c.Name, c);
-            }
-            return map.ForwardIterator();
         }
 
         public void Dispose()
@@ -564,10 +466,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<KeyValuePair<string, Category>> items = new List<KeyValuePair<string, Category>>();
 
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
         public Category get_Item(string key)
         {
             foreach (var kv in items)
@@ -595,36 +493,11 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public int Erase(string key) => items.RemoveAll(kv => kv.Key == key);
-
-        public void Clear() => items.Clear();
-
         public IEnumerator GetEnumerator() => items.Select(kv => kv.Value).ToList().GetEnumerator();
-
-        public CategoryNameMapIterator ForwardIterator() => new CategoryNameMapIterator(items.ToList());
 
         public void Dispose()
         {
         }
-    }
-
-    public partial class CategoryNameMapIterator : IEnumerator
-    {
-        private readonly List<KeyValuePair<string, Category>> items;
-        private int index = -1;
-
-        internal CategoryNameMapIterator(List<KeyValuePair<string, Category>> items)
-        {
-            this.items = items;
-        }
-
-        public string Key => items[index].Key;
-
-        public object Current => items[index].Value;
-
-        public bool MoveNext() => ++index < items.Count;
-
-        public void Reset() => index = -1;
     }
 
     /// <summary>The style element of a category or subcategory (line style of model/detail curves).</summary>
@@ -690,22 +563,11 @@ namespace Autodesk.Revit.DB
             valid = true;
         }
 
-        private Color()
-        {
-            valid = false;
-        }
-
         public byte Red { get; set; }
 
         public byte Green { get; set; }
 
         public byte Blue { get; set; }
-
-        public bool IsValid => valid;
-
-        public static Color InvalidColorValue => new Color();
-
-        public bool IsValidObject => true;
 
         public override bool Equals(object obj) => obj is Color c && c.valid == valid && c.Red == Red && c.Green == Green && c.Blue == Blue;
 

@@ -23,17 +23,6 @@ namespace Autodesk.Revit.DB
 
         public ForgeTypeId GetGroupTypeId() => groupType ?? GroupTypeId.Data;
 
-        public void SetGroupTypeId(ForgeTypeId groupTypeId)
-        {
-            groupType = groupTypeId;
-        }
-
-        public BuiltInParameterGroup ParameterGroup
-        {
-            get => ParameterGroupInfo.FromGroupTypeId(GetGroupTypeId());
-            set => groupType = ParameterGroupInfo.ToGroupTypeId(value);
-        }
-
         public virtual void Dispose()
         {
         }
@@ -53,12 +42,6 @@ namespace Autodesk.Revit.DB
         }
 
         public BuiltInParameter BuiltInParameter => builtIn;
-
-        public ElementId Id => builtIn != BuiltInParameter.INVALID ? new ElementId(builtIn) : ElementId.InvalidElementId;
-
-        public bool Visible => true;
-
-        public bool VariesAcrossGroups => false;
 
         public override bool Equals(object obj)
         {
@@ -184,8 +167,6 @@ namespace Autodesk.Revit.DB
         public string Filename { get; }
 
         public DefinitionGroups Groups { get; }
-
-        public bool IsValidObject => true;
 
         public void Dispose()
         {
@@ -333,10 +314,6 @@ namespace Autodesk.Revit.DB
             this.file = file;
         }
 
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
         /// <summary>The group of that name, or null.</summary>
         [System.Runtime.CompilerServices.IndexerName("Items")]
         public DefinitionGroup this[string name] => get_Item(name);
@@ -382,8 +359,6 @@ namespace Autodesk.Revit.DB
 
         public Definitions Definitions { get; }
 
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
@@ -398,17 +373,6 @@ namespace Autodesk.Revit.DB
         {
             this.group = group;
         }
-
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
-        [System.Runtime.CompilerServices.IndexerName("Items")]
-        public Definition this[string name] => get_Item(name);
-
-        public Definition get_Item(string name) => items.FirstOrDefault(d => d.Name == name);
-
-        public bool Contains(Definition definition) => items.Contains(definition);
 
         public Definition Create(ExternalDefinitionCreationOptions options)
         {

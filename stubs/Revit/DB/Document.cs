@@ -25,14 +25,6 @@ namespace Autodesk.Revit.DB
             Settings = new DocumentSettings(this);
         }
 
-        /// <summary>A new empty project or family document with its project information and site elements.</summary>
-        internal static Document CreateNew(bool family, string title)
-        {
-            var doc = new Document { isFamily = family, title = title ?? (family ? "Family1" : "Project1") };
-            doc.EnsureStandardElements();
-            return doc;
-        }
-
         public Autodesk.Revit.ApplicationServices.Application Application { get; internal set; }
 
         public bool IsFamilyDocument => isFamily;
@@ -41,19 +33,9 @@ namespace Autodesk.Revit.DB
 
         public string PathName => pathName;
 
-        public bool IsModified => isModified;
-
-        public bool IsReadOnly => false;
-
-        public bool IsWorkshared => false;
-
-        public bool IsLinked => false;
-
         public bool IsValidObject => !isClosed;
 
         public bool IsModifiable => ActiveTransaction != null || runningUpdaters > 0;
-
-        public bool IsModifying => IsModifiable;
 
         public DocumentSettings Settings { get; }
 
@@ -75,30 +57,6 @@ namespace Autodesk.Revit.DB
         }
 
         internal ElementId activeProjectLocationId;
-
-        public ProjectLocationSet ProjectLocations
-        {
-            get
-            {
-                var set = new ProjectLocationSet();
-                foreach (var pl in AllElements().OfType<ProjectLocation>())
-                {
-                    set.Insert(pl);
-                }
-                return set;
-            }
-        }
-
-        public Units GetUnits() => units ?? (units = new Units(isFamily ? UnitSystem.Metric : UnitSystem.Metric));
-
-        public void SetUnits(Units value)
-        {
-            units = value;
-        }
-
-        internal Units units;
-
-        public DisplayUnit DisplayUnitSystem => DisplayUnit.METRIC;
 
         /// <summary>The document's active view (set by UIDocument.ActiveView / the host); null when none.</summary>
         public View ActiveView
@@ -124,17 +82,6 @@ namespace Autodesk.Revit.DB
                 return elements.TryGetValue(id.Value, out var e) ? e : null;
             }
         }
-
-        public Element GetElement(string uniqueId)
-        {
-            if (string.IsNullOrEmpty(uniqueId))
-            {
-                return null;
-            }
-            return AllElements().FirstOrDefault(e => e.uniqueId == uniqueId);
-        }
-
-        public Element GetElement(Reference reference) => reference == null ? null : GetElement(reference.ElementId);
 
         // The product also reads the model from the core's threads: the element table is read and written under a lock.
         internal IEnumerable<Element> AllElements()
@@ -261,11 +208,6 @@ namespace Autodesk.Revit.DB
             return first?.Id ?? ElementId.InvalidElementId;
         }
 
-        public void SetDefaultElementTypeId(ElementTypeGroup group, ElementId typeId)
-        {
-            defaultTypes["group:" + group] = typeId;
-        }
-
         public ElementId GetDefaultFamilyTypeId(ElementId familyCategoryId)
         {
             if (familyCategoryId != null && defaultTypes.TryGetValue("cat:" + familyCategoryId.Value, out var id)
@@ -285,15 +227,7 @@ namespace Autodesk.Revit.DB
             defaultTypes["cat:" + familyCategoryId.Value] = familyTypeId ?? ElementId.InvalidElementId;
         }
 
-        public bool IsDefaultFamilyTypeIdValid(ElementId familyCategoryId, ElementId familyTypeId)
-        {
-            var t = GetElement(familyTypeId) as ElementType;
-            return t != null && t.categoryId == familyCategoryId;
-        }
-
         // --- Life cycle ---
-
-        public bool Close() => Close(true);
 
         public bool Close(bool saveModified)
         {
@@ -321,17 +255,6 @@ namespace Autodesk.Revit.DB
         /// <summary>Called after a document closed (H5 removes it from the application's documents).</summary>
         internal static Action<Document> ClosedHook;
 
-        public void Save()
-        {
-            if (string.IsNullOrEmpty(pathName))
-            {
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document has not been saved yet; use SaveAs.");
-            }
-            SaveToFile(pathName);
-        }
-
-        public void Save(SaveOptions options) => Save();
-
         public void SaveAs(string filepath) => SaveAs(filepath, new SaveAsOptions());
 
         public void SaveAs(string filepath, SaveAsOptions options)
@@ -357,16 +280,9 @@ namespace Autodesk.Revit.DB
         public override string ToString() => GetType().FullName;
     }
 
-    public partial class SaveOptions
-    {
-        public bool Compact { get; set; }
-    }
-
     public partial class SaveAsOptions
     {
         public bool OverwriteExistingFile { get; set; }
-        public bool Compact { get; set; }
-        public int MaximumBackups { get; set; } = 3;
     }
 
     public partial class DocumentSettings

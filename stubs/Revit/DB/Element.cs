@@ -12,7 +12,6 @@ namespace Autodesk.Revit.DB
     [Flags]
     internal enum ChangeKind
     {
-        None = 0,
         Parameter = 1,
         Geometry = 2,
         Other = 4,
@@ -48,18 +47,6 @@ namespace Autodesk.Revit.DB
 
         public Document Document { get; internal set; }
 
-        public string UniqueId
-        {
-            get
-            {
-                if (uniqueId == null)
-                {
-                    uniqueId = Guid.NewGuid().ToString() + "-" + ((int)Id.Value).ToString("x8");
-                }
-                return uniqueId;
-            }
-        }
-
         public bool IsValidObject => Document != null && Document.ContainsObject(this);
 
         public virtual string Name
@@ -80,8 +67,6 @@ namespace Autodesk.Revit.DB
         public ElementId GroupId => groupId ?? ElementId.InvalidElementId;
 
         public ElementId OwnerViewId => ownerViewId ?? ElementId.InvalidElementId;
-
-        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
 
         public ElementId CreatedPhaseId
         {
@@ -105,17 +90,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public bool Pinned
-        {
-            get => (bool?)Data["pinned"] ?? false;
-            set
-            {
-                Document?.EnsureModifiableFor(this);
-                Data["pinned"] = value;
-                Touch(ChangeKind.Other);
-            }
-        }
-
         public virtual ElementId GetTypeId() => typeId ?? ElementId.InvalidElementId;
 
         public virtual ElementId ChangeTypeId(ElementId newTypeId)
@@ -124,12 +98,6 @@ namespace Autodesk.Revit.DB
             typeId = newTypeId ?? ElementId.InvalidElementId;
             Touch(ChangeKind.Parameter | ChangeKind.Geometry);
             return null;
-        }
-
-        public bool IsValidType(ElementId id)
-        {
-            var t = Document?.GetElement(id);
-            return t is ElementType && (Category == null || t.Category == null || t.Category.Id == Category.Id);
         }
 
         // --- Geometry hooks (H4 overrides) ---
@@ -192,10 +160,6 @@ namespace Autodesk.Revit.DB
 
         public static ChangeType GetChangeTypeGeometry() => ChangeType.Geometry;
 
-        public static ChangeType GetChangeTypeParameter(ElementId parameterId) => ChangeType.ForParameter(parameterId);
-
-        public static ChangeType GetChangeTypeParameter(Parameter parameter) => ChangeType.ForParameter(parameter?.Id);
-
         // --- Parameters ---
 
         public ParameterSet Parameters
@@ -227,8 +191,6 @@ namespace Autodesk.Revit.DB
                 return map;
             }
         }
-
-        public IList<Parameter> GetOrderedParameters() => AllParameters().ToList();
 
         /// <summary>Stored parameters plus the ones that bound shared/project parameters add.</summary>
         internal IEnumerable<Parameter> AllParameters()
@@ -288,27 +250,6 @@ namespace Autodesk.Revit.DB
         {
             EnsureBoundParameters();
             return parameters.FirstOrDefault(p => p.guid == guid);
-        }
-
-        public Parameter get_Parameter(Definition definition)
-        {
-            if (definition == null)
-            {
-                return null;
-            }
-            if (definition is InternalDefinition idef && idef.BuiltInParameter != BuiltInParameter.INVALID)
-            {
-                return get_Parameter(idef.BuiltInParameter);
-            }
-            if (definition is ExternalDefinition edef)
-            {
-                return get_Parameter(edef.GUID);
-            }
-            if (definition is InternalDefinition sdef && sdef.guid.HasValue)
-            {
-                return get_Parameter(sdef.guid.Value);
-            }
-            return LookupParameter(definition.Name);
         }
 
         public Parameter LookupParameter(string name)
@@ -505,18 +446,6 @@ namespace Autodesk.Revit.DB
             Touch(ChangeKind.Other);
         }
 
-        public bool DeleteEntity(Schema schema)
-        {
-            if (schema != null && entities.Remove(schema.GUID))
-            {
-                Touch(ChangeKind.Other);
-                return true;
-            }
-            return false;
-        }
-
-        public IList<Guid> GetEntitySchemaGuids() => entities.Keys.ToList();
-
         // --- Helpers for subclasses ---
 
         internal ElementId GetDataId(string key)
@@ -559,8 +488,6 @@ namespace Autodesk.Revit.DB
         {
             typeId = id ?? ElementId.InvalidElementId;
         }
-
-        internal BuiltInCategory BuiltInCategoryValue => (BuiltInCategory)(int)categoryId.Value;
 
         public virtual void Dispose()
         {

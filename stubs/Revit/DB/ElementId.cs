@@ -41,8 +41,6 @@ namespace Autodesk.Revit.DB
 
         public override string ToString() => value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-        public int Compare(ElementId id) => value.CompareTo(id.value);
-
         public int CompareTo(ElementId other) => other == null ? 1 : value.CompareTo(other.value);
 
         public static bool operator ==(ElementId a, ElementId b)
@@ -59,13 +57,5 @@ namespace Autodesk.Revit.DB
         }
 
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
-
-        public static bool operator <(ElementId a, ElementId b) => a.value < b.value;
-
-        public static bool operator >(ElementId a, ElementId b) => a.value > b.value;
-
-        public static bool operator <=(ElementId a, ElementId b) => a.value <= b.value;
-
-        public static bool operator >=(ElementId a, ElementId b) => a.value >= b.value;
     }
 }

@@ -18,12 +18,7 @@ namespace Autodesk.Revit.DB
     {
         internal DuplicateTypeNamesHandlerArgs(IList<ElementId> typeIds)
         {
-            this.typeIds = typeIds;
         }
-
-        private readonly IList<ElementId> typeIds;
-
-        public ICollection<ElementId> GetTypeIds() => typeIds.ToList();
     }
 
     public interface IDuplicateTypeNamesHandler
@@ -45,8 +40,6 @@ namespace Autodesk.Revit.DB
         {
             this.handler = handler;
         }
-
-        public bool IsValidObject => true;
 
         public void Dispose()
         {
@@ -181,62 +174,6 @@ namespace Autodesk.Revit.DB
             return requested.Select(r => new ElementId(map[r.Id.Value])).ToList();
         }
 
-        public static ICollection<ElementId> CopyElements(Document document, ICollection<ElementId> elementsToCopy, XYZ translation)
-        {
-            if (document == null || elementsToCopy == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException(document == null ? "document" : "elementsToCopy");
-            }
-            document.EnsureModifiable();
-            var result = new List<ElementId>();
-            var map = new Dictionary<long, long>();
-            var copies = new List<(Element Copy, JObject State)>();
-            foreach (var id in elementsToCopy)
-            {
-                var e = document.GetElement(id);
-                if (e == null)
-                {
-                    throw new Autodesk.Revit.Exceptions.ArgumentException("The element " + id + " does not exist.", "elementsToCopy");
-                }
-                var state = e.SaveState();
-                var copy = Element.CreateOfClass((string)state["class"], document);
-                document.AddElement(copy);
-                map[e.Id.Value] = copy.Id.Value;
-                copies.Add((copy, state));
-                result.Add(copy.Id);
-            }
-            document.loading++;
-            try
-            {
-                foreach (var (copy, state) in copies)
-                {
-                    var remapped = (JObject)Remap(state, map, document, document);
-                    remapped["id"] = copy.Id.Value;
-                    remapped["uniqueId"] = copy.uniqueId;
-                    if (copy is ElementType || copy is Material)
-                    {
-                        remapped["name"] = UniqueName(document, copy, (string)state["name"]);
-                    }
-                    copy.LoadState(remapped);
-                }
-            }
-            finally
-            {
-                document.loading--;
-            }
-            if (translation != null && !translation.IsZeroLength())
-            {
-                foreach (var (copy, _) in copies)
-                {
-                    copy.Location?.Move(translation);
-                }
-            }
-            return result;
-        }
-
-        public static ICollection<ElementId> CopyElement(Document document, ElementId elementToCopy, XYZ translation) =>
-            CopyElements(document, new List<ElementId> { elementToCopy }, translation);
-
         public static void MoveElement(Document document, ElementId elementToMove, XYZ translation)
         {
             var e = Require(document, elementToMove);
@@ -244,14 +181,6 @@ namespace Autodesk.Revit.DB
             if (e.Location == null || !e.Location.Move(translation))
             {
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The element " + elementToMove + " cannot be moved.");
-            }
-        }
-
-        public static void MoveElements(Document document, ICollection<ElementId> elementsToMove, XYZ translation)
-        {
-            foreach (var id in elementsToMove)
-            {
-                MoveElement(document, id, translation);
             }
         }
 
@@ -264,16 +193,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The element " + elementToRotate + " cannot be rotated.");
             }
         }
-
-        public static void RotateElements(Document document, ICollection<ElementId> elementsToRotate, Line axis, double angle)
-        {
-            foreach (var id in elementsToRotate)
-            {
-                RotateElement(document, id, axis, angle);
-            }
-        }
-
-        public static bool CanMirrorElement(Document document, ElementId elemId) => document?.GetElement(elemId)?.Location != null;
 
         private static Element Require(Document document, ElementId id)
         {
@@ -319,17 +238,6 @@ namespace Autodesk.Revit.DB
             var type = e.GetType();
             return doc.AllElements().FirstOrDefault(x => x.GetType() == type && x.Name == e.Name
                 && (!(x is ElementType xt) || xt.FamilyName == ((ElementType)e).FamilyName));
-        }
-
-        private static string UniqueName(Document doc, Element e, string name)
-        {
-            var n = 2;
-            var candidate = name;
-            while (doc.AllElements().Any(x => x != e && x.GetType() == e.GetType() && x.Name == candidate))
-            {
-                candidate = name + " " + n++;
-            }
-            return candidate;
         }
 
         /// <summary>Ids an element's record refers to: type id, ids in data ("...Id"/"...Ids" keys), ElementId parameters.</summary>

@@ -6,32 +6,16 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.Events
 {
-    public enum RevitAPIEventStatus
-    {
-        Cancelled = -1,
-        Succeeded = 0,
-        Failed = 1
-    }
-
     public enum UndoOperation
     {
         TransactionCommitted = 0,
         TransactionUndone = 1,
         TransactionRedone = 2,
-        TransactionGroupRolledBack = 3,
-        TransactionRolledBack = 4
+        TransactionGroupRolledBack = 3
     }
 
     public partial class RevitAPIEventArgs : EventArgs, IDisposable
     {
-        public bool Cancellable { get; internal set; }
-
-        public bool IsCancelled() => cancelled;
-
-        internal bool cancelled;
-
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
@@ -39,19 +23,10 @@ namespace Autodesk.Revit.DB.Events
 
     public partial class RevitAPIPreEventArgs : RevitAPIEventArgs
     {
-        public void Cancel()
-        {
-            if (!Cancellable)
-            {
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The event is not cancellable.");
-            }
-            cancelled = true;
-        }
     }
 
     public partial class RevitAPIPostEventArgs : RevitAPIEventArgs
     {
-        public RevitAPIEventStatus Status { get; internal set; } = RevitAPIEventStatus.Succeeded;
     }
 
     public partial class RevitAPIPreDocEventArgs : RevitAPIPreEventArgs
@@ -92,37 +67,6 @@ namespace Autodesk.Revit.DB.Events
         }
     }
 
-    public partial class DocumentSavedEventArgs : RevitAPIPostDocEventArgs
-    {
-        internal DocumentSavedEventArgs(Document document) : base(document)
-        {
-        }
-    }
-
-    public partial class DocumentSavedAsEventArgs : RevitAPIPostDocEventArgs
-    {
-        internal DocumentSavedAsEventArgs(Document document, string originalPath) : base(document)
-        {
-            OriginalPath = originalPath ?? "";
-        }
-
-        public string OriginalPath { get; }
-    }
-
-    public partial class DocumentOpeningEventArgs : RevitAPIPreEventArgs
-    {
-        internal DocumentOpeningEventArgs(string pathName)
-        {
-            PathName = pathName;
-            Cancellable = true;
-        }
-
-        public string PathName { get; }
-
-        public DocumentType DocumentType => PathName != null && PathName.EndsWith(".rfa", StringComparison.OrdinalIgnoreCase)
-            ? DocumentType.Family : DocumentType.Project;
-    }
-
     public partial class DocumentClosingEventArgs : RevitAPIPreDocEventArgs
     {
         internal DocumentClosingEventArgs(Document document) : base(document)
@@ -141,13 +85,6 @@ namespace Autodesk.Revit.DB.Events
         }
 
         public int DocumentId { get; }
-    }
-
-    public partial class DocumentSavingEventArgs : RevitAPIPreDocEventArgs
-    {
-        internal DocumentSavingEventArgs(Document document) : base(document)
-        {
-        }
     }
 
     public partial class ApplicationInitializedEventArgs : RevitAPISingleEventArgs
@@ -193,19 +130,6 @@ namespace Autodesk.Revit.DB.Events
 
         public ICollection<ElementId> GetDeletedElementIds() => deleted.ToList();
 
-        public bool IsChangeTriggered(ElementId id, ChangeType type)
-        {
-            switch (type.kind)
-            {
-                case ChangeType.Kind.Addition:
-                    return added.Contains(id);
-                case ChangeType.Kind.Deletion:
-                    return deleted.Contains(id);
-                default:
-                    return added.Contains(id) || modified.Contains(id);
-            }
-        }
-
         private ICollection<ElementId> Filter(List<ElementId> ids, ElementFilter filter)
         {
             if (filter == null)
@@ -223,12 +147,4 @@ namespace Autodesk.Revit.DB.Events
 
 namespace Autodesk.Revit.DB
 {
-    public enum DocumentType
-    {
-        Project = 0,
-        Family = 1,
-        Template = 2,
-        IFC = 3,
-        Other = 4
-    }
 }

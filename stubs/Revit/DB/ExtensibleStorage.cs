@@ -12,9 +12,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 {
     public enum AccessLevel
     {
-        Public = 1,
-        Vendor = 2,
-        Application = 3
+        Public = 1
     }
 
     public enum ContainerType
@@ -79,7 +77,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal Type KeyType;
         internal string Documentation = "";
         internal ForgeTypeId Spec;
-        internal Guid SubSchemaGuid;
 
         internal JObject Save() => new JObject
         {
@@ -128,44 +125,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public Guid GUID => definition.Guid;
 
-        public string SchemaName => definition.Name;
-
-        public string Documentation => definition.Documentation;
-
-        public string VendorId => definition.VendorId;
-
-        public Guid ApplicationGUID => definition.ApplicationGuid;
-
-        public AccessLevel ReadAccessLevel => definition.Read;
-
-        public AccessLevel WriteAccessLevel => definition.Write;
-
-        public bool IsValidObject => true;
-
-        public bool ReadAccessGranted() => true;
-
-        public bool WriteAccessGranted() => true;
-
-        public IList<Field> ListFields() => definition.Fields.Select(f => new Field(this, f)).ToList();
-
-        public Field GetField(string fieldName)
-        {
-            var f = definition.Fields.FirstOrDefault(x => x.Name == fieldName);
-            return f == null ? null : new Field(this, f);
-        }
-
         /// <summary>The schema of that GUID in this process, or null.</summary>
         public static Schema Lookup(Guid guid) => registry.TryGetValue(guid, out var d) ? new Schema(d) : null;
-
-        public static IList<Schema> ListSchemas() => registry.Values.Select(d => new Schema(d)).ToList();
-
-        public static void EraseSchemaAndAllEntities(Schema schema, bool overrideWriteAccessWithUserPermission)
-        {
-            if (schema != null)
-            {
-                registry.Remove(schema.GUID);
-            }
-        }
 
         internal static void Register(SchemaDefinition d)
         {
@@ -219,7 +180,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public partial class SchemaBuilder : IDisposable
     {
         private readonly SchemaDefinition definition;
-        private bool finished;
 
         public SchemaBuilder(Guid guid)
         {
@@ -230,10 +190,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             definition = new SchemaDefinition { Guid = guid };
         }
 
-        public bool IsValidObject => true;
-
-        public bool Ready() => !finished && !string.IsNullOrEmpty(definition.Name);
-
         public SchemaBuilder SetSchemaName(string schemaName)
         {
             if (!AcceptableName(schemaName))
@@ -241,24 +197,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The schema name \"" + schemaName + "\" is not acceptable.", "schemaName");
             }
             definition.Name = schemaName;
-            return this;
-        }
-
-        public SchemaBuilder SetDocumentation(string documentation)
-        {
-            definition.Documentation = documentation ?? "";
-            return this;
-        }
-
-        public SchemaBuilder SetVendorId(string vendorId)
-        {
-            definition.VendorId = vendorId ?? "";
-            return this;
-        }
-
-        public SchemaBuilder SetApplicationGUID(Guid applicationGUID)
-        {
-            definition.ApplicationGuid = applicationGUID;
             return this;
         }
 
@@ -275,10 +213,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
 
         public FieldBuilder AddSimpleField(string fieldName, Type fieldType) => Add(fieldName, ContainerType.Simple, fieldType, null);
-
-        public FieldBuilder AddArrayField(string fieldName, Type fieldType) => Add(fieldName, ContainerType.Array, fieldType, null);
-
-        public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType) => Add(fieldName, ContainerType.Map, valueType, keyType);
 
         private FieldBuilder Add(string name, ContainerType container, Type valueType, Type keyType)
         {
@@ -307,7 +241,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                 return existing;
             }
             Schema.Register(definition);
-            finished = true;
             return new Schema(definition);
         }
 
@@ -321,8 +254,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             return name.All(c => char.IsLetterOrDigit(c) || c == '_');
         }
 
-        public static bool GUIDIsValid(Guid guid) => guid != Guid.Empty && Schema.Lookup(guid) == null;
-
         public void Dispose()
         {
         }
@@ -330,65 +261,9 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public partial class FieldBuilder : IDisposable
     {
-        private readonly FieldDefinition field;
-
         internal FieldBuilder(FieldDefinition field)
         {
-            this.field = field;
         }
-
-        public FieldBuilder SetDocumentation(string documentation)
-        {
-            field.Documentation = documentation ?? "";
-            return this;
-        }
-
-        public FieldBuilder SetSpec(ForgeTypeId specTypeId)
-        {
-            field.Spec = specTypeId;
-            return this;
-        }
-
-        public FieldBuilder SetSubSchemaGUID(Guid guid)
-        {
-            field.SubSchemaGuid = guid;
-            return this;
-        }
-
-        public bool NeedsUnits() => field.ValueType == typeof(double) || field.ValueType == typeof(float) || field.ValueType == typeof(XYZ);
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public partial class Field : IDisposable
-    {
-        internal readonly FieldDefinition definition;
-
-        internal Field(Schema schema, FieldDefinition definition)
-        {
-            Schema = schema;
-            this.definition = definition;
-        }
-
-        public Schema Schema { get; }
-
-        public string FieldName => definition.Name;
-
-        public ContainerType ContainerType => definition.Container;
-
-        public Type ValueType => definition.ValueType;
-
-        public Type KeyType => definition.KeyType;
-
-        public string Documentation => definition.Documentation;
-
-        public ForgeTypeId GetSpecTypeId() => definition.Spec ?? new ForgeTypeId();
-
-        public bool IsValidObject => true;
-
-        public Schema SubSchema => Schema.Lookup(definition.SubSchemaGuid);
 
         public void Dispose()
         {
@@ -411,17 +286,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             Values = new JObject();
         }
 
-        public Entity(Guid guid) : this(Schema.Lookup(guid) ?? throw new Autodesk.Revit.Exceptions.ArgumentException(
-            "No schema with the GUID " + guid + ".", "guid"))
-        {
-        }
-
-        public Entity(Entity other)
-        {
-            Schema = other?.Schema;
-            Values = other == null ? new JObject() : (JObject)other.Values.DeepClone();
-        }
-
         internal Entity(Schema schema, JObject values)
         {
             Schema = schema;
@@ -432,13 +296,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
 
-        public bool IsValidObject => true;
-
         public bool IsValid() => Schema != null;
-
-        public bool ReadAccessGranted() => true;
-
-        public bool WriteAccessGranted() => true;
 
         private FieldDefinition FieldOf(string name)
         {
@@ -455,20 +313,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
 
         public FieldType Get<FieldType>(string fieldName) => Get<FieldType>(FieldOf(fieldName));
-
-        public FieldType Get<FieldType>(Field field) => Get<FieldType>(FieldOf(field.FieldName));
-
-        public FieldType Get<FieldType>(string fieldName, ForgeTypeId unitTypeId)
-        {
-            var v = Get<FieldType>(fieldName);
-            if (v is double d && unitTypeId != null && UnitUtils.IsUnit(unitTypeId))
-            {
-                return (FieldType)(object)UnitUtils.ConvertFromInternalUnits(d, unitTypeId);
-            }
-            return v;
-        }
-
-        public FieldType Get<FieldType>(Field field, ForgeTypeId unitTypeId) => Get<FieldType>(field.FieldName, unitTypeId);
 
         /// <summary>As Revit: the type argument must be the field's type (or IList/IDictionary of it for containers).</summary>
         private static void CheckType(Type given, FieldDefinition f)
@@ -502,32 +346,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public void Set<FieldType>(string fieldName, FieldType value) => Set(FieldOf(fieldName), value);
 
-        public void Set<FieldType>(Field field, FieldType value) => Set(FieldOf(field.FieldName), value);
-
-        public void Set<FieldType>(string fieldName, FieldType value, ForgeTypeId unitTypeId)
-        {
-            object v = value;
-            if (v is double d && unitTypeId != null && UnitUtils.IsUnit(unitTypeId))
-            {
-                v = UnitUtils.ConvertToInternalUnits(d, unitTypeId);
-            }
-            Set(FieldOf(fieldName), (FieldType)v);
-        }
-
-        public void Set<FieldType>(Field field, FieldType value, ForgeTypeId unitTypeId) => Set(field.FieldName, value, unitTypeId);
-
         private void Set<FieldType>(FieldDefinition f, FieldType value)
         {
             CheckType(typeof(FieldType), f);
             Values[f.Name] = ToToken(value);
         }
-
-        public void Clear(string fieldName)
-        {
-            Values.Remove(FieldOf(fieldName).Name);
-        }
-
-        public void Clear(Field field) => Clear(field.FieldName);
 
         private static JToken ToToken(object value)
         {

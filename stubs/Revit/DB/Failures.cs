@@ -10,7 +10,6 @@ namespace Autodesk.Revit.DB
 {
     public enum FailureSeverity
     {
-        None = 0,
         Warning = 1,
         Error = 2,
         DocumentCorruption = 3
@@ -19,16 +18,7 @@ namespace Autodesk.Revit.DB
     public enum FailureProcessingResult
     {
         Continue = 0,
-        ProceedWithCommit = 1,
-        ProceedWithRollBack = 2,
-        WaitForUserInput = 3
-    }
-
-    public enum FailureResolutionType
-    {
-        Invalid = -1,
-        Default = 0,
-        DeleteElements = 5
+        ProceedWithRollBack = 2
     }
 
     public partial class FailureDefinitionId : IEquatable<FailureDefinitionId>
@@ -39,8 +29,6 @@ namespace Autodesk.Revit.DB
         }
 
         public Guid Guid { get; }
-
-        public bool IsValidObject => true;
 
         public bool Equals(FailureDefinitionId other) => other != null && other.Guid == Guid;
 
@@ -56,89 +44,20 @@ namespace Autodesk.Revit.DB
         {
             public static FailureDefinitionId InaccurateLine { get; } =
                 new FailureDefinitionId(new Guid("9d9a0be8-e5d6-4f3b-a7f6-5a7e0a5f5e01"));
-
-            public static FailureDefinitionId InaccurateWall { get; } =
-                new FailureDefinitionId(new Guid("9d9a0be8-e5d6-4f3b-a7f6-5a7e0a5f5e02"));
-        }
-
-        public static partial class OverlapFailures
-        {
-            public static FailureDefinitionId DuplicateInstances { get; } =
-                new FailureDefinitionId(new Guid("9d9a0be8-e5d6-4f3b-a7f6-5a7e0a5f5e03"));
-
-            public static FailureDefinitionId WallsOverlap { get; } =
-                new FailureDefinitionId(new Guid("9d9a0be8-e5d6-4f3b-a7f6-5a7e0a5f5e04"));
-        }
-
-        public static partial class GeneralFailures
-        {
-            public static FailureDefinitionId CannotMakeType { get; } =
-                new FailureDefinitionId(new Guid("9d9a0be8-e5d6-4f3b-a7f6-5a7e0a5f5e05"));
         }
     }
 
     public partial class FailureMessage : IDisposable
     {
-        private readonly List<ElementId> failing = new List<ElementId>();
-
-        public FailureMessage(FailureDefinitionId id)
-        {
-            FailureDefinitionId = id ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("id");
-            Severity = FailureSeverity.Warning;
-            Description = "";
-        }
-
         internal FailureDefinitionId FailureDefinitionId { get; }
 
         internal FailureSeverity Severity { get; set; }
 
-        internal string Description { get; set; }
-
-        public FailureDefinitionId GetFailureDefinitionId() => FailureDefinitionId;
-
         public FailureSeverity GetSeverity() => Severity;
-
-        public string GetDescriptionText() => Description;
-
-        public FailureMessage SetFailingElements(ICollection<ElementId> ids)
-        {
-            failing.Clear();
-            failing.AddRange(ids ?? new List<ElementId>());
-            return this;
-        }
-
-        public FailureMessage SetFailingElement(ElementId id)
-        {
-            failing.Clear();
-            if (id != null)
-            {
-                failing.Add(id);
-            }
-            return this;
-        }
-
-        public ICollection<ElementId> GetFailingElements() => failing.ToList();
-
-        internal FailureMessage WithSeverity(FailureSeverity severity, string description)
-        {
-            Severity = severity;
-            Description = description ?? "";
-            return this;
-        }
 
         public void Dispose()
         {
         }
-    }
-
-    public partial class FailureMessageKey
-    {
-        internal FailureMessageKey(int value)
-        {
-            Value = value;
-        }
-
-        internal int Value { get; }
     }
 
     public partial class FailureMessageAccessor : IDisposable
@@ -154,22 +73,6 @@ namespace Autodesk.Revit.DB
 
         public FailureSeverity GetSeverity() => message.Severity;
 
-        public string GetDescriptionText() => message.Description;
-
-        public ICollection<ElementId> GetFailingElementIds() => message.GetFailingElements();
-
-        public ICollection<ElementId> GetAdditionalElementIds() => new List<ElementId>();
-
-        public bool HasResolutions() => message.Severity == FailureSeverity.Error;
-
-        public FailureResolutionType GetCurrentResolutionType() => FailureResolutionType.Default;
-
-        public void SetCurrentResolutionType(FailureResolutionType resolutionType)
-        {
-        }
-
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
@@ -177,28 +80,15 @@ namespace Autodesk.Revit.DB
 
     public partial class FailuresAccessor : IDisposable
     {
-        private readonly Document document;
-        private readonly Transaction transaction;
         internal readonly List<FailureMessage> remaining;
         internal bool rollBackRequested;
 
         internal FailuresAccessor(Document document, List<FailureMessage> failures, Transaction transaction)
         {
-            this.document = document;
             remaining = failures;
-            this.transaction = transaction;
         }
 
-        public Document GetDocument() => document;
-
-        public string GetTransactionName() => transaction?.GetName() ?? "";
-
         public IList<FailureMessageAccessor> GetFailureMessages() => remaining.Select(m => new FailureMessageAccessor(m)).ToList();
-
-        public IList<FailureMessageAccessor> GetFailureMessages(FailureSeverity severity) =>
-            remaining.Where(m => m.Severity == severity).Select(m => new FailureMessageAccessor(m)).ToList();
-
-        public FailureSeverity GetSeverity() => remaining.Count == 0 ? FailureSeverity.None : remaining.Max(m => m.Severity);
 
         public void DeleteWarning(FailureMessageAccessor failure)
         {
@@ -214,45 +104,6 @@ namespace Autodesk.Revit.DB
         }
 
         public void DeleteAllWarnings() => remaining.RemoveAll(m => m.Severity == FailureSeverity.Warning);
-
-        /// <summary>Applies the default resolution: the failing elements are deleted and the error is gone.</summary>
-        public void ResolveFailure(FailureMessageAccessor failure)
-        {
-            if (failure == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException("failure");
-            }
-            var ids = failure.message.GetFailingElements().Where(i => document.GetElement(i) != null).ToList();
-            if (ids.Count > 0)
-            {
-                document.Delete(ids);
-            }
-            remaining.Remove(failure.message);
-        }
-
-        public void ResolveFailures(IList<FailureMessageAccessor> failures)
-        {
-            foreach (var f in failures.ToList())
-            {
-                ResolveFailure(f);
-            }
-        }
-
-        public bool IsTransactionBeingCommitted() => true;
-
-        public FailureHandlingOptions GetFailureHandlingOptions() => transaction?.GetFailureHandlingOptions() ?? new FailureHandlingOptions();
-
-        public void SetFailureHandlingOptions(FailureHandlingOptions options)
-        {
-            transaction?.SetFailureHandlingOptions(options);
-        }
-
-        public void RollBackPendingTransaction()
-        {
-            rollBackRequested = true;
-        }
-
-        public bool IsValidObject => true;
 
         public void Dispose()
         {
@@ -272,12 +123,6 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public bool ClearAfterRollback { get; private set; }
-
-        public bool DelayedMiniWarnings { get; private set; }
-
-        public bool ForcedModalHandling { get; private set; } = true;
-
         public IFailuresPreprocessor GetFailuresPreprocessor() => preprocessor;
 
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor failuresPreprocessor)
@@ -285,26 +130,6 @@ namespace Autodesk.Revit.DB
             preprocessor = failuresPreprocessor;
             return this;
         }
-
-        public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback)
-        {
-            ClearAfterRollback = clearAfterRollback;
-            return this;
-        }
-
-        public FailureHandlingOptions SetDelayedMiniWarnings(bool delayedMiniWarnings)
-        {
-            DelayedMiniWarnings = delayedMiniWarnings;
-            return this;
-        }
-
-        public FailureHandlingOptions SetForcedModalHandling(bool forcedModalHandling)
-        {
-            ForcedModalHandling = forcedModalHandling;
-            return this;
-        }
-
-        public bool IsValidObject => true;
 
         public void Dispose()
         {
@@ -333,10 +158,5 @@ namespace Autodesk.Revit.DB.Events
         public FailuresAccessor GetFailuresAccessor() => accessor;
 
         public FailureProcessingResult GetProcessingResult() => result;
-
-        public void SetProcessingResult(FailureProcessingResult value)
-        {
-            result = value;
-        }
     }
 }

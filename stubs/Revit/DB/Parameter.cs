@@ -43,8 +43,6 @@ namespace Autodesk.Revit.DB
             };
         }
 
-        public Element Element => owner;
-
         public Definition Definition
         {
             get
@@ -72,31 +70,11 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public bool IsShared => guid.HasValue;
-
-        public Guid GUID
-        {
-            get
-            {
-                if (!guid.HasValue)
-                {
-                    throw new InvalidOperationException("The parameter is not a shared parameter.");
-                }
-                return guid.Value;
-            }
-        }
-
         public StorageType StorageType => storage;
 
         public bool IsReadOnly => readOnly;
 
-        public bool UserModifiable => !readOnly;
-
         public bool HasValue => hasValue;
-
-        public ForgeTypeId GetUnitTypeId() => UnitUtils.DefaultUnitOf(spec ?? BuiltInParameterInfo.SpecOf(builtIn, storage));
-
-        public ForgeTypeId GetTypeId() => Definition.GetDataType();
 
         public double AsDouble()
         {
@@ -144,41 +122,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public string AsValueString()
-        {
-            switch (storage)
-            {
-                case StorageType.Double:
-                    var s = spec ?? BuiltInParameterInfo.SpecOf(builtIn, storage);
-                    var unit = UnitUtils.DefaultUnitOf(s);
-                    var v = unit == null ? (double)value : UnitUtils.ConvertFromInternalUnits((double)value, unit);
-                    var sym = UnitUtils.SymbolOf(unit);
-                    return Math.Round(v, 4).ToString(CultureInfo.InvariantCulture) + (sym.Length > 0 ? " " + sym : "");
-                case StorageType.Integer:
-                    var ds = spec ?? BuiltInParameterInfo.SpecOf(builtIn, storage);
-                    if (ds == SpecTypeId.Boolean.YesNo)
-                    {
-                        return (int)value != 0 ? "Yes" : "No";
-                    }
-                    return ((int)value).ToString(CultureInfo.InvariantCulture);
-                case StorageType.String:
-                    return (string)value;
-                case StorageType.ElementId:
-                    var id = (ElementId)value;
-                    var e = owner?.Document?.GetElement(id);
-                    if (e != null)
-                    {
-                        return e.Name;
-                    }
-                    var cat = owner?.Document?.GetCategory(id);
-                    return cat != null ? cat.Name : (id == ElementId.InvalidElementId ? "" : id.ToString());
-                default:
-                    return null;
-            }
-        }
-
-        public string AsValueString(FormatOptions options) => AsValueString();
-
         public bool Set(double value) => SetValue(StorageType.Double, value);
 
         public bool Set(int value) => SetValue(StorageType.Integer, value);
@@ -186,40 +129,6 @@ namespace Autodesk.Revit.DB
         public bool Set(string value) => SetValue(StorageType.String, value);
 
         public bool Set(ElementId value) => SetValue(StorageType.ElementId, value);
-
-        public bool SetValueString(string text)
-        {
-            switch (storage)
-            {
-                case StorageType.String:
-                    return Set(text);
-                case StorageType.Integer:
-                    return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) && Set(i);
-                case StorageType.Double:
-                    var parts = (text ?? "").Trim().Split(' ');
-                    if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var d))
-                    {
-                        return false;
-                    }
-                    var unit = UnitUtils.DefaultUnitOf(spec ?? BuiltInParameterInfo.SpecOf(builtIn, storage));
-                    return Set(unit == null ? d : UnitUtils.ConvertToInternalUnits(d, unit));
-                default:
-                    return false;
-            }
-        }
-
-        public bool ClearValue()
-        {
-            if (readOnly)
-            {
-                return false;
-            }
-            owner?.Document?.EnsureModifiable();
-            value = Normalize(storage, null);
-            hasValue = false;
-            owner?.Touch(ChangeKind.Parameter);
-            return true;
-        }
 
         private bool SetValue(StorageType given, object newValue)
         {
@@ -321,10 +230,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> items = new List<Parameter>();
 
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
         public bool Insert(Parameter item)
         {
             if (item == null || items.Contains(item))
@@ -335,48 +240,19 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool Contains(Parameter item) => items.Contains(item);
-
-        public int Erase(Parameter item) => items.Remove(item) ? 1 : 0;
-
-        public void Clear() => items.Clear();
-
         public IEnumerator<Parameter> GetEnumerator() => items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
-
-        public ParameterSetIterator ForwardIterator() => new ParameterSetIterator(items);
 
         public void Dispose()
         {
         }
     }
 
-    public partial class ParameterSetIterator : IEnumerator
-    {
-        private readonly List<Parameter> items;
-        private int index = -1;
-
-        internal ParameterSetIterator(List<Parameter> items)
-        {
-            this.items = items;
-        }
-
-        public object Current => items[index];
-
-        public bool MoveNext() => ++index < items.Count;
-
-        public void Reset() => index = -1;
-    }
-
     public partial class ParameterMap : IEnumerable, IDisposable
     {
         private readonly Dictionary<string, Parameter> items = new Dictionary<string, Parameter>();
         private readonly List<string> order = new List<string>();
-
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
 
         [System.Runtime.CompilerServices.IndexerName("Items")]
         public Parameter this[string key] => get_Item(key);
@@ -401,22 +277,6 @@ namespace Autodesk.Revit.DB
             items[key] = item;
             order.Add(key);
             return true;
-        }
-
-        public int Erase(string key)
-        {
-            if (key != null && items.Remove(key))
-            {
-                order.Remove(key);
-                return 1;
-            }
-            return 0;
-        }
-
-        public void Clear()
-        {
-            items.Clear();
-            order.Clear();
         }
 
         public IEnumerator GetEnumerator() => order.Select(k => items[k]).ToList().GetEnumerator();

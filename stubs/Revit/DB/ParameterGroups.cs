@@ -1,5 +1,5 @@
-// Part of the Revit API stand-in: parameter groups (BuiltInParameterGroup with Revit's values, GroupTypeId),
-// ParameterTypeId and the data-type names of the shared-parameter file.
+// Part of the Revit API stand-in: parameter groups (BuiltInParameterGroup with Revit's values, GroupTypeId)
+// and the data-type names of the shared-parameter file.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,49 +135,6 @@ namespace Autodesk.Revit.DB
     public static partial class GroupTypeId
     {
         public static ForgeTypeId Data => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_DATA);
-        public static ForgeTypeId General => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_GENERAL);
-        public static ForgeTypeId Text => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_TEXT);
-        public static ForgeTypeId IdentityData => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_IDENTITY_DATA);
-        public static ForgeTypeId Constraints => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_CONSTRAINTS);
-        public static ForgeTypeId Geometry => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_GEOMETRY);
-        public static ForgeTypeId Graphics => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_GRAPHICS);
-        public static ForgeTypeId Materials => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_MATERIALS);
-        public static ForgeTypeId Construction => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_CONSTRUCTION);
-        public static ForgeTypeId Phasing => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_PHASING);
-        public static ForgeTypeId AdskModelProperties => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_ADSK_MODEL_PROPERTIES);
-        public static ForgeTypeId Ifc => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_IFC);
-        public static ForgeTypeId Structural => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_STRUCTURAL);
-        public static ForgeTypeId Mechanical => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_MECHANICAL);
-        public static ForgeTypeId Plumbing => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_PLUMBING);
-        public static ForgeTypeId ElectricalEngineering => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_ELECTRICAL);
-        public static ForgeTypeId Electrical => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_AELECTRICAL);
-        public static ForgeTypeId EnergyAnalysis => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_ENERGY_ANALYSIS);
-        public static ForgeTypeId GreenBuilding => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_GREEN_BUILDING);
-        public static ForgeTypeId Visibility => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_VISIBILITY);
-        public static ForgeTypeId Title => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_TITLE);
-        public static ForgeTypeId AnalysisResults => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_ANALYSIS_RESULTS);
-        public static ForgeTypeId FireProtection => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_FIRE_PROTECTION);
-        public static ForgeTypeId LightPhotometrics => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_LIGHT_PHOTOMETRICS);
-        public static ForgeTypeId StructuralAnalysis => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_STRUCTURAL_ANALYSIS);
-        public static ForgeTypeId Area => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_AREA);
-        public static ForgeTypeId Display => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_DISPLAY);
-        public static ForgeTypeId Pattern => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_PATTERN);
-        public static ForgeTypeId Length => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_LENGTH);
-        public static ForgeTypeId Geolocation => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_GEO_LOCATION);
-        public static ForgeTypeId Underlay => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_UNDERLAY);
-        public static ForgeTypeId Reference => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_REFERENCE);
-        public static ForgeTypeId Insulation => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_INSULATION);
-        public static ForgeTypeId Lining => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_LINING);
-        public static ForgeTypeId Forces => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_FORCES);
-        public static ForgeTypeId Moments => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_MOMENTS);
-        public static ForgeTypeId Profile => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_PROFILE);
-        public static ForgeTypeId ViewCamera => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_VIEW_CAMERA);
-        public static ForgeTypeId ViewExtents => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_VIEW_EXTENTS);
-        public static ForgeTypeId LifeSafety => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_LIFE_SAFETY);
-        public static ForgeTypeId ElectricalLoads => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_ELECTRICAL_LOADS);
-        public static ForgeTypeId ElectricalLighting => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_ELECTRICAL_LIGHTING);
-        public static ForgeTypeId MechanicalLoads => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_MECHANICAL_LOADS);
-        public static ForgeTypeId MechanicalAirflow => ParameterGroupInfo.ToGroupTypeId(BuiltInParameterGroup.PG_MECHANICAL_AIRFLOW);
     }
 
     internal static class ParameterGroupInfo
@@ -318,40 +275,6 @@ namespace Autodesk.Revit.DB
 
         internal static ForgeTypeId ToGroupTypeId(BuiltInParameterGroup group) =>
             ids.TryGetValue(group, out var id) ? id : new ForgeTypeId();
-
-        internal static BuiltInParameterGroup FromGroupTypeId(ForgeTypeId id)
-        {
-            if (id == null || id.Empty())
-            {
-                return BuiltInParameterGroup.INVALID;
-            }
-            foreach (var kv in ids)
-            {
-                if (kv.Value.SameTypeIdAs(id))
-                {
-                    return kv.Key;
-                }
-            }
-            return BuiltInParameterGroup.INVALID;
-        }
-
-        internal static string LabelOf(ForgeTypeId id)
-        {
-            var g = FromGroupTypeId(id);
-            return labels.TryGetValue(g, out var l) ? l : "Other";
-        }
-    }
-
-    public static partial class ParameterTypeId
-    {
-        public static ForgeTypeId TextText => new ForgeTypeId("autodesk.revit.parameter:textText-1.0.0");
-        public static ForgeTypeId AllModelDescription => BuiltInParameterInfo.TypeIdOf(BuiltInParameter.ALL_MODEL_DESCRIPTION);
-        public static ForgeTypeId AllModelManufacturer => BuiltInParameterInfo.TypeIdOf(BuiltInParameter.ALL_MODEL_MANUFACTURER);
-        public static ForgeTypeId AllModelModel => BuiltInParameterInfo.TypeIdOf(BuiltInParameter.ALL_MODEL_MODEL);
-        public static ForgeTypeId AllModelUrl => BuiltInParameterInfo.TypeIdOf(BuiltInParameter.ALL_MODEL_URL);
-        public static ForgeTypeId AllModelCost => BuiltInParameterInfo.TypeIdOf(BuiltInParameter.ALL_MODEL_COST);
-        public static ForgeTypeId AllModelInstanceComments => BuiltInParameterInfo.TypeIdOf(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS);
-        public static ForgeTypeId AllModelTypeComments => BuiltInParameterInfo.TypeIdOf(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
     }
 
     /// <summary>The DATATYPE column of the shared-parameter file: Revit's classic names, else the spec's type id.</summary>

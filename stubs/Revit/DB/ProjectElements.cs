@@ -1,5 +1,5 @@
 // Part of the Revit API stand-in: ElementType (base of all types), ElementTypeGroup, and the project-wide elements
-// ProjectInfo, SiteLocation, ProjectLocation (+ ProjectPosition), Phase and Level.
+// ProjectInfo, SiteLocation, ProjectLocation (+ ProjectPosition) and Level.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,12 +23,6 @@ namespace Autodesk.Revit.DB
             get => (string)Data["familyName"] ?? ElementTypeGroupInfo.DefaultFamilyName(this);
             internal set => Data["familyName"] = value;
         }
-
-        public bool CanBeDeleted => true;
-
-        public bool CanBeRenamed => true;
-
-        public bool CanBeCopied => true;
 
         /// <summary>A copy of this type (same class, data, parameters and entities) with a new name.</summary>
         public virtual ElementType Duplicate(string name)
@@ -60,75 +54,22 @@ namespace Autodesk.Revit.DB
         internal virtual void OnDuplicated(ElementType copy)
         {
         }
-
-        public ICollection<ElementId> GetSimilarTypes() =>
-            Document.AllElements().OfType<ElementType>().Where(t => t.GetType() == GetType() && t.categoryId == categoryId)
-                .Select(t => t.Id).ToList();
-
-        public bool IsSimilarType(ElementId typeId) => GetSimilarTypes().Contains(typeId);
-
-        public object GetPreviewImage(System.Drawing.Size size) => null;
     }
 
     public enum ElementTypeGroup
     {
-        AnalyticalLinkType,
-        AreaLoadType,
-        AreaReinforcementType,
-        AttachedDetailGroupType,
-        BeamSystemType,
-        BeamType,
-        BuildingPadType,
         CeilingType,
-        ColumnType,
-        ContourLabelingType,
-        CorniceType,
-        CurtainSystemType,
         DetailGroupType,
         DimensionType,
-        DoorType,
-        FasciaType,
         FloorType,
         FoundationSlabType,
-        GridType,
-        GutterType,
         LevelType,
         LinearDimensionType,
-        AngularDimensionType,
-        RadialDimensionType,
-        ArcLengthDimensionType,
-        DiameterDimensionType,
-        SpotElevationType,
-        SpotCoordinateType,
-        SpotSlopeType,
-        LineLoadType,
         ModelGroupType,
-        ModelTextType,
-        MultiReferenceAnnotationType,
-        PathReinforcementType,
-        PointLoadType,
-        RebarBarType,
-        RebarCoverType,
-        RebarHookType,
-        RebarShape,
-        ReferenceViewerType,
-        RepeatingDetailType,
-        RevealType,
-        RoofSoffitType,
         RoofType,
-        SlabEdgeType,
-        StairsType,
-        StructuralFramingType,
         TextNoteType,
-        ViewportType,
-        WallFoundationType,
-        WallSweepType,
         WallType,
-        WindowType,
-        FilledRegionType,
-        TagNoteType,
-        RailingsType,
-        RampType
+        FilledRegionType
     }
 
     internal static class ElementTypeGroupInfo
@@ -209,12 +150,6 @@ namespace Autodesk.Revit.DB
             set => Set("projectName", value);
         }
 
-        public string Number
-        {
-            get => Get("number");
-            set => Set("number", value);
-        }
-
         public string Address
         {
             get => Get("address");
@@ -227,40 +162,10 @@ namespace Autodesk.Revit.DB
             set => Set("author", value);
         }
 
-        public string BuildingName
-        {
-            get => Get("buildingName");
-            set => Set("buildingName", value);
-        }
-
         public string ClientName
         {
             get => Get("clientName");
             set => Set("clientName", value);
-        }
-
-        public string IssueDate
-        {
-            get => Get("issueDate");
-            set => Set("issueDate", value);
-        }
-
-        public string OrganizationName
-        {
-            get => Get("organizationName");
-            set => Set("organizationName", value);
-        }
-
-        public string OrganizationDescription
-        {
-            get => Get("organizationDescription");
-            set => Set("organizationDescription", value);
-        }
-
-        public string Status
-        {
-            get => Get("status");
-            set => Set("status", value);
         }
 
     }
@@ -294,19 +199,6 @@ namespace Autodesk.Revit.DB
             set => Set("longitude", value);
         }
 
-        public double Elevation
-        {
-            get => Get("elevation", 0);
-            set => Set("elevation", value);
-        }
-
-        /// <summary>Time zone in hours from UTC.</summary>
-        public double TimeZone
-        {
-            get => Get("timeZone", 1);
-            set => Set("timeZone", value);
-        }
-
         public string PlaceName
         {
             get => (string)Data["placeName"] ?? "Prague, Czech Republic";
@@ -317,12 +209,6 @@ namespace Autodesk.Revit.DB
                 Touch(ChangeKind.Parameter);
             }
         }
-
-        public string WeatherStationName => (string)Data["weatherStation"] ?? "";
-
-        public string GeoCoordinateSystemId => (string)Data["geoCoordinateSystemId"] ?? "";
-
-        public string GeoCoordinateSystemDefinition => "";
     }
 
     /// <summary>A named placement of the project (shared coordinates).</summary>
@@ -332,30 +218,12 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public SiteLocation GetSiteLocation() => Document?.SiteLocation;
-
         /// <summary>The position (offsets and angle to true north) stored for this location.</summary>
         public ProjectPosition GetProjectPosition(XYZ point)
         {
             return new ProjectPosition((double?)Data["eastWest"] ?? 0, (double?)Data["northSouth"] ?? 0,
                 (double?)Data["elevation"] ?? 0, (double?)Data["angle"] ?? 0);
         }
-
-        public void SetProjectPosition(XYZ point, ProjectPosition position)
-        {
-            if (position == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException("position");
-            }
-            Document?.EnsureModifiable();
-            Data["eastWest"] = position.EastWest;
-            Data["northSouth"] = position.NorthSouth;
-            Data["elevation"] = position.Elevation;
-            Data["angle"] = position.Angle;
-            Touch(ChangeKind.Geometry);
-        }
-
-        public ProjectPosition get_ProjectPosition(XYZ point) => GetProjectPosition(point);
     }
 
     public partial class ProjectPosition : IDisposable
@@ -377,45 +245,8 @@ namespace Autodesk.Revit.DB
         /// <summary>Angle from project north to true north, radians.</summary>
         public double Angle { get; set; }
 
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
-        }
-    }
-
-    public partial class ProjectLocationSet : IEnumerable, IDisposable
-    {
-        private readonly List<ProjectLocation> items = new List<ProjectLocation>();
-
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
-        public bool Insert(ProjectLocation item)
-        {
-            if (item == null || items.Contains(item))
-            {
-                return false;
-            }
-            items.Add(item);
-            return true;
-        }
-
-        public bool Contains(ProjectLocation item) => items.Contains(item);
-
-        public IEnumerator GetEnumerator() => items.ToList().GetEnumerator();
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public partial class Phase : Element
-    {
-        internal Phase(Document document) : base(document)
-        {
-            SetCategory(BuiltInCategory.OST_Phases);
         }
     }
 
@@ -464,12 +295,6 @@ namespace Autodesk.Revit.DB
             }
             return document.AddElement(level);
         }
-
-        public static Level GetNearestLevel(Document document, double elevation) =>
-            document.AllElements().OfType<Level>().OrderBy(l => Math.Abs(l.Elevation - elevation)).FirstOrDefault();
-
-        public static ElementId GetNearestLevelId(Document document, double elevation) =>
-            GetNearestLevel(document, elevation)?.Id ?? ElementId.InvalidElementId;
 
         internal override Parameter ComputeParameter(BuiltInParameter bip)
         {

@@ -13,10 +13,7 @@ namespace Autodesk.Revit.DB
         Uninitialized = 0,
         Started = 1,
         RolledBack = 2,
-        Committed = 3,
-        Pending = 4,
-        Error = 5,
-        Proceed = 6
+        Committed = 3
     }
 
     /// <summary>Added / modified / deleted ids recorded while a transaction runs.</summary>
@@ -170,13 +167,6 @@ namespace Autodesk.Revit.DB
             roundChanges?.NoteDeleted(e.Id);
         }
 
-        /// <summary>Posts a failure message in the running transaction (seen by IFailuresPreprocessor).</summary>
-        public FailureMessageKey PostFailure(FailureMessage failure)
-        {
-            postedFailures.Add(failure);
-            return new FailureMessageKey(postedFailures.Count);
-        }
-
         // --- Transaction plumbing used by Transaction / SubTransaction / TransactionGroup ---
 
         internal void BeginTransaction(Transaction t)
@@ -266,42 +256,6 @@ namespace Autodesk.Revit.DB
 
         // --- Undo / redo (driven by the host) ---
 
-        internal bool CanUndo => undoStack.Count > 0 && ActiveTransaction == null && transactionGroups.Count == 0;
-
-        internal bool CanRedo => redoStack.Count > 0 && ActiveTransaction == null && transactionGroups.Count == 0;
-
-        /// <summary>Undoes the last committed transaction and raises DocumentChanged (TransactionUndone).</summary>
-        internal bool Undo()
-        {
-            if (!CanUndo)
-            {
-                return false;
-            }
-            var record = undoStack[undoStack.Count - 1];
-            undoStack.RemoveAt(undoStack.Count - 1);
-            var changes = Diff(record.Before);
-            RestoreState(record.Before);
-            redoStack.Add(record);
-            RaiseDocumentChanged(record.Names, changes, UndoOperation.TransactionUndone);
-            return true;
-        }
-
-        /// <summary>Redoes the last undone transaction and raises DocumentChanged (TransactionRedone).</summary>
-        internal bool Redo()
-        {
-            if (!CanRedo)
-            {
-                return false;
-            }
-            var record = redoStack[redoStack.Count - 1];
-            redoStack.RemoveAt(redoStack.Count - 1);
-            var changes = Diff(record.After);
-            RestoreState(record.After);
-            undoStack.Add(record);
-            RaiseDocumentChanged(record.Names, changes, UndoOperation.TransactionRedone);
-            return true;
-        }
-
         /// <summary>The changes that restoring a state would make to the current document.</summary>
         internal ChangeSet Diff(DocumentState target)
         {
@@ -348,20 +302,9 @@ namespace Autodesk.Revit.DB
             this.name = name ?? "";
         }
 
-        public bool IsValidObject => true;
-
         public string GetName() => name;
 
-        public void SetName(string name)
-        {
-            this.name = name ?? "";
-        }
-
-        public TransactionStatus GetStatus() => status;
-
         public bool HasStarted() => status == TransactionStatus.Started;
-
-        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
 
         public FailureHandlingOptions GetFailureHandlingOptions() => failureOptions;
 
@@ -499,14 +442,6 @@ namespace Autodesk.Revit.DB
             this.document = document ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("document");
         }
 
-        public bool IsValidObject => true;
-
-        public TransactionStatus GetStatus() => status;
-
-        public bool HasStarted() => status == TransactionStatus.Started;
-
-        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
-
         public TransactionStatus Start()
         {
             if (document.ActiveTransaction == null)
@@ -571,85 +506,9 @@ namespace Autodesk.Revit.DB
     public partial class TransactionGroup : IDisposable
     {
         private readonly Document document;
-        private string name;
         private TransactionStatus status = TransactionStatus.Uninitialized;
         private DocumentState before;
         internal readonly List<UndoRecord> records = new List<UndoRecord>();
-
-        public TransactionGroup(Document document)
-        {
-            this.document = document ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("document");
-            name = "";
-        }
-
-        public TransactionGroup(Document document, string name) : this(document)
-        {
-            this.name = name ?? "";
-        }
-
-        public bool IsValidObject => true;
-
-        public bool IsFailureHandlingForcedModal { get; set; }
-
-        public string GetName() => name;
-
-        public void SetName(string name)
-        {
-            this.name = name ?? "";
-        }
-
-        public TransactionStatus GetStatus() => status;
-
-        public bool HasStarted() => status == TransactionStatus.Started;
-
-        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
-
-        public TransactionStatus Start() => Start(name);
-
-        public TransactionStatus Start(string groupName)
-        {
-            if (document.ActiveTransaction != null)
-            {
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException(
-                    "A transaction group cannot be started while a transaction is open.");
-            }
-            name = groupName ?? "";
-            before = document.CaptureState();
-            document.transactionGroups.Push(this);
-            status = TransactionStatus.Started;
-            return status;
-        }
-
-        public TransactionStatus Commit()
-        {
-            EnsureStarted();
-            Pop();
-            var outer = document.transactionGroups.Count > 0 ? document.transactionGroups.Peek() : null;
-            outer?.records.AddRange(records);
-            status = TransactionStatus.Committed;
-            return status;
-        }
-
-        /// <summary>Merges the group's transactions into one undo record named after the group.</summary>
-        public TransactionStatus Assimilate()
-        {
-            EnsureStarted();
-            Pop();
-            if (records.Count > 0)
-            {
-                foreach (var r in records)
-                {
-                    document.undoStack.Remove(r);
-                }
-                var merged = new UndoRecord { Before = records[0].Before, After = records[records.Count - 1].After };
-                merged.Names.Add(name);
-                document.undoStack.Add(merged);
-                var outer = document.transactionGroups.Count > 0 ? document.transactionGroups.Peek() : null;
-                outer?.records.Add(merged);
-            }
-            status = TransactionStatus.Committed;
-            return status;
-        }
 
         public TransactionStatus RollBack()
         {

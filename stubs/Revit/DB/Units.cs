@@ -1,6 +1,6 @@
 // Part of the Revit API stand-in: units and data types. ForgeTypeId, SpecTypeId, UnitTypeId, GroupTypeId,
-// ParameterTypeId, the old DisplayUnitType, UnitUtils (real conversion factors; internal units are Revit's: feet,
-// square and cubic feet, radians, kilograms, seconds, kelvin), FormatOptions and Units.
+// the old DisplayUnitType, UnitUtils (real conversion factors; internal units are Revit's: feet,
+// square and cubic feet, radians, kilograms, seconds, kelvin).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,8 +23,6 @@ namespace Autodesk.Revit.DB
 
         public bool Empty() => string.IsNullOrEmpty(TypeId);
 
-        public bool IsValidObject => true;
-
         /// <summary>The type id without its version suffix ("autodesk.spec.aec:length").</summary>
         internal string Unversioned
         {
@@ -34,10 +32,6 @@ namespace Autodesk.Revit.DB
                 return i > TypeId.IndexOf(':') && i > 0 ? TypeId.Substring(0, i) : TypeId;
             }
         }
-
-        public bool SameTypeIdAs(ForgeTypeId other) => other != null && other.Unversioned == Unversioned;
-
-        public bool StrictlyEquals(ForgeTypeId other) => other != null && other.TypeId == TypeId;
 
         public bool Equals(ForgeTypeId other) => !ReferenceEquals(other, null) && other.TypeId == TypeId;
 
@@ -353,24 +347,17 @@ namespace Autodesk.Revit.DB
         internal static ForgeTypeId Get(string name) => byName[name].Id;
 
         internal static Entry Find(ForgeTypeId id) => id == null ? null : (byId.TryGetValue(id.Unversioned, out var e) ? e : null);
-
-        internal static IEnumerable<Entry> All => byName.Values;
     }
 
     /// <summary>Table of the measurable specs and their default (metric) display unit.</summary>
     internal static class SpecInfo
     {
         private static readonly Dictionary<string, ForgeTypeId> byName = new Dictionary<string, ForgeTypeId>();
-        private static readonly Dictionary<string, string> defaultUnit = new Dictionary<string, string>();
 
         private static void AddSpec(string name, string typeId, string unit)
         {
             var id = new ForgeTypeId(typeId);
             byName[name] = id;
-            if (unit != null)
-            {
-                defaultUnit[id.Unversioned] = unit;
-            }
         }
 
         static SpecInfo()
@@ -386,8 +373,6 @@ namespace Autodesk.Revit.DB
             AddSpec("AreaDividedByCoolingLoad", "autodesk.spec.aec:areaDividedByCoolingLoad-2.0.0", "SquareMetersPerKilowatt");
             AddSpec("AreaDividedByHeatingLoad", "autodesk.spec.aec:areaDividedByHeatingLoad-2.0.0", "SquareMetersPerKilowatt");
             AddSpec("AreaForce", "autodesk.spec.aec:areaForce-2.0.0", "KilonewtonsPerSquareMeter");
-            AddSpec("AreaForceScale", "autodesk.spec.aec:areaForceScale-2.0.0", null);
-            AddSpec("AreaSpringCoefficient", "autodesk.spec.aec:areaSpringCoefficient-2.0.0", null);
             AddSpec("BarDiameter", "autodesk.spec.aec:barDiameter-2.0.0", "Millimeters");
             AddSpec("CableTraySize", "autodesk.spec.aec:cableTraySize-2.0.0", "Millimeters");
             AddSpec("ColorTemperature", "autodesk.spec.aec:colorTemperature-2.0.0", "Kelvin");
@@ -395,18 +380,12 @@ namespace Autodesk.Revit.DB
             AddSpec("CoolingLoad", "autodesk.spec.aec:coolingLoad-2.0.0", "Watts");
             AddSpec("CoolingLoadDividedByArea", "autodesk.spec.aec:coolingLoadDividedByArea-2.0.0", "WattsPerSquareMeter");
             AddSpec("CoolingLoadDividedByVolume", "autodesk.spec.aec:coolingLoadDividedByVolume-2.0.0", "WattsPerCubicMeter");
-            AddSpec("CostPerArea", "autodesk.spec.aec:costPerArea-2.0.0", null);
-            AddSpec("CostRateEnergy", "autodesk.spec.aec:costRateEnergy-2.0.0", null);
-            AddSpec("CostRatePower", "autodesk.spec.aec:costRatePower-2.0.0", null);
             AddSpec("CrackWidth", "autodesk.spec.aec:crackWidth-2.0.0", "Millimeters");
             AddSpec("CrossSection", "autodesk.spec.aec:crossSection-2.0.0", "Millimeters");
             AddSpec("Currency", "autodesk.spec.aec:currency-2.0.0", "Currency");
             AddSpec("Current", "autodesk.spec.aec:current-2.0.0", "Amperes");
-            AddSpec("DecimalSheetLength", "autodesk.spec.aec:decimalSheetLength-2.0.0", "Millimeters");
             AddSpec("DemandFactor", "autodesk.spec.aec:demandFactor-2.0.0", "Percentage");
-            AddSpec("Diffusivity", "autodesk.spec.aec:diffusivity-2.0.0", null);
             AddSpec("Displacement", "autodesk.spec.aec:displacement-2.0.0", "Millimeters");
-            AddSpec("Distance", "autodesk.spec.aec:distance-2.0.0", "Meters");
             AddSpec("DuctInsulationThickness", "autodesk.spec.aec:ductInsulationThickness-2.0.0", "Millimeters");
             AddSpec("DuctLiningThickness", "autodesk.spec.aec:ductLiningThickness-2.0.0", "Millimeters");
             AddSpec("DuctSize", "autodesk.spec.aec:ductSize-2.0.0", "Millimeters");
@@ -421,10 +400,8 @@ namespace Autodesk.Revit.DB
             AddSpec("Energy", "autodesk.spec.aec:energy-2.0.0", "Joules");
             AddSpec("Factor", "autodesk.spec.aec:factor-2.0.0", "Fixed");
             AddSpec("Flow", "autodesk.spec.aec:flow-2.0.0", "LitersPerSecond");
-            AddSpec("FlowPerPower", "autodesk.spec.aec:flowPerPower-2.0.0", null);
             AddSpec("Force", "autodesk.spec.aec:force-2.0.0", "Kilonewtons");
             AddSpec("ForceScale", "autodesk.spec.aec:forceScale-2.0.0", null);
-            AddSpec("HeatCapacityPerArea", "autodesk.spec.aec:heatCapacityPerArea-2.0.0", null);
             AddSpec("HeatGain", "autodesk.spec.aec:heatGain-2.0.0", "Watts");
             AddSpec("HeatTransferCoefficient", "autodesk.spec.aec:heatTransferCoefficient-2.0.0", "WattsPerSquareMeterKelvin");
             AddSpec("HeatingLoad", "autodesk.spec.aec:heatingLoad-2.0.0", "Watts");
@@ -433,7 +410,6 @@ namespace Autodesk.Revit.DB
             AddSpec("HvacDensity", "autodesk.spec.aec:hvacDensity-2.0.0", "KilogramsPerCubicMeter");
             AddSpec("HvacEnergy", "autodesk.spec.aec:hvacEnergy-2.0.0", "Joules");
             AddSpec("HvacFriction", "autodesk.spec.aec:hvacFriction-2.0.0", "PascalsPerMeter");
-            AddSpec("HvacMassPerTime", "autodesk.spec.aec:hvacMassPerTime-2.0.0", null);
             AddSpec("HvacPower", "autodesk.spec.aec:hvacPower-2.0.0", "Watts");
             AddSpec("HvacPowerDensity", "autodesk.spec.aec:hvacPowerDensity-2.0.0", "WattsPerSquareMeter");
             AddSpec("HvacPressure", "autodesk.spec.aec:hvacPressure-2.0.0", "Pascals");
@@ -444,13 +420,10 @@ namespace Autodesk.Revit.DB
             AddSpec("HvacVelocity", "autodesk.spec.aec:hvacVelocity-2.0.0", "MetersPerSecond");
             AddSpec("HvacViscosity", "autodesk.spec.aec:hvacViscosity-2.0.0", "PascalSeconds");
             AddSpec("Illuminance", "autodesk.spec.aec:illuminance-2.0.0", "Lux");
-            AddSpec("IsothermalMoistureCapacity", "autodesk.spec.aec:isothermalMoistureCapacity-2.0.0", null);
             AddSpec("Length", "autodesk.spec.aec:length-2.0.0", "Millimeters");
             AddSpec("LinearForce", "autodesk.spec.aec:linearForce-2.0.0", "KilonewtonsPerMeter");
             AddSpec("LinearForceScale", "autodesk.spec.aec:linearForceScale-2.0.0", null);
             AddSpec("LinearMoment", "autodesk.spec.aec:linearMoment-2.0.0", "KilonewtonMetersPerMeter");
-            AddSpec("LinearMomentScale", "autodesk.spec.aec:linearMomentScale-2.0.0", null);
-            AddSpec("LineSpringCoefficient", "autodesk.spec.aec:lineSpringCoefficient-2.0.0", null);
             AddSpec("Luminance", "autodesk.spec.aec:luminance-2.0.0", "CandelasPerSquareMeter");
             AddSpec("LuminousFlux", "autodesk.spec.aec:luminousFlux-2.0.0", "Lumens");
             AddSpec("LuminousIntensity", "autodesk.spec.aec:luminousIntensity-2.0.0", "Candelas");
@@ -460,7 +433,6 @@ namespace Autodesk.Revit.DB
             AddSpec("MassPerUnitLength", "autodesk.spec.aec:massPerUnitLength-2.0.0", "KilogramsPerMeter");
             AddSpec("Moment", "autodesk.spec.aec:moment-2.0.0", "KilonewtonMeters");
             AddSpec("MomentOfInertia", "autodesk.spec.aec:momentOfInertia-2.0.0", "CentimetersToTheFourthPower");
-            AddSpec("MomentScale", "autodesk.spec.aec:momentScale-2.0.0", null);
             AddSpec("Number", "autodesk.spec.aec:number-2.0.0", "General");
             AddSpec("Period", "autodesk.spec.aec:period-2.0.0", "Seconds");
             AddSpec("Permeability", "autodesk.spec.aec:permeability-2.0.0", "NanogramsPerPascalSecondSquareMeter");
@@ -471,7 +443,6 @@ namespace Autodesk.Revit.DB
             AddSpec("PipingDensity", "autodesk.spec.aec:pipingDensity-2.0.0", "KilogramsPerCubicMeter");
             AddSpec("PipingFriction", "autodesk.spec.aec:pipingFriction-2.0.0", "PascalsPerMeter");
             AddSpec("PipingMass", "autodesk.spec.aec:pipingMass-2.0.0", "Kilograms");
-            AddSpec("PipingMassPerTime", "autodesk.spec.aec:pipingMassPerTime-2.0.0", null);
             AddSpec("PipingPressure", "autodesk.spec.aec:pipingPressure-2.0.0", "Pascals");
             AddSpec("PipingRoughness", "autodesk.spec.aec:pipingRoughness-2.0.0", "Millimeters");
             AddSpec("PipingSlope", "autodesk.spec.aec:pipingSlope-2.0.0", "Percentage");
@@ -480,9 +451,6 @@ namespace Autodesk.Revit.DB
             AddSpec("PipingVelocity", "autodesk.spec.aec:pipingVelocity-2.0.0", "MetersPerSecond");
             AddSpec("PipingViscosity", "autodesk.spec.aec:pipingViscosity-2.0.0", "PascalSeconds");
             AddSpec("PipingVolume", "autodesk.spec.aec:pipingVolume-2.0.0", "Liters");
-            AddSpec("PointSpringCoefficient", "autodesk.spec.aec:pointSpringCoefficient-2.0.0", null);
-            AddSpec("PowerPerFlow", "autodesk.spec.aec:powerPerFlow-2.0.0", null);
-            AddSpec("PowerPerLength", "autodesk.spec.aec:powerPerLength-2.0.0", null);
             AddSpec("Pulsation", "autodesk.spec.aec:pulsation-2.0.0", "RadiansPerSecond");
             AddSpec("ReinforcementArea", "autodesk.spec.aec:reinforcementArea-2.0.0", "SquareCentimeters");
             AddSpec("ReinforcementAreaPerUnitLength", "autodesk.spec.aec:reinforcementAreaPerUnitLength-2.0.0", "SquareCentimetersPerMeter");
@@ -491,28 +459,21 @@ namespace Autodesk.Revit.DB
             AddSpec("ReinforcementSpacing", "autodesk.spec.aec:reinforcementSpacing-2.0.0", "Millimeters");
             AddSpec("ReinforcementVolume", "autodesk.spec.aec:reinforcementVolume-2.0.0", "CubicCentimeters");
             AddSpec("Rotation", "autodesk.spec.aec:rotation-2.0.0", "Radians");
-            AddSpec("RotationalLineSpringCoefficient", "autodesk.spec.aec:rotationalLineSpringCoefficient-2.0.0", null);
-            AddSpec("RotationalPointSpringCoefficient", "autodesk.spec.aec:rotationalPointSpringCoefficient-2.0.0", null);
-            AddSpec("RotationAngle", "autodesk.spec.aec:rotationAngle-2.0.0", "Degrees");
             AddSpec("SectionArea", "autodesk.spec.aec:sectionArea-2.0.0", "SquareCentimeters");
             AddSpec("SectionDimension", "autodesk.spec.aec:sectionDimension-2.0.0", "Centimeters");
             AddSpec("SectionModulus", "autodesk.spec.aec:sectionModulus-2.0.0", "CentimetersToTheFourthPower");
             AddSpec("SectionProperty", "autodesk.spec.aec:sectionProperty-2.0.0", "Millimeters");
             AddSpec("SheetLength", "autodesk.spec.aec:sheetLength-2.0.0", "Millimeters");
-            AddSpec("SiteAngle", "autodesk.spec.aec:siteAngle-2.0.0", "Degrees");
             AddSpec("Slope", "autodesk.spec.aec:slope-2.0.0", "Percentage");
             AddSpec("SpecificHeat", "autodesk.spec.aec:specificHeat-2.0.0", "JoulesPerKilogramDegreeCelsius");
             AddSpec("SpecificHeatOfVaporization", "autodesk.spec.aec:specificHeatOfVaporization-2.0.0", "JoulesPerGram");
             AddSpec("Speed", "autodesk.spec.aec:speed-2.0.0", "MetersPerSecond");
             AddSpec("Stationing", "autodesk.spec.aec:stationing-2.0.0", "StationingMeters");
-            AddSpec("StationingInterval", "autodesk.spec.aec:stationingInterval-2.0.0", "Meters");
             AddSpec("Stress", "autodesk.spec.aec:stress-2.0.0", "Megapascals");
             AddSpec("StructuralFrequency", "autodesk.spec.aec:structuralFrequency-2.0.0", "Hertz");
             AddSpec("StructuralVelocity", "autodesk.spec.aec:structuralVelocity-2.0.0", "MetersPerSecond");
-            AddSpec("SurfaceAreaPerUnitLength", "autodesk.spec.aec:surfaceAreaPerUnitLength-2.0.0", "SquareMetersPerMeter");
             AddSpec("ThermalConductivity", "autodesk.spec.aec:thermalConductivity-2.0.0", "WattsPerMeterKelvin");
             AddSpec("ThermalExpansionCoefficient", "autodesk.spec.aec:thermalExpansionCoefficient-2.0.0", "InverseDegreesCelsius");
-            AddSpec("ThermalGradientCoefficientForMoistureCapacity", "autodesk.spec.aec:thermalGradientCoefficientForMoistureCapacity-2.0.0", null);
             AddSpec("ThermalMass", "autodesk.spec.aec:thermalMass-2.0.0", "KilojoulesPerKelvin");
             AddSpec("ThermalResistance", "autodesk.spec.aec:thermalResistance-2.0.0", "SquareMeterKelvinsPerWatt");
             AddSpec("Time", "autodesk.spec.aec:time-2.0.0", "Minutes");
@@ -526,19 +487,6 @@ namespace Autodesk.Revit.DB
         }
 
         internal static ForgeTypeId Get(string name) => byName[name];
-
-        internal static bool IsMeasurable(ForgeTypeId id) => id != null && byName.Values.Any(x => x.SameTypeIdAs(id));
-
-        internal static ForgeTypeId DefaultUnit(ForgeTypeId spec)
-        {
-            if (spec == null || !defaultUnit.TryGetValue(spec.Unversioned, out var u))
-            {
-                return null;
-            }
-            return UnitInfo.Get(u);
-        }
-
-        internal static IEnumerable<KeyValuePair<string, ForgeTypeId>> All => byName;
     }
 
     public static partial class SpecTypeId
@@ -554,8 +502,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId AreaDividedByCoolingLoad => SpecInfo.Get("AreaDividedByCoolingLoad");
         public static ForgeTypeId AreaDividedByHeatingLoad => SpecInfo.Get("AreaDividedByHeatingLoad");
         public static ForgeTypeId AreaForce => SpecInfo.Get("AreaForce");
-        public static ForgeTypeId AreaForceScale => SpecInfo.Get("AreaForceScale");
-        public static ForgeTypeId AreaSpringCoefficient => SpecInfo.Get("AreaSpringCoefficient");
         public static ForgeTypeId BarDiameter => SpecInfo.Get("BarDiameter");
         public static ForgeTypeId CableTraySize => SpecInfo.Get("CableTraySize");
         public static ForgeTypeId ColorTemperature => SpecInfo.Get("ColorTemperature");
@@ -563,18 +509,12 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId CoolingLoad => SpecInfo.Get("CoolingLoad");
         public static ForgeTypeId CoolingLoadDividedByArea => SpecInfo.Get("CoolingLoadDividedByArea");
         public static ForgeTypeId CoolingLoadDividedByVolume => SpecInfo.Get("CoolingLoadDividedByVolume");
-        public static ForgeTypeId CostPerArea => SpecInfo.Get("CostPerArea");
-        public static ForgeTypeId CostRateEnergy => SpecInfo.Get("CostRateEnergy");
-        public static ForgeTypeId CostRatePower => SpecInfo.Get("CostRatePower");
         public static ForgeTypeId CrackWidth => SpecInfo.Get("CrackWidth");
         public static ForgeTypeId CrossSection => SpecInfo.Get("CrossSection");
         public static ForgeTypeId Currency => SpecInfo.Get("Currency");
         public static ForgeTypeId Current => SpecInfo.Get("Current");
-        public static ForgeTypeId DecimalSheetLength => SpecInfo.Get("DecimalSheetLength");
         public static ForgeTypeId DemandFactor => SpecInfo.Get("DemandFactor");
-        public static ForgeTypeId Diffusivity => SpecInfo.Get("Diffusivity");
         public static ForgeTypeId Displacement => SpecInfo.Get("Displacement");
-        public static ForgeTypeId Distance => SpecInfo.Get("Distance");
         public static ForgeTypeId DuctInsulationThickness => SpecInfo.Get("DuctInsulationThickness");
         public static ForgeTypeId DuctLiningThickness => SpecInfo.Get("DuctLiningThickness");
         public static ForgeTypeId DuctSize => SpecInfo.Get("DuctSize");
@@ -589,10 +529,8 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Energy => SpecInfo.Get("Energy");
         public static ForgeTypeId Factor => SpecInfo.Get("Factor");
         public static ForgeTypeId Flow => SpecInfo.Get("Flow");
-        public static ForgeTypeId FlowPerPower => SpecInfo.Get("FlowPerPower");
         public static ForgeTypeId Force => SpecInfo.Get("Force");
         public static ForgeTypeId ForceScale => SpecInfo.Get("ForceScale");
-        public static ForgeTypeId HeatCapacityPerArea => SpecInfo.Get("HeatCapacityPerArea");
         public static ForgeTypeId HeatGain => SpecInfo.Get("HeatGain");
         public static ForgeTypeId HeatTransferCoefficient => SpecInfo.Get("HeatTransferCoefficient");
         public static ForgeTypeId HeatingLoad => SpecInfo.Get("HeatingLoad");
@@ -601,7 +539,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId HvacDensity => SpecInfo.Get("HvacDensity");
         public static ForgeTypeId HvacEnergy => SpecInfo.Get("HvacEnergy");
         public static ForgeTypeId HvacFriction => SpecInfo.Get("HvacFriction");
-        public static ForgeTypeId HvacMassPerTime => SpecInfo.Get("HvacMassPerTime");
         public static ForgeTypeId HvacPower => SpecInfo.Get("HvacPower");
         public static ForgeTypeId HvacPowerDensity => SpecInfo.Get("HvacPowerDensity");
         public static ForgeTypeId HvacPressure => SpecInfo.Get("HvacPressure");
@@ -612,13 +549,10 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId HvacVelocity => SpecInfo.Get("HvacVelocity");
         public static ForgeTypeId HvacViscosity => SpecInfo.Get("HvacViscosity");
         public static ForgeTypeId Illuminance => SpecInfo.Get("Illuminance");
-        public static ForgeTypeId IsothermalMoistureCapacity => SpecInfo.Get("IsothermalMoistureCapacity");
         public static ForgeTypeId Length => SpecInfo.Get("Length");
         public static ForgeTypeId LinearForce => SpecInfo.Get("LinearForce");
         public static ForgeTypeId LinearForceScale => SpecInfo.Get("LinearForceScale");
         public static ForgeTypeId LinearMoment => SpecInfo.Get("LinearMoment");
-        public static ForgeTypeId LinearMomentScale => SpecInfo.Get("LinearMomentScale");
-        public static ForgeTypeId LineSpringCoefficient => SpecInfo.Get("LineSpringCoefficient");
         public static ForgeTypeId Luminance => SpecInfo.Get("Luminance");
         public static ForgeTypeId LuminousFlux => SpecInfo.Get("LuminousFlux");
         public static ForgeTypeId LuminousIntensity => SpecInfo.Get("LuminousIntensity");
@@ -628,7 +562,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId MassPerUnitLength => SpecInfo.Get("MassPerUnitLength");
         public static ForgeTypeId Moment => SpecInfo.Get("Moment");
         public static ForgeTypeId MomentOfInertia => SpecInfo.Get("MomentOfInertia");
-        public static ForgeTypeId MomentScale => SpecInfo.Get("MomentScale");
         public static ForgeTypeId Number => SpecInfo.Get("Number");
         public static ForgeTypeId Period => SpecInfo.Get("Period");
         public static ForgeTypeId Permeability => SpecInfo.Get("Permeability");
@@ -639,7 +572,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId PipingDensity => SpecInfo.Get("PipingDensity");
         public static ForgeTypeId PipingFriction => SpecInfo.Get("PipingFriction");
         public static ForgeTypeId PipingMass => SpecInfo.Get("PipingMass");
-        public static ForgeTypeId PipingMassPerTime => SpecInfo.Get("PipingMassPerTime");
         public static ForgeTypeId PipingPressure => SpecInfo.Get("PipingPressure");
         public static ForgeTypeId PipingRoughness => SpecInfo.Get("PipingRoughness");
         public static ForgeTypeId PipingSlope => SpecInfo.Get("PipingSlope");
@@ -648,9 +580,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId PipingVelocity => SpecInfo.Get("PipingVelocity");
         public static ForgeTypeId PipingViscosity => SpecInfo.Get("PipingViscosity");
         public static ForgeTypeId PipingVolume => SpecInfo.Get("PipingVolume");
-        public static ForgeTypeId PointSpringCoefficient => SpecInfo.Get("PointSpringCoefficient");
-        public static ForgeTypeId PowerPerFlow => SpecInfo.Get("PowerPerFlow");
-        public static ForgeTypeId PowerPerLength => SpecInfo.Get("PowerPerLength");
         public static ForgeTypeId Pulsation => SpecInfo.Get("Pulsation");
         public static ForgeTypeId ReinforcementArea => SpecInfo.Get("ReinforcementArea");
         public static ForgeTypeId ReinforcementAreaPerUnitLength => SpecInfo.Get("ReinforcementAreaPerUnitLength");
@@ -659,28 +588,21 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId ReinforcementSpacing => SpecInfo.Get("ReinforcementSpacing");
         public static ForgeTypeId ReinforcementVolume => SpecInfo.Get("ReinforcementVolume");
         public static ForgeTypeId Rotation => SpecInfo.Get("Rotation");
-        public static ForgeTypeId RotationalLineSpringCoefficient => SpecInfo.Get("RotationalLineSpringCoefficient");
-        public static ForgeTypeId RotationalPointSpringCoefficient => SpecInfo.Get("RotationalPointSpringCoefficient");
-        public static ForgeTypeId RotationAngle => SpecInfo.Get("RotationAngle");
         public static ForgeTypeId SectionArea => SpecInfo.Get("SectionArea");
         public static ForgeTypeId SectionDimension => SpecInfo.Get("SectionDimension");
         public static ForgeTypeId SectionModulus => SpecInfo.Get("SectionModulus");
         public static ForgeTypeId SectionProperty => SpecInfo.Get("SectionProperty");
         public static ForgeTypeId SheetLength => SpecInfo.Get("SheetLength");
-        public static ForgeTypeId SiteAngle => SpecInfo.Get("SiteAngle");
         public static ForgeTypeId Slope => SpecInfo.Get("Slope");
         public static ForgeTypeId SpecificHeat => SpecInfo.Get("SpecificHeat");
         public static ForgeTypeId SpecificHeatOfVaporization => SpecInfo.Get("SpecificHeatOfVaporization");
         public static ForgeTypeId Speed => SpecInfo.Get("Speed");
         public static ForgeTypeId Stationing => SpecInfo.Get("Stationing");
-        public static ForgeTypeId StationingInterval => SpecInfo.Get("StationingInterval");
         public static ForgeTypeId Stress => SpecInfo.Get("Stress");
         public static ForgeTypeId StructuralFrequency => SpecInfo.Get("StructuralFrequency");
         public static ForgeTypeId StructuralVelocity => SpecInfo.Get("StructuralVelocity");
-        public static ForgeTypeId SurfaceAreaPerUnitLength => SpecInfo.Get("SurfaceAreaPerUnitLength");
         public static ForgeTypeId ThermalConductivity => SpecInfo.Get("ThermalConductivity");
         public static ForgeTypeId ThermalExpansionCoefficient => SpecInfo.Get("ThermalExpansionCoefficient");
-        public static ForgeTypeId ThermalGradientCoefficientForMoistureCapacity => SpecInfo.Get("ThermalGradientCoefficientForMoistureCapacity");
         public static ForgeTypeId ThermalMass => SpecInfo.Get("ThermalMass");
         public static ForgeTypeId ThermalResistance => SpecInfo.Get("ThermalResistance");
         public static ForgeTypeId Time => SpecInfo.Get("Time");
@@ -691,8 +613,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Weight => SpecInfo.Get("Weight");
         public static ForgeTypeId WeightPerUnitLength => SpecInfo.Get("WeightPerUnitLength");
         public static ForgeTypeId WireDiameter => SpecInfo.Get("WireDiameter");
-
-        public static ForgeTypeId Custom => new ForgeTypeId("autodesk.spec:custom-1.0.0");
 
         public static partial class String
         {
@@ -975,15 +895,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Inches => UnitInfo.Get("Inches");
     }
 
-    public static partial class SymbolTypeId
-    {
-        public static ForgeTypeId Meter => new ForgeTypeId("autodesk.unit.symbol:meter-1.0.1");
-        public static ForgeTypeId Mm => new ForgeTypeId("autodesk.unit.symbol:mm-1.0.1");
-        public static ForgeTypeId Cm => new ForgeTypeId("autodesk.unit.symbol:cm-1.0.1");
-        public static ForgeTypeId MSup2 => new ForgeTypeId("autodesk.unit.symbol:mSup2-1.0.1");
-        public static ForgeTypeId MSup3 => new ForgeTypeId("autodesk.unit.symbol:mSup3-1.0.1");
-    }
-
     /// <summary>What a spec is (the SpecUtils of Revit).</summary>
     public static partial class SpecUtils
     {
@@ -995,8 +906,6 @@ namespace Autodesk.Revit.DB
             }
             return typeId.TypeId.StartsWith("autodesk.spec", StringComparison.Ordinal);
         }
-
-        public static bool IsValidDataType(ForgeTypeId dataType) => IsSpec(dataType) || Category.IsBuiltInCategory(dataType);
     }
 
     public static partial class UnitUtils
@@ -1043,46 +952,13 @@ namespace Autodesk.Revit.DB
         public static double Convert(double value, ForgeTypeId currentUnitTypeId, ForgeTypeId desiredUnitTypeId) =>
             ConvertFromInternalUnits(ConvertToInternalUnits(value, currentUnitTypeId), desiredUnitTypeId);
 
-        public static double ConvertToInternalUnits(double value, DisplayUnitType displayUnit) =>
-            ConvertToInternalUnits(value, DisplayUnitTypeInfo.ToUnit(displayUnit));
-
         public static double ConvertFromInternalUnits(double value, DisplayUnitType displayUnit) =>
             ConvertFromInternalUnits(value, DisplayUnitTypeInfo.ToUnit(displayUnit));
-
-        public static double Convert(double value, DisplayUnitType currentDisplayUnit, DisplayUnitType desiredDisplayUnit) =>
-            Convert(value, DisplayUnitTypeInfo.ToUnit(currentDisplayUnit), DisplayUnitTypeInfo.ToUnit(desiredDisplayUnit));
-
-        public static bool IsUnit(ForgeTypeId unitTypeId) => UnitInfo.Find(unitTypeId) != null;
-
-        public static bool IsMeasurableSpec(ForgeTypeId specTypeId) => SpecInfo.IsMeasurable(specTypeId);
-
-        public static IList<ForgeTypeId> GetAllUnits() => UnitInfo.All.Select(e => e.Id).ToList();
-
-        public static IList<ForgeTypeId> GetAllMeasurableSpecs() => SpecInfo.All.Select(kv => kv.Value).ToList();
-
-        public static string GetTypeCatalogStringForUnit(ForgeTypeId unitTypeId) => Unit(unitTypeId).Name.ToUpperInvariant();
-
-        public static string GetTypeCatalogStringForSpec(ForgeTypeId specTypeId) => specTypeId?.Unversioned ?? "";
-
-        public static string GetLabelForUnit(ForgeTypeId unitTypeId) => Unit(unitTypeId).Name;
-
-        public static string GetLabelForSpec(ForgeTypeId specTypeId)
-        {
-            var kv = SpecInfo.All.FirstOrDefault(x => x.Value.SameTypeIdAs(specTypeId));
-            return kv.Key ?? specTypeId?.TypeId ?? "";
-        }
-
-        /// <summary>The unit a spec's values are shown in (metric), or null for unit-less specs.</summary>
-        internal static ForgeTypeId DefaultUnitOf(ForgeTypeId spec) => SpecInfo.DefaultUnit(spec);
-
-        internal static string SymbolOf(ForgeTypeId unit) => UnitInfo.Find(unit)?.Symbol ?? "";
     }
 
     /// <summary>The pre-2021 unit enum, still used by the product beside ForgeTypeId.</summary>
     public enum DisplayUnitType
     {
-        DUT_UNDEFINED = -2,
-        DUT_CUSTOM = -1,
         DUT_METERS = 0,
         DUT_CENTIMETERS = 1,
         DUT_MILLIMETERS = 2,
@@ -1152,124 +1028,6 @@ namespace Autodesk.Revit.DB
                 default:
                     throw new Autodesk.Revit.Exceptions.ArgumentException("The display unit type is not valid: " + dut, "displayUnit");
             }
-        }
-    }
-
-    public enum UnitSystem
-    {
-        Imperial = 0,
-        Metric = 1
-    }
-
-    public enum DisplayUnit
-    {
-        IMPERIAL = 0,
-        METRIC = 1
-    }
-
-    public partial class FormatOptions : IDisposable
-    {
-        public FormatOptions()
-        {
-            UseDefault = true;
-        }
-
-        public FormatOptions(ForgeTypeId unitTypeId)
-        {
-            UseDefault = false;
-            unit = unitTypeId;
-        }
-
-        private ForgeTypeId unit;
-        private ForgeTypeId symbol = new ForgeTypeId();
-
-        public bool UseDefault { get; set; }
-
-        public double Accuracy { get; set; } = 0.01;
-
-        public bool UseDigitGrouping { get; set; }
-
-        public bool SuppressTrailingZeros { get; set; }
-
-        public bool SuppressLeadingZeros { get; set; }
-
-        public bool SuppressSpaces { get; set; }
-
-        public bool UsePlusPrefix { get; set; }
-
-        public ForgeTypeId GetUnitTypeId() => unit ?? UnitTypeId.Meters;
-
-        public void SetUnitTypeId(ForgeTypeId unitTypeId)
-        {
-            unit = unitTypeId;
-        }
-
-        public ForgeTypeId GetSymbolTypeId() => symbol;
-
-        public void SetSymbolTypeId(ForgeTypeId symbolTypeId)
-        {
-            symbol = symbolTypeId ?? new ForgeTypeId();
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public partial class Units : IDisposable
-    {
-        private readonly Dictionary<string, FormatOptions> formats = new Dictionary<string, FormatOptions>();
-
-        public Units(UnitSystem unitSystem)
-        {
-            System = unitSystem;
-        }
-
-        internal UnitSystem System { get; }
-
-        public char DecimalSymbolChar => '.';
-
-        public FormatOptions GetFormatOptions(ForgeTypeId specTypeId)
-        {
-            if (specTypeId != null && formats.TryGetValue(specTypeId.Unversioned, out var f))
-            {
-                return f;
-            }
-            var unit = SpecInfo.DefaultUnit(specTypeId);
-            if (unit != null && System == UnitSystem.Imperial)
-            {
-                unit = ImperialOf(unit);
-            }
-            return unit == null ? new FormatOptions() : new FormatOptions(unit);
-        }
-
-        public void SetFormatOptions(ForgeTypeId specTypeId, FormatOptions options)
-        {
-            if (specTypeId != null && options != null)
-            {
-                formats[specTypeId.Unversioned] = options;
-            }
-        }
-
-        private static ForgeTypeId ImperialOf(ForgeTypeId unit)
-        {
-            if (unit == UnitTypeId.Millimeters || unit == UnitTypeId.Meters || unit == UnitTypeId.Centimeters)
-            {
-                return UnitTypeId.FeetFractionalInches;
-            }
-            if (unit == UnitTypeId.SquareMeters)
-            {
-                return UnitTypeId.SquareFeet;
-            }
-            if (unit == UnitTypeId.CubicMeters)
-            {
-                return UnitTypeId.CubicFeet;
-            }
-            return unit;
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

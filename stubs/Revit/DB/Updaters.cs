@@ -11,21 +11,7 @@ namespace Autodesk.Revit.DB
     {
         GridsLevelsReferencePlanes = 0,
         Views = 1,
-        FloorsRoofsStructuralWalls = 2,
-        RoomsSpacesZones = 3,
-        InteriorWalls = 4,
-        DoorsOpeningsWindows = 5,
-        FreeStandingComponents = 6,
-        MEPFixtures = 7,
-        MEPAccessoriesFittingsSegmentsWires = 8,
-        MEPSystems = 9,
-        MEPCalculations = 10,
-        Structure = 11,
-        StructuralFraming = 12,
-        Rebar = 13,
-        Connections = 14,
-        Mass = 15,
-        Annotations = 16
+        FloorsRoofsStructuralWalls = 2
     }
 
     public partial class AddInId : IEquatable<AddInId>, IDisposable
@@ -37,12 +23,6 @@ namespace Autodesk.Revit.DB
             guid = val;
         }
 
-        public Guid GetGUID() => guid;
-
-        public string GetAddInName() => AddInNameHook?.Invoke(guid) ?? "";
-
-        public string GetAddInNameFromDocument(Document document) => GetAddInName();
-
         /// <summary>The host answers the add-in name of a GUID (from the manifest).</summary>
         internal static Func<Guid, string> AddInNameHook;
 
@@ -51,8 +31,6 @@ namespace Autodesk.Revit.DB
         public override bool Equals(object obj) => Equals(obj as AddInId);
 
         public override int GetHashCode() => guid.GetHashCode();
-
-        public bool IsValidObject => true;
 
         public void Dispose()
         {
@@ -70,17 +48,11 @@ namespace Autodesk.Revit.DB
             guid = updaterGuid;
         }
 
-        public AddInId GetAddInId() => addInId;
-
-        public Guid GetGUID() => guid;
-
         public bool Equals(UpdaterId other) => other != null && other.guid == guid && other.addInId.Equals(addInId);
 
         public override bool Equals(object obj) => Equals(obj as UpdaterId);
 
         public override int GetHashCode() => guid.GetHashCode();
-
-        public bool IsValidObject => true;
 
         public void Dispose()
         {
@@ -122,13 +94,6 @@ namespace Autodesk.Revit.DB
         internal static ChangeType ElementDeletion => new ChangeType(Kind.Deletion);
         internal static ChangeType Geometry => new ChangeType(Kind.Geometry);
 
-        internal static ChangeType ForParameter(ElementId parameterId) =>
-            new ChangeType(Kind.Parameter, parameterId?.Value ?? -1);
-
-        public static ChangeType ConcatenateChangeTypes(ChangeType type1, ChangeType type2) => type1.kind == Kind.Any ? type1 : type2;
-
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
@@ -140,7 +105,6 @@ namespace Autodesk.Revit.DB
         private readonly List<ElementId> added;
         private readonly List<ElementId> modified;
         private readonly List<ElementId> deleted;
-        private readonly ChangeSet changes;
 
         internal UpdaterData(Document document, List<ElementId> added, List<ElementId> modified, List<ElementId> deleted,
             ChangeSet changes)
@@ -149,7 +113,6 @@ namespace Autodesk.Revit.DB
             this.added = added;
             this.modified = modified;
             this.deleted = deleted;
-            this.changes = changes;
         }
 
         public Document GetDocument() => document;
@@ -160,38 +123,9 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetDeletedElementIds() => deleted.ToList();
 
-        public bool IsChangeTriggered(ElementId id, ChangeType type)
-        {
-            if (id == null || type == null)
-            {
-                return false;
-            }
-            return UpdaterRegistry.Matches(type, id, changes);
-        }
-
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
-    }
-
-    public partial class UpdaterInfo
-    {
-        internal UpdaterInfo(string name, string info, bool optional)
-        {
-            UpdaterName = name;
-            AdditionalInformation = info;
-            IsOptional = optional;
-        }
-
-        public string UpdaterName { get; }
-
-        public string AdditionalInformation { get; }
-
-        public bool IsOptional { get; }
-
-        public string ApplicationName => "";
     }
 
     /// <summary>Process-wide registry of updaters and their triggers.</summary>
@@ -310,11 +244,7 @@ namespace Autodesk.Revit.DB
             return r;
         }
 
-        public static void RegisterUpdater(IUpdater updater) => RegisterUpdater(updater, null, false);
-
         public static void RegisterUpdater(IUpdater updater, bool isOptional) => RegisterUpdater(updater, null, isOptional);
-
-        public static void RegisterUpdater(IUpdater updater, Document document) => RegisterUpdater(updater, document, false);
 
         public static void RegisterUpdater(IUpdater updater, Document document, bool isOptional)
         {
@@ -339,18 +269,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public static void UnregisterUpdater(UpdaterId id, Document document)
-        {
-            if (registrations.RemoveAll(r => r.Id.Equals(id) && r.Document == document) == 0)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The updater is not registered for the document.", "id");
-            }
-        }
-
         public static bool IsUpdaterRegistered(UpdaterId id) => Find(id) != null;
-
-        public static bool IsUpdaterRegistered(UpdaterId id, Document document) =>
-            registrations.Any(r => r.Id.Equals(id) && (r.Document == null || r.Document == document));
 
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change)
         {
@@ -361,44 +280,6 @@ namespace Autodesk.Revit.DB
             Require(id).Triggers.Add(new Trigger { Filter = filter, Change = change });
         }
 
-        public static void AddTrigger(UpdaterId id, Document document, ElementFilter filter, ChangeType change)
-        {
-            if (filter == null || change == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException(filter == null ? "filter" : "change");
-            }
-            Require(id).Triggers.Add(new Trigger { Document = document, Filter = filter, Change = change });
-        }
-
-        public static void AddTrigger(UpdaterId id, Document document, ICollection<ElementId> elements, ChangeType change)
-        {
-            if (elements == null || change == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException(elements == null ? "elements" : "change");
-            }
-            Require(id).Triggers.Add(new Trigger { Document = document, Ids = elements.ToList(), Change = change });
-        }
-
-        public static void RemoveAllTriggers(UpdaterId id) => Require(id).Triggers.Clear();
-
-        public static void RemoveDocumentTriggers(UpdaterId id, Document document) =>
-            Require(id).Triggers.RemoveAll(t => t.Document == document);
-
-        public static void EnableUpdater(UpdaterId id) => Require(id).Enabled = true;
-
-        public static void DisableUpdater(UpdaterId id) => Require(id).Enabled = false;
-
-        public static bool IsUpdaterEnabled(UpdaterId id) => Require(id).Enabled;
-
-        public static bool IsUpdaterOptional(UpdaterId id) => Require(id).Optional;
-
         public static void SetIsUpdaterOptional(UpdaterId id, bool isOptional) => Require(id).Optional = isOptional;
-
-        public static IList<UpdaterInfo> GetRegisteredUpdaterInfos() =>
-            registrations.Select(r => new UpdaterInfo(r.Updater.GetUpdaterName(), r.Updater.GetAdditionalInformation(), r.Optional)).ToList();
-
-        public static IList<UpdaterInfo> GetRegisteredUpdaterInfos(Document document) =>
-            registrations.Where(r => r.Document == null || r.Document == document)
-                .Select(r => new UpdaterInfo(r.Updater.GetUpdaterName(), r.Updater.GetAdditionalInformation(), r.Optional)).ToList();
     }
 }

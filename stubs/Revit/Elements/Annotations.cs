@@ -47,8 +47,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public int NumberOfSegments => Segments.Size;
-
         /// <summary>The segments of a multi-segment dimension (empty for a dimension between two references).</summary>
         public DimensionSegmentArray Segments
         {
@@ -64,19 +62,9 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public Curve Curve => DataCurve("curve");
-
-        public View View => Document?.GetElement(OwnerViewId) as View;
-
         public string Below { get => Text(null, "below"); set => SetText(null, "below", value); }
 
         public string Above { get => Text(null, "above"); set => SetText(null, "above", value); }
-
-        public string Prefix { get => Text(null, "prefix"); set => SetText(null, "prefix", value); }
-
-        public string Suffix { get => Text(null, "suffix"); set => SetText(null, "suffix", value); }
-
-        public string ValueOverride { get => Text(null, "valueOverride"); set => SetText(null, "valueOverride", value); }
 
         internal string Text(int? segment, string key)
         {
@@ -123,12 +111,6 @@ namespace Autodesk.Revit.DB
 
         public string Above { get => owner.Text(index, "above"); set => owner.SetText(index, "above", value); }
 
-        public string Prefix { get => owner.Text(index, "prefix"); set => owner.SetText(index, "prefix", value); }
-
-        public string Suffix { get => owner.Text(index, "suffix"); set => owner.SetText(index, "suffix", value); }
-
-        public string ValueOverride { get => owner.Text(index, "valueOverride"); set => owner.SetText(index, "valueOverride", value); }
-
         public void Dispose()
         {
         }
@@ -140,7 +122,6 @@ namespace Autodesk.Revit.DB
 
     public enum TagMode
     {
-        TM_ADDBY_CATEGORY = 0,
         TM_ADDBY_MULTICATEGORY = 1,
         TM_ADDBY_MATERIAL = 2,
     }
@@ -148,14 +129,11 @@ namespace Autodesk.Revit.DB
     public enum TagOrientation
     {
         Horizontal = 0,
-        Vertical = 1,
-        AnyModelDirection = 2,
     }
 
     public enum LeaderEndCondition
     {
         Attached = 0,
-        Free = 1,
     }
 
     public partial class IndependentTag : Element
@@ -180,20 +158,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("There is no tag family loaded for the category.");
             }
             return Make(document, typeId, ownerDBViewId, referenceToTag, addLeader, tagMode, tagOrientation, pnt, tagCategory);
-        }
-
-        public static IndependentTag Create(Document document, ElementId tagTypeId, ElementId ownerDBViewId, Reference referenceToTag,
-            bool addLeader, TagOrientation tagOrientation, XYZ pnt)
-        {
-            var type = document.GetElement(tagTypeId);
-            if (type == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The tag type does not exist.", "tagTypeId");
-            }
-            TagMode mode = type.categoryId.Value == (long)BuiltInCategory.OST_MultiCategoryTags ? TagMode.TM_ADDBY_MULTICATEGORY
-                : TagMode.TM_ADDBY_CATEGORY;
-            return Make(document, tagTypeId, ownerDBViewId, referenceToTag, addLeader, mode, tagOrientation, pnt,
-                (BuiltInCategory)(int)type.categoryId.Value);
         }
 
         private static BuiltInCategory TagCategoryOf(Document doc, Reference r)
@@ -245,16 +209,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public bool HasLeader
-        {
-            get => DataBool("hasLeader");
-            set
-            {
-                Modify(ChangeKind.Geometry);
-                Data["hasLeader"] = value;
-            }
-        }
-
         public LeaderEndCondition LeaderEndCondition
         {
             get => (LeaderEndCondition)(int)DataDouble("leaderEndCondition");
@@ -264,18 +218,6 @@ namespace Autodesk.Revit.DB
                 Data["leaderEndCondition"] = (int)value;
             }
         }
-
-        public TagOrientation TagOrientation
-        {
-            get => (TagOrientation)(int)DataDouble("orientation");
-            set
-            {
-                Modify(ChangeKind.Geometry);
-                Data["orientation"] = (int)value;
-            }
-        }
-
-        public bool IsMulticategoryTag => (TagMode)(int)DataDouble("tagMode") == TagMode.TM_ADDBY_MULTICATEGORY;
 
         public ISet<ElementId> GetTaggedLocalElementIds()
         {
@@ -290,17 +232,6 @@ namespace Autodesk.Revit.DB
             return res;
         }
 
-        public ElementId TaggedLocalElementId => GetTaggedLocalElementIds().FirstOrDefault() ?? ElementId.InvalidElementId;
-
-        public IList<Reference> GetTaggedReferences()
-        {
-            var o = Data["reference"] as JObject;
-            return o == null ? new List<Reference>() : new List<Reference> { new Reference(new ElementId((long)o["id"]), (string)o["key"], null) };
-        }
-
-        public ICollection<Element> GetTaggedLocalElements() =>
-            GetTaggedLocalElementIds().Select(id => Document.GetElement(id)).Where(e => e != null).ToList();
-
         internal override Location GetLocation() => new LocationPoint(this);
 
         internal override XYZ GetLocationPointValue() => TagHeadPosition;
@@ -311,26 +242,18 @@ namespace Autodesk.Revit.DB
     public enum HorizontalTextAlignment
     {
         Left = 1,
-        Center = 2,
-        Right = 4,
     }
 
     public enum VerticalTextAlignment
     {
         Top = 8,
         Middle = 16,
-        Bottom = 32,
     }
 
     public partial class TextNoteOptions : IDisposable
     {
         public TextNoteOptions()
         {
-        }
-
-        public TextNoteOptions(ElementId typeId)
-        {
-            TypeId = typeId;
         }
 
         public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
@@ -340,8 +263,6 @@ namespace Autodesk.Revit.DB
         public VerticalTextAlignment VerticalAlignment { get; set; } = VerticalTextAlignment.Top;
 
         public double Rotation { get; set; }
-
-        public bool KeepRotatedTextReadable { get; set; } = true;
 
         public void Dispose()
         {
@@ -463,11 +384,6 @@ namespace Autodesk.Revit.DB
             document.AddElement(note);
             return note;
         }
-
-        public static TextNote Create(Document document, ElementId viewId, XYZ position, string text, ElementId typeId) =>
-            Create(document, viewId, position, text, new TextNoteOptions(typeId));
-
-        public TextNoteType TextNoteType => Document?.GetElement(GetTypeId()) as TextNoteType;
     }
 
     public partial class TextNoteType : ElementType
@@ -528,20 +444,6 @@ namespace Autodesk.Revit.DB
                 }
             }
             return res;
-        }
-
-        public ICollection<ElementId> UngroupMembers()
-        {
-            Modify(ChangeKind.Other);
-            IList<ElementId> ids = GetMemberIds();
-            foreach (ElementId id in ids)
-            {
-                Element e = Document.GetElement(id);
-                e.Modify(ChangeKind.Other);
-                e.SetGroupId(ElementId.InvalidElementId);
-            }
-            Document.Delete(Id);
-            return ids;
         }
 
         internal override GeometryElement BuildGeometry(Options options)
@@ -636,54 +538,15 @@ namespace Autodesk.Revit.DB
         internal GroupType(Document document) : base(document)
         {
         }
-
-        public GroupSet Groups
-        {
-            get
-            {
-                var set = new GroupSet();
-                foreach (Group g in Document.AllElements().OfType<Group>().Where(g => g.GetTypeId() == Id))
-                {
-                    set.Insert(g);
-                }
-                return set;
-            }
-        }
-    }
-
-    public partial class GroupSet : IEnumerable, IDisposable
-    {
-        private readonly List<Group> items = new List<Group>();
-
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
-        public bool Insert(Group g)
-        {
-            items.Add(g);
-            return true;
-        }
-
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-
-        public void Dispose()
-        {
-        }
     }
 
     public enum ImageTypeSource
     {
-        Import = 0,
         Link = 1,
     }
 
     public partial class ImageTypeOptions : IDisposable
     {
-        public ImageTypeOptions()
-        {
-        }
-
         public ImageTypeOptions(string path, bool useRelativePath, ImageTypeSource sourceType)
         {
             Path = path;
@@ -697,11 +560,7 @@ namespace Autodesk.Revit.DB
 
         public ImageTypeSource SourceType { get; set; }
 
-        public int PageNumber { get; set; } = 1;
-
         public double Resolution { get; set; } = 72;
-
-        public bool IsValid() => !string.IsNullOrEmpty(Path) && File.Exists(Path);
 
         public void Dispose()
         {
@@ -745,10 +604,6 @@ namespace Autodesk.Revit.DB
             document.AddElement(type);
             return type;
         }
-
-        public string Path => DataString("path") ?? "";
-
-        public ImageTypeSource Source => (ImageTypeSource)(int)DataDouble("source");
 
         public int WidthInPixels => (int)DataDouble("widthPx");
 
@@ -802,10 +657,6 @@ namespace Autodesk.Revit.DB
 
     public enum BoxPlacement
     {
-        TopLeft = 0,
-        TopRight = 1,
-        BottomLeft = 2,
-        BottomRight = 3,
         Center = 4,
     }
 
@@ -813,12 +664,6 @@ namespace Autodesk.Revit.DB
     {
         public ImagePlacementOptions()
         {
-        }
-
-        public ImagePlacementOptions(XYZ location, BoxPlacement placementPoint)
-        {
-            Location = location;
-            PlacementPoint = placementPoint;
         }
 
         public XYZ Location { get; set; } = XYZ.Zero;
@@ -942,16 +787,13 @@ namespace Autodesk.Revit.DB
 
     public enum ImportPlacement
     {
-        Site = 0,
         Origin = 1,
         Centered = 2,
-        Shared = 3,
     }
 
     public enum ImportUnit
     {
         Default = 0,
-        Foot = 1,
         Inch = 2,
         Meter = 3,
         Decimeter = 4,
@@ -963,7 +805,6 @@ namespace Autodesk.Revit.DB
     public enum ImportColorMode
     {
         Preserved = 0,
-        InvertColors = 1,
         BlackAndWhite = 2,
     }
 
@@ -982,12 +823,6 @@ namespace Autodesk.Revit.DB
         public double CustomScale { get; set; } = 1;
 
         public bool ThisViewOnly { get; set; }
-
-        public bool OrientToView { get; set; } = true;
-
-        public bool AutoCorrectAlmostVHLines { get; set; } = true;
-
-        public bool VisibleLayersOnly { get; set; }
 
         public XYZ ReferencePoint { get; set; }
 
@@ -1020,8 +855,6 @@ namespace Autodesk.Revit.DB
         {
             SetKindCategory(BuiltInCategory.OST_ImportObjectStyles);
         }
-
-        public bool IsLinked => false;
 
         internal override GeometryElement BuildGeometry(Options options)
         {

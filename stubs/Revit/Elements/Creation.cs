@@ -22,16 +22,6 @@ namespace Autodesk.Revit.Creation
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) =>
             Add(FamilyInstance.Make(doc, symbol, location, null, null, structuralType, null));
 
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType) =>
-            Add(FamilyInstance.Make(doc, symbol, location, null, level, structuralType, null));
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, StructuralType structuralType) =>
-            Add(FamilyInstance.Make(doc, symbol, location, host, null, structuralType, null));
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level,
-            StructuralType structuralType) =>
-            Add(FamilyInstance.Make(doc, symbol, location, host, level, structuralType, null));
-
         /// <summary>A view-specific instance (detail component, annotation symbol) in a view.</summary>
         public FamilyInstance NewFamilyInstance(XYZ origin, FamilySymbol symbol, View specView)
         {
@@ -40,27 +30,6 @@ namespace Autodesk.Revit.Creation
                 throw new Autodesk.Revit.Exceptions.ArgumentNullException("specView");
             }
             return Add(FamilyInstance.Make(doc, symbol, origin, null, null, StructuralType.NonStructural, specView));
-        }
-
-        /// <summary>An instance whose hand points along referenceDirection.</summary>
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, XYZ referenceDirection, Element host,
-            StructuralType structuralType)
-        {
-            FamilyInstance fi = FamilyInstance.Make(doc, symbol, location, host, null, structuralType, null);
-            if (!(host is Wall) && referenceDirection != null)
-            {
-                fi.Data["rotation"] = Math.Atan2(referenceDirection.Y, referenceDirection.X);
-            }
-            return Add(fi);
-        }
-
-        /// <summary>A line-based instance.</summary>
-        public FamilyInstance NewFamilyInstance(Line line, FamilySymbol symbol, Level level, StructuralType structuralType)
-        {
-            FamilyInstance fi = FamilyInstance.Make(doc, symbol, line.GetEndPoint(0), null, level, structuralType, null);
-            fi.Data.Remove("point");
-            fi.Data["curve"] = line.ToJson();
-            return Add(fi);
         }
 
         public Group NewGroup(ICollection<ElementId> elementIds)
@@ -84,25 +53,6 @@ namespace Autodesk.Revit.Creation
                 }
             }
             return (ModelCurve)CurveElement.Make(doc, geometryCurve, sketchPlane, null);
-        }
-
-        public ModelCurveArray NewModelCurveArray(CurveArray geometryCurveArray, SketchPlane sketchPlane)
-        {
-            var arr = new ModelCurveArray();
-            foreach (Curve c in geometryCurveArray)
-            {
-                arr.Append(NewModelCurve(c, sketchPlane));
-            }
-            return arr;
-        }
-
-        public DetailCurve NewDetailCurve(View view, Curve geometryCurve)
-        {
-            if (view == null || geometryCurve == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException(view == null ? "view" : "geometryCurve");
-            }
-            return (DetailCurve)CurveElement.Make(doc, geometryCurve, view.SketchPlane, view);
         }
 
         /// <summary>A dimension in a view along a line between references (segments when more than two).</summary>
@@ -165,53 +115,6 @@ namespace Autodesk.Revit.Creation
                 ids.Add(fi.Id);
             }
             return ids;
-        }
-
-        public Opening NewOpening(Wall wall, XYZ pntStart, XYZ pntEnd)
-        {
-            if (wall == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException("wall");
-            }
-            doc.EnsureModifiable();
-            var op = new Opening(doc) { name = "Rectangular Straight Wall Opening" };
-            op.SetCategory(BuiltInCategory.OST_SWallRectOpening);
-            op.SetDataId("hostId", wall.Id);
-            op.SetLevelId(wall.LevelId);
-            op.Data["rect"] = new JArray(pntStart.ToJson(), pntEnd.ToJson());
-            doc.AddElement(op);
-            wall.Modify(ChangeKind.Geometry);
-            return op;
-        }
-
-        public Opening NewOpening(Element hostElement, CurveArray profile, bool bPerpendicularFace)
-        {
-            if (hostElement == null || profile == null || profile.IsEmpty)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentException("An opening needs a host and a profile.", "profile");
-            }
-            doc.EnsureModifiable();
-            var op = new Opening(doc) { name = "Opening" };
-            op.SetCategory(hostElement is RoofBase ? BuiltInCategory.OST_RoofOpening : BuiltInCategory.OST_FloorOpening);
-            op.SetDataId("hostId", hostElement.Id);
-            op.SetLevelId(hostElement.LevelId);
-            op.Data["boundary"] = Element.LoopsToJson(new[] { CurveLoop.Create(profile.Items) });
-            doc.AddElement(op);
-            hostElement.Modify(ChangeKind.Geometry);
-            return op;
-        }
-
-        public FootPrintRoof NewFootPrintRoof(CurveArray footPrint, Level level, RoofType roofType, out ModelCurveArray footPrintToModelCurvesMapping)
-        {
-            doc.EnsureModifiable();
-            var roof = new FootPrintRoof(doc) { name = roofType?.Name ?? "Roof" };
-            roof.SetTypeIdRaw(roofType?.Id);
-            roof.SetLevelId(level?.Id);
-            roof.Data["boundary"] = Element.LoopsToJson(new[] { CurveLoop.Create(footPrint.Items) });
-            roof.Data["baseOffset"] = 0.0;
-            doc.AddElement(roof);
-            footPrintToModelCurvesMapping = new ModelCurveArray();
-            return roof;
         }
     }
 
@@ -302,27 +205,7 @@ namespace Autodesk.Revit.Creation
 
         public CategorySet NewCategorySet() => new CategorySet();
 
-        public TypeBinding NewTypeBinding() => new TypeBinding();
-
         public TypeBinding NewTypeBinding(CategorySet categorySet) => new TypeBinding(categorySet);
-
-        public InstanceBinding NewInstanceBinding() => new InstanceBinding();
-
-        public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
-
-        public XYZ NewXYZ(double x, double y, double z) => new XYZ(x, y, z);
-
-        public XYZ NewXYZ(XYZ xyz) => new XYZ(xyz.X, xyz.Y, xyz.Z);
-
-        public UV NewUV(double u, double v) => new UV(u, v);
-
-        public CurveArray NewCurveArray() => new CurveArray();
-
-        public CurveArrArray NewCurveArrArray() => new CurveArrArray();
-
-        public ReferenceArray NewReferenceArray() => new ReferenceArray();
-
-        public ElementSet NewElementSet() => new ElementSet();
 
         public void Dispose()
         {
@@ -339,11 +222,6 @@ namespace Autodesk.Revit.Creation
 
         public FamilyInstanceCreationData(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType)
             : this(location, symbol, null, level, structuralType)
-        {
-        }
-
-        public FamilyInstanceCreationData(XYZ location, FamilySymbol symbol, Element host, StructuralType structuralType)
-            : this(location, symbol, host, null, structuralType)
         {
         }
 

@@ -61,8 +61,6 @@ namespace Autodesk.Revit.DB
 
         // --- Loading families ---
 
-        public bool LoadFamily(string filename) => LoadFamily(filename, null, out _);
-
         public bool LoadFamily(string filename, out Family family) => LoadFamily(filename, null, out family);
 
         /// <summary>Loads a family file; false (family null) when a family of that name is kept as it is.</summary>
@@ -96,8 +94,6 @@ namespace Autodesk.Revit.DB
                 result = FamilyLoader.Load(this, targetDocument, familyLoadOptions, true, name, null, out _));
             return result;
         }
-
-        public bool LoadFamilySymbol(string filename, string name) => LoadFamilySymbol(filename, name, null, out _);
 
         public bool LoadFamilySymbol(string filename, string name, out FamilySymbol symbol) =>
             LoadFamilySymbol(filename, name, null, out symbol);

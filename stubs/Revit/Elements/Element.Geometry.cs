@@ -282,8 +282,6 @@ namespace Autodesk.Revit.DB
             return Owner.TransformBy(t);
         }
 
-        public bool IsValidObject => Owner != null && Owner.IsValidObject;
-
         public void Dispose()
         {
         }

@@ -1,6 +1,6 @@
-// Part of the Revit API stand-in: family-document content: FamilyManager, FamilyParameter, FamilyType(Set),
-// FamilyParameterSet, GenericForm, Extrusion, ModelText, SketchPlane, HorizontalAlign, and the curve elements
-// CurveElement, ModelCurve, ModelLine, ModelArc, DetailCurve, DetailLine, DetailArc, ModelCurveArray.
+// Part of the Revit API stand-in: family-document content: FamilyManager, FamilyParameter,
+// GenericForm, Extrusion, ModelText, SketchPlane, HorizontalAlign, and the curve elements
+// CurveElement, ModelCurve, ModelLine, ModelArc, DetailCurve, DetailLine, DetailArc.
 //
 // Extrusion Data: "profile" (loops in model coordinates on the sketch plane), "sketchPlaneId", "start", "end" (offsets
 //   along the plane normal), "solid" (bool), "subcategoryId"; its material is the stored MATERIAL_ID_PARAM.
@@ -26,21 +26,6 @@ namespace Autodesk.Revit.DB
 
         private Family Owner => doc.OwnerFamily;
 
-        public FamilyParameterSet Parameters
-        {
-            get
-            {
-                var set = new FamilyParameterSet();
-                foreach (JObject def in Owner.ParameterDefinitions().OfType<JObject>())
-                {
-                    set.Add(new FamilyParameter(this, def));
-                }
-                return set;
-            }
-        }
-
-        public IList<FamilyParameter> GetParameters() => Parameters.Cast<FamilyParameter>().ToList();
-
         public FamilyParameter get_Parameter(string name)
         {
             JObject def = Owner.ParameterDefinitions().OfType<JObject>().FirstOrDefault(p => (string)p["name"] == name);
@@ -64,110 +49,9 @@ namespace Autodesk.Revit.DB
             return new FamilyParameter(this, def);
         }
 
-        public FamilyParameter get_Parameter(Definition definition) => definition == null ? null : get_Parameter(definition.Name);
-
-        public FamilyParameter AddParameter(string parameterName, ForgeTypeId groupTypeId, ForgeTypeId specTypeId, bool isInstance)
-        {
-            doc.EnsureModifiable();
-            if (get_Parameter(parameterName) != null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The parameter name is already in use.", "parameterName");
-            }
-            var def = new JObject
-            {
-                ["name"] = parameterName,
-                ["storage"] = Parameter.StorageOf(specTypeId).ToString(),
-                ["spec"] = specTypeId?.TypeId,
-                ["group"] = groupTypeId?.TypeId,
-                ["isInstance"] = isInstance,
-            };
-            Owner.Modify(ChangeKind.Parameter);
-            Owner.ParameterDefinitions().Add(def);
-            return new FamilyParameter(this, def);
-        }
-
-        public FamilyTypeSet Types
-        {
-            get
-            {
-                var set = new FamilyTypeSet();
-                foreach (FamilySymbol s in TypeSymbols())
-                {
-                    set.Add(new FamilyType(s));
-                }
-                return set;
-            }
-        }
-
-        public FamilyType CurrentType
-        {
-            get
-            {
-                FamilySymbol s = CurrentSymbol(false);
-                return s == null ? null : new FamilyType(s);
-            }
-            set
-            {
-                Owner.Modify(ChangeKind.Parameter);
-                Owner.SetDataId("currentTypeId", value?.Symbol.Id);
-            }
-        }
-
-        public FamilyType NewType(string typeName)
-        {
-            doc.EnsureModifiable();
-            if (TypeSymbols().Any(s => s.Name == typeName))
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The type name is already in use.", "typeName");
-            }
-            FamilySymbol current = CurrentSymbol(false);
-            var s2 = new FamilySymbol(doc) { name = typeName };
-            s2.SetCategoryId(Owner.FamilyCategoryId);
-            s2.SetDataId("familyId", Owner.Id);
-            if (current != null)
-            {
-                foreach (Parameter p in current.parameters)
-                {
-                    s2.parameters.Add(Parameter.Load(s2, p.Save()));
-                }
-            }
-            doc.AddElement(s2);
-            Owner.Modify(ChangeKind.Parameter);
-            Owner.SetDataId("currentTypeId", s2.Id);
-            return new FamilyType(s2);
-        }
-
-        public void RenameCurrentType(string typeName)
-        {
-            FamilySymbol s = CurrentSymbol(true);
-            s.Name = typeName;
-        }
-
-        public void Set(FamilyParameter familyParameter, double value) => SetValue(familyParameter, StorageType.Double, value);
-
         public void Set(FamilyParameter familyParameter, int value) => SetValue(familyParameter, StorageType.Integer, value);
 
         public void Set(FamilyParameter familyParameter, string value) => SetValue(familyParameter, StorageType.String, value);
-
-        public void Set(FamilyParameter familyParameter, ElementId value) => SetValue(familyParameter, StorageType.ElementId, value);
-
-        public void SetValueString(FamilyParameter familyParameter, string value)
-        {
-            if (familyParameter.StorageType == StorageType.String)
-            {
-                Set(familyParameter, value);
-                return;
-            }
-            double d = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
-            if (familyParameter.StorageType == StorageType.Integer)
-            {
-                Set(familyParameter, (int)d);
-            }
-            else
-            {
-                Set(familyParameter, d);
-            }
-        }
 
         /// <summary>Sets the value in the current type (creating the first type when the family has none).</summary>
         private void SetValue(FamilyParameter fp, StorageType given, object value)
@@ -217,13 +101,6 @@ namespace Autodesk.Revit.DB
             return s;
         }
 
-        internal object ValueOf(FamilyParameter fp, FamilySymbol s)
-        {
-            return s?.parameters.FirstOrDefault(x => x.builtIn == BuiltInParameter.INVALID && x.name == fp.Definition.Name)?.value;
-        }
-
-        public bool IsValidObject => doc.IsValidObject;
-
         public void Dispose()
         {
         }
@@ -244,84 +121,7 @@ namespace Autodesk.Revit.DB
 
         public StorageType StorageType => Family.ParseStorage((string)def["storage"]);
 
-        public bool IsInstance => (bool?)def["isInstance"] ?? false;
-
-        public bool IsShared => def["guid"] != null;
-
-        public Guid GUID => def["guid"] == null ? Guid.Empty : Guid.Parse((string)def["guid"]);
-
-        public bool IsReadOnly => false;
-
-        public bool UserModifiable => true;
-
         internal ForgeTypeId SpecId => def["spec"] == null || def["spec"].Type == JTokenType.Null ? null : new ForgeTypeId((string)def["spec"]);
-
-        public ForgeTypeId GetUnitTypeId() => UnitUtils.DefaultUnitOf(SpecId);
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public partial class FamilyType : IDisposable
-    {
-        internal FamilyType(FamilySymbol symbol)
-        {
-            Symbol = symbol;
-        }
-
-        internal FamilySymbol Symbol { get; }
-
-        public string Name => Symbol.Name;
-
-        public bool HasValue(FamilyParameter familyParameter) =>
-            Symbol.parameters.Any(x => x.builtIn == BuiltInParameter.INVALID && x.name == familyParameter.Definition.Name);
-
-        public double? AsDouble(FamilyParameter familyParameter) =>
-            Symbol.parameters.FirstOrDefault(x => x.name == familyParameter.Definition.Name)?.value as double?;
-
-        public int? AsInteger(FamilyParameter familyParameter) =>
-            Symbol.parameters.FirstOrDefault(x => x.name == familyParameter.Definition.Name)?.value as int?;
-
-        public string AsString(FamilyParameter familyParameter) =>
-            Symbol.parameters.FirstOrDefault(x => x.name == familyParameter.Definition.Name)?.value as string;
-
-        public ElementId AsElementId(FamilyParameter familyParameter) =>
-            Symbol.parameters.FirstOrDefault(x => x.name == familyParameter.Definition.Name)?.value as ElementId;
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public partial class FamilyTypeSet : IEnumerable, IDisposable
-    {
-        private readonly List<FamilyType> items = new List<FamilyType>();
-
-        internal void Add(FamilyType t) => items.Add(t);
-
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public partial class FamilyParameterSet : IEnumerable, IDisposable
-    {
-        private readonly List<FamilyParameter> items = new List<FamilyParameter>();
-
-        internal void Add(FamilyParameter p) => items.Add(p);
-
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
 
         public void Dispose()
         {
@@ -342,16 +142,6 @@ namespace Autodesk.Revit.DB
             {
                 Modify(ChangeKind.Geometry);
                 Data["solid"] = value;
-            }
-        }
-
-        public bool Visible
-        {
-            get => DataBool("visible", true);
-            set
-            {
-                Modify(ChangeKind.Other);
-                Data["visible"] = value;
             }
         }
 
@@ -474,45 +264,13 @@ namespace Autodesk.Revit.DB
 
     public enum HorizontalAlign
     {
-        Left = 0,
         Center = 1,
-        Right = 2,
     }
 
     public partial class ModelText : GenericForm
     {
         internal ModelText(Document document) : base(document)
         {
-        }
-
-        public string Text
-        {
-            get => DataString("text") ?? "";
-            set
-            {
-                Modify(ChangeKind.Geometry);
-                Data["text"] = value;
-            }
-        }
-
-        public HorizontalAlign HorizontalAlignment
-        {
-            get => (HorizontalAlign)(int)DataDouble("align");
-            set
-            {
-                Modify(ChangeKind.Geometry);
-                Data["align"] = (int)value;
-            }
-        }
-
-        public double Depth
-        {
-            get => DataDouble("depth");
-            set
-            {
-                Modify(ChangeKind.Geometry);
-                Data["depth"] = value;
-            }
         }
 
         internal override Location GetLocation() => new LocationPoint(this);
@@ -575,16 +333,6 @@ namespace Autodesk.Revit.DB
             set => SetLocationCurveValue(value);
         }
 
-        public SketchPlane SketchPlane
-        {
-            get => Document?.GetElement(GetDataId("sketchPlaneId")) as SketchPlane;
-            set
-            {
-                Modify(ChangeKind.Geometry);
-                SetDataId("sketchPlaneId", value?.Id);
-            }
-        }
-
         /// <summary>The line style: a GraphicsStyle element.</summary>
         public Element LineStyle
         {
@@ -595,9 +343,6 @@ namespace Autodesk.Revit.DB
                 SetDataId("lineStyleId", value?.Id);
             }
         }
-
-        public ICollection<ElementId> GetLineStyleIds() =>
-            Document == null ? new List<ElementId>() : Document.AllElements().OfType<GraphicsStyle>().Select(g => g.Id).ToList();
 
         internal override Location GetLocation() => Data["curve"] == null ? null : new LocationCurve(this);
 
@@ -692,13 +437,6 @@ namespace Autodesk.Revit.DB
     public partial class DetailArc : DetailCurve
     {
         internal DetailArc(Document document) : base(document)
-        {
-        }
-    }
-
-    public partial class ModelCurveArray : APIObjectArray<ModelCurve>
-    {
-        public ModelCurveArray()
         {
         }
     }

@@ -28,8 +28,6 @@ namespace Autodesk.Revit.DB
         }
 
         public virtual Transform GetTransform() => Transform.Identity;
-
-        public Transform GetTotalTransform() => GetTransform();
     }
 
     public partial class FamilyInstance : Instance
@@ -76,14 +74,6 @@ namespace Autodesk.Revit.DB
             set => base.Name = value;
         }
 
-        public Reference HostFace => null;
-
-        public Element SuperComponent => null;
-
-        public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();
-
-        public StructuralType StructuralType => (StructuralType)(int)DataDouble("structuralType");
-
         public ElementId StructuralMaterialId
         {
             get
@@ -106,25 +96,10 @@ namespace Autodesk.Revit.DB
 
         public bool HandFlipped => DataBool("handFlipped");
 
-        public bool Mirrored => FacingFlipped ^ HandFlipped;
-
-        public bool CanFlipFacing => true;
-
-        public bool CanFlipHand => true;
-
-        public bool CanRotate => !(Host is Wall);
-
         public bool flipFacing()
         {
             ModifyWithHost();
             Data["facingFlipped"] = !FacingFlipped;
-            return true;
-        }
-
-        public bool flipHand()
-        {
-            ModifyWithHost();
-            Data["handFlipped"] = !HandFlipped;
             return true;
         }
 
@@ -502,34 +477,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsRectBoundary => Data["rect"] != null;
 
-        public bool IsTransparentInElevation => false;
-
-        public bool IsRecessed => false;
-
-        public CurveArray BoundaryCurves
-        {
-            get
-            {
-                var arr = new CurveArray();
-                if (IsRectBoundary)
-                {
-                    foreach (Curve c in RectLoop())
-                    {
-                        arr.Append(c);
-                    }
-                    return arr;
-                }
-                foreach (CurveLoop loop in DataLoops("boundary"))
-                {
-                    foreach (Curve c in loop)
-                    {
-                        arr.Append(c);
-                    }
-                }
-                return arr;
-            }
-        }
-
         /// <summary>The rectangle in the wall plane (vertical), from the two corners.</summary>
         private CurveLoop RectLoop()
         {
@@ -608,10 +555,5 @@ namespace Autodesk.Revit.DB.Structure
     public enum StructuralType
     {
         NonStructural = 0,
-        Beam = 1,
-        Brace = 2,
-        Column = 3,
-        Footing = 4,
-        UnknownFraming = 5,
     }
 }

@@ -183,22 +183,6 @@ namespace Autodesk.Revit.DB
             SetKindCategory(BuiltInCategory.OST_Floors);
         }
 
-        public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId)
-        {
-            if (profile == null || profile.Count == 0)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The profile is empty.", "profile");
-            }
-            var floor = new Floor(document);
-            floor.SetTypeIdRaw(floorTypeId);
-            floor.SetLevelId(levelId);
-            floor.Data["boundary"] = LoopsToJson(profile);
-            floor.Data["offset"] = 0.0;
-            floor.name = (document.GetElement(floorTypeId) as ElementType)?.Name ?? "Floor";
-            document.AddElement(floor);
-            return floor;
-        }
-
         public FloorType FloorType
         {
             get => Document?.GetElement(GetTypeId()) as FloorType;
@@ -245,18 +229,6 @@ namespace Autodesk.Revit.DB
         internal Ceiling(Document document) : base(document)
         {
             SetKindCategory(BuiltInCategory.OST_Ceilings);
-        }
-
-        public static Ceiling Create(Document document, IList<CurveLoop> profile, ElementId ceilingTypeId, ElementId levelId)
-        {
-            var ceiling = new Ceiling(document);
-            ceiling.SetTypeIdRaw(ceilingTypeId);
-            ceiling.SetLevelId(levelId);
-            ceiling.Data["boundary"] = LoopsToJson(profile);
-            ceiling.Data["offset"] = 0.0;
-            ceiling.name = (document.GetElement(ceilingTypeId) as ElementType)?.Name ?? "Ceiling";
-            document.AddElement(ceiling);
-            return ceiling;
         }
 
         internal override BuiltInParameter ThicknessParameter => BuiltInParameter.CEILING_THICKNESS;

@@ -213,17 +213,7 @@ namespace Autodesk.Revit.DB
             return cs;
         }
 
-        public static CompoundStructure CreateSingleLayerCompoundStructure(MaterialFunctionAssignment layerFunction, double width,
-            ElementId materialId)
-        {
-            return CreateSimpleCompoundStructure(new List<CompoundStructureLayer> { new CompoundStructureLayer(width, layerFunction, materialId) });
-        }
-
         public int LayerCount => layers.Count;
-
-        public bool IsVerticallyCompound => false;
-
-        public bool IsVerticallyHomogeneous() => true;
 
         public int StructuralMaterialIndex { get; set; } = -1;
 
@@ -252,18 +242,9 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetMaterialId(int layerIdx) => layers[layerIdx].MaterialId;
 
-        public void SetMaterialId(int layerIdx, ElementId materialId) => layers[layerIdx].MaterialId = materialId;
-
-        public MaterialFunctionAssignment GetLayerFunction(int layerIdx) => layers[layerIdx].Function;
-
-        public void SetLayerFunction(int layerIdx, MaterialFunctionAssignment function) => layers[layerIdx].Function = function;
-
         public int GetFirstCoreLayerIndex() => firstCore;
 
         public int GetLastCoreLayerIndex() => lastCore;
-
-        public int GetNumberOfShellLayers(ShellLayerType shellLayerType) =>
-            shellLayerType == ShellLayerType.Exterior ? firstCore : layers.Count - 1 - lastCore;
 
         public void SetNumberOfShellLayers(ShellLayerType shellLayerType, int numLayers)
         {
@@ -280,8 +261,6 @@ namespace Autodesk.Revit.DB
                 lastCore = layers.Count - 1 - numLayers;
             }
         }
-
-        public bool ParticipatesInWrapping(int layerIdx) => layers[layerIdx].Wraps;
 
         public void SetParticipatesInWrapping(int layerIdx, bool participatesInWrapping) => layers[layerIdx].Wraps = participatesInWrapping;
 
@@ -379,8 +358,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
@@ -474,8 +451,6 @@ namespace Autodesk.Revit.DB
             Wraps = Wraps,
         };
 
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
@@ -483,14 +458,12 @@ namespace Autodesk.Revit.DB
 
     public enum MaterialFunctionAssignment
     {
-        None = 0,
         Structure = 1,
         Substrate = 2,
         Insulation = 3,
         Finish1 = 4,
         Finish2 = 5,
         Membrane = 100,
-        StructuralDeck = 200,
     }
 
     public enum ShellLayerType
@@ -506,19 +479,8 @@ namespace Autodesk.Revit.DB
         MembraneTooThick = 3,
         NonmembraneTooThin = 4,
         BadShellsStructure = 5,
-        ThinOuterLayer = 6,
         VerticalUnusedLayer = 7,
-        VerticalWrongOrderLayer = 8,
-        VerticalWrongOrderCoreExterior = 9,
-        VerticalWrongOrderCoreInterior = 10,
-        VerticalWrongOrderMembrane = 11,
-        DeckCantBoundAbove = 12,
-        DeckCantBoundBelow = 13,
-        VarThickLayerCantBeZero = 14,
         InvalidMaterialId = 15,
-        ExtensibleRegionsNotContiguousAlongTop = 16,
-        ExtensibleRegionsNotContiguousAlongBottom = 17,
-        InvalidProfileId = 18,
     }
 
     public static class HostObjectUtils
@@ -539,10 +501,6 @@ namespace Autodesk.Revit.DB
             }
             return hostObject.FaceReferences(side == ShellLayerType.Exterior ? "top" : "bottom");
         }
-
-        public static IList<Reference> GetTopFaces(HostObject hostObject) => hostObject.FaceReferences("top");
-
-        public static IList<Reference> GetBottomFaces(HostObject hostObject) => hostObject.FaceReferences("bottom");
     }
 }
 

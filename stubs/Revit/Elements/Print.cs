@@ -12,7 +12,6 @@ namespace Autodesk.Revit.DB
     public enum PrintRange
     {
         Current = 0,
-        Visible = 1,
         Select = 2,
     }
 
@@ -75,28 +74,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public InSessionPrintSetting InSession => doc.PrintState.InSession;
-
-        /// <summary>Saves the current settings under a new name (a new PrintSetting element).</summary>
-        public bool SaveAs(string newName)
-        {
-            if (doc.AllElements().OfType<PrintSetting>().Any(p => p.Name == newName))
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The name is already in use.", "newName");
-            }
-            var ps = new PrintSetting(doc) { name = newName };
-            doc.AddElement(ps);
-            doc.PrintState.Pending = ps;
-            return true;
-        }
-
-        public bool Save() => true;
-
-        public void Revert()
-        {
-            doc.PrintState.Pending = null;
-        }
-
         public void Dispose()
         {
         }
@@ -119,15 +96,7 @@ namespace Autodesk.Revit.DB
 
         public string PrinterName => doc.PrintState.Printer ?? (doc.PrintState.Printer = SystemDefaultPrinter());
 
-        public bool PrintToFile { get; set; }
-
-        public string PrintToFileName { get; set; } = "";
-
-        public bool CombinedFile { get; set; }
-
         public PrintSetup PrintSetup => new PrintSetup(doc);
-
-        public bool IsVirtual => false;
 
         /// <summary>Chooses the printer (any installed printer; every name when the system lists none).</summary>
         public void SelectNewPrintDriver(string strPrinterName)
@@ -165,12 +134,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The view cannot be printed.");
             }
             Record(view);
-            return true;
-        }
-
-        public bool SubmitPrint()
-        {
-            Record(doc.ActiveView);
             return true;
         }
 

@@ -1,4 +1,4 @@
-// Part of the Revit API stand-in: Autodesk.Revit.DB.View, ViewPlan, View3D, ViewSheet, ViewSheetSet, ViewSet,
+// Part of the Revit API stand-in: Autodesk.Revit.DB.View, ViewPlan, ViewSheet, ViewSheetSet, ViewSet,
 // ViewFamilyType, ViewType, ViewFamily.
 //
 // View Data: "viewType" (ViewType name or value), "scale" (int), "genLevelId", "sketchPlaneId", "templateId",
@@ -109,23 +109,7 @@ namespace Autodesk.Revit.DB
 
         public bool CanBePrinted => ViewType != ViewType.Schedule && ViewType != ViewType.ProjectBrowser && ViewType != ViewType.SystemBrowser;
 
-        public ViewDetailLevel DetailLevel
-        {
-            get => (ViewDetailLevel)(int)DataDouble("detailLevel", (int)ViewDetailLevel.Coarse);
-            set
-            {
-                Modify(ChangeKind.Parameter);
-                Data["detailLevel"] = (int)value;
-            }
-        }
-
         public XYZ ViewDirection => DataXYZ("viewDirection") ?? XYZ.BasisZ;
-
-        public XYZ UpDirection => DataXYZ("upDirection") ?? XYZ.BasisY;
-
-        public XYZ RightDirection => UpDirection.CrossProduct(ViewDirection).Normalize();
-
-        public XYZ Origin => DataXYZ("origin") ?? XYZ.Zero;
 
         public bool CropBoxActive
         {
@@ -134,16 +118,6 @@ namespace Autodesk.Revit.DB
             {
                 Modify(ChangeKind.Parameter);
                 Data["cropActive"] = value;
-            }
-        }
-
-        public bool CropBoxVisible
-        {
-            get => DataBool("cropVisible", true);
-            set
-            {
-                Modify(ChangeKind.Parameter);
-                Data["cropVisible"] = value;
             }
         }
 
@@ -283,17 +257,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class View3D : View
-    {
-        internal View3D(Document document) : base(document)
-        {
-        }
-
-        internal override ViewType DefaultViewType => ViewType.ThreeD;
-
-        public bool IsPerspective => DataBool("perspective");
-    }
-
     public partial class ViewSheet : View
     {
         internal ViewSheet(Document document) : base(document)
@@ -302,25 +265,6 @@ namespace Autodesk.Revit.DB
         }
 
         internal override ViewType DefaultViewType => ViewType.DrawingSheet;
-
-        public string SheetNumber
-        {
-            get => DataString("sheetNumber") ?? "";
-            set
-            {
-                Modify(ChangeKind.Parameter);
-                Data["sheetNumber"] = value;
-            }
-        }
-    }
-
-    public partial class ViewDrafting : View
-    {
-        internal ViewDrafting(Document document) : base(document)
-        {
-        }
-
-        internal override ViewType DefaultViewType => ViewType.DraftingView;
     }
 
     /// <summary>A named set of views and sheets to print.</summary>
@@ -363,10 +307,6 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
         public bool Insert(View item)
         {
             if (item == null || items.Contains(item))
@@ -376,12 +316,6 @@ namespace Autodesk.Revit.DB
             items.Add(item);
             return true;
         }
-
-        public bool Contains(View item) => items.Contains(item);
-
-        public int Erase(View item) => items.Remove(item) ? 1 : 0;
-
-        public void Clear() => items.Clear();
 
         public IEnumerator GetEnumerator() => items.GetEnumerator();
 
@@ -412,8 +346,6 @@ namespace Autodesk.Revit.DB
                 return Enum.TryParse((string)t, true, out ViewFamily vf) ? vf : ViewFamily.Invalid;
             }
         }
-
-        public ElementId DefaultTemplateId => GetDataId("defaultTemplateId");
     }
 
     public enum ViewType
@@ -421,52 +353,21 @@ namespace Autodesk.Revit.DB
         Undefined = 0,
         FloorPlan = 1,
         CeilingPlan = 2,
-        Elevation = 3,
         ThreeD = 4,
         Schedule = 5,
         DrawingSheet = 6,
         ProjectBrowser = 7,
-        Report = 8,
-        DraftingView = 10,
-        Legend = 11,
         SystemBrowser = 12,
         EngineeringPlan = 115,
         AreaPlan = 116,
-        Section = 117,
-        Detail = 118,
-        CostReport = 119,
-        LoadsReport = 120,
-        PresureLossReport = 121,
-        ColumnSchedule = 122,
-        PanelSchedule = 123,
-        Walkthrough = 124,
-        Rendering = 125,
-        SystemsAnalysisReport = 126,
-        Internal = 214,
     }
 
     public enum ViewFamily
     {
         Invalid = 0,
-        ThreeDimensional = 102,
-        Walkthrough = 103,
-        ImageView = 104,
-        Schedule = 106,
-        CostReport = 107,
-        Sheet = 108,
         FloorPlan = 109,
         CeilingPlan = 110,
         AreaPlan = 111,
-        Elevation = 112,
-        Section = 113,
-        Detail = 114,
         StructuralPlan = 115,
-        Drafting = 116,
-        Legend = 117,
-        GraphicalColumnSchedule = 119,
-        PanelSchedule = 120,
-        LoadsReport = 121,
-        PressureLossReport = 122,
-        SystemsAnalysisReport = 123,
     }
 }

@@ -35,35 +35,11 @@ namespace Autodesk.Revit.DB
             SetKindCategory(BuiltInCategory.OST_Walls);
         }
 
-        public static Wall Create(Document document, Curve curve, ElementId wallTypeId, ElementId levelId, double height,
-            double offset, bool flip, bool structural)
-        {
-            if (curve == null || !curve.IsBound)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The curve must be bound.", "curve");
-            }
-            var wall = new Wall(document);
-            wall.SetTypeIdRaw(wallTypeId);
-            wall.SetLevelId(levelId);
-            wall.Data["curve"] = curve.CreateTransformed(Transform.CreateTranslation(new XYZ(0, 0, -curve.GetEndPoint(0).Z))).ToJson();
-            wall.Data["height"] = height;
-            wall.Data["baseOffset"] = offset;
-            wall.Data["topOffset"] = 0.0;
-            wall.Data["flipped"] = flip;
-            wall.Data["structural"] = structural;
-            wall.Data["locationLine"] = 0;
-            wall.name = (document.GetElement(wallTypeId) as ElementType)?.Name ?? "Wall";
-            document.AddElement(wall);
-            return wall;
-        }
-
         public WallType WallType
         {
             get => Document?.GetElement(GetTypeId()) as WallType;
             set => ChangeTypeId(value.Id);
         }
-
-        public double Width => HostThickness();
 
         public bool Flipped => DataBool("flipped");
 
@@ -88,10 +64,6 @@ namespace Autodesk.Revit.DB
                 return Flipped ? -o : o;
             }
         }
-
-        public bool IsStackedWall => false;
-
-        public bool StructuralUsageIsLoadBearing => DataBool("structural");
 
         internal double BaseOffset => DataDouble("baseOffset");
 
@@ -462,15 +434,11 @@ namespace Autodesk.Revit.DB
 
     public enum WallKind
     {
-        Unknown = -1,
         Basic = 0,
-        Curtain = 1,
-        Stacked = 2,
     }
 
     public enum WallLocationLine
     {
-        WallCenterline = 0,
         CoreCenterline = 1,
         FinishFaceExterior = 2,
         FinishFaceInterior = 3,

@@ -12,10 +12,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsBound { get; protected set; } = true;
 
-        public virtual bool IsCyclic => false;
-
-        public virtual double Period => 0;
-
         public Reference Reference { get; internal set; }
 
         public double GetEndParameter(int index)
@@ -34,8 +30,6 @@ namespace Autodesk.Revit.DB
             return EvaluateRaw(index == 0 ? startParam : endParam);
         }
 
-        public Reference GetEndPointReference(int index) => Reference;
-
         public double Length => IsBound ? LengthOf(startParam, endParam) : double.PositiveInfinity;
 
         public double ApproximateLength => Length;
@@ -44,34 +38,6 @@ namespace Autodesk.Revit.DB
         public XYZ Evaluate(double parameter, bool normalized)
         {
             return EvaluateRaw(ToRaw(parameter, normalized));
-        }
-
-        public double ComputeRawParameter(double normalizedParameter) => ToRaw(normalizedParameter, true);
-
-        public double ComputeNormalizedParameter(double rawParameter)
-        {
-            CheckBound();
-            double span = endParam - startParam;
-            return Math.Abs(span) < double.Epsilon ? 0 : (rawParameter - startParam) / span;
-        }
-
-        public bool IsInside(double parameter) =>
-            !IsBound || (parameter >= startParam - 1e-9 && parameter <= endParam + 1e-9);
-
-        public void MakeBound(double startParameter, double endParameter)
-        {
-            if (endParameter <= startParameter)
-            {
-                throw new ArgumentException("The end parameter must be greater than the start parameter.");
-            }
-            startParam = startParameter;
-            endParam = endParameter;
-            IsBound = true;
-        }
-
-        public void MakeUnbound()
-        {
-            IsBound = false;
         }
 
         public Curve Clone() => CloneCurve();
@@ -130,13 +96,11 @@ namespace Autodesk.Revit.DB
 
         internal abstract XYZ EvaluateRaw(double t);
         internal abstract XYZ DerivativeRaw(double t);
-        internal abstract XYZ SecondDerivativeRaw(double t);
         internal abstract double LengthOf(double t0, double t1);
         internal abstract double ClosestParameter(XYZ point);
         internal abstract Curve CloneCurve();
         internal abstract Curve Reversed();
         internal abstract Curve TransformedBy(Transform t);
-        internal abstract Curve OffsetBy(double distance, XYZ normal);
         internal abstract int TessellationCount();
         internal abstract JObject ToJson();
 
@@ -220,7 +184,6 @@ namespace Autodesk.Revit.DB
 
         internal override XYZ EvaluateRaw(double t) => origin + direction * t;
         internal override XYZ DerivativeRaw(double t) => direction;
-        internal override XYZ SecondDerivativeRaw(double t) => XYZ.Zero;
         internal override double LengthOf(double t0, double t1) => Math.Abs(t1 - t0);
         internal override double ClosestParameter(XYZ point) => (point - origin).DotProduct(direction);
         internal override Curve CloneCurve() => new Line(origin, direction, startParam, endParam, IsBound) { Reference = Reference };
@@ -236,12 +199,6 @@ namespace Autodesk.Revit.DB
                 return new Line(a, (b - a) / len, 0, len, true);
             }
             return new Line(t.OfPoint(origin), t.OfVector(direction).Normalize(), 0, 0, false);
-        }
-
-        internal override Curve OffsetBy(double distance, XYZ normal)
-        {
-            XYZ side = direction.CrossProduct(normal).Normalize();
-            return new Line(origin + side * distance, direction, startParam, endParam, IsBound);
         }
 
         internal override int TessellationCount() => 1;
@@ -276,10 +233,6 @@ namespace Autodesk.Revit.DB
         public XYZ XDirection { get; }
         public XYZ YDirection { get; }
 
-        public override bool IsCyclic => true;
-
-        public override double Period => 2 * Math.PI;
-
         public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis)
         {
             if (radius <= 0)
@@ -292,9 +245,6 @@ namespace Autodesk.Revit.DB
             }
             return new Arc(center, radius, xAxis, yAxis, startAngle, endAngle, true);
         }
-
-        public static Arc Create(Plane plane, double radius, double startAngle, double endAngle) =>
-            Create(plane.Origin, radius, startAngle, endAngle, plane.XVec, plane.YVec);
 
         /// <summary>Arc through three points: the ends and a point on the arc.</summary>
         public static Arc Create(XYZ end0, XYZ end1, XYZ pointOnArc)
@@ -326,17 +276,11 @@ namespace Autodesk.Revit.DB
             return new Arc(center, r, x, y, 0, end, true);
         }
 
-        public static Arc Create(XYZ center, double radius, XYZ xAxis, XYZ yAxis) =>
-            new Arc(center, radius, xAxis, yAxis, 0, 2 * Math.PI, false);
-
         internal override XYZ EvaluateRaw(double t) =>
             Center + XDirection * (Radius * Math.Cos(t)) + YDirection * (Radius * Math.Sin(t));
 
         internal override XYZ DerivativeRaw(double t) =>
             XDirection * (-Radius * Math.Sin(t)) + YDirection * (Radius * Math.Cos(t));
-
-        internal override XYZ SecondDerivativeRaw(double t) =>
-            XDirection * (-Radius * Math.Cos(t)) + YDirection * (-Radius * Math.Sin(t));
 
         internal override double LengthOf(double t0, double t1) => Radius * Math.Abs(t1 - t0);
 
@@ -383,14 +327,6 @@ namespace Autodesk.Revit.DB
             return new Arc(t.OfPoint(Center), Radius * scale, x, y, startParam, endParam, IsBound);
         }
 
-        internal override Curve OffsetBy(double distance, XYZ normal)
-        {
-            // Positive distance moves to the right of the direction of travel (outwards for a counterclockwise arc).
-            double sign = Normal.DotProduct(normal) >= 0 ? 1 : -1;
-            double r = Radius + sign * distance;
-            return new Arc(Center, r, XDirection, YDirection, startParam, endParam, IsBound);
-        }
-
         internal override int TessellationCount()
         {
             int n = (int)Math.Ceiling(Math.Abs(endParam - startParam) / (Math.PI / 12));
@@ -411,10 +347,6 @@ namespace Autodesk.Revit.DB
 
     public partial class IntersectionResult : IDisposable
     {
-        public IntersectionResult()
-        {
-        }
-
         internal IntersectionResult(XYZ point, double parameter, double distance)
         {
             XYZPoint = point;
@@ -425,9 +357,6 @@ namespace Autodesk.Revit.DB
         public XYZ XYZPoint { get; set; }
         public double Parameter { get; set; }
         public double Distance { get; set; }
-        public UV UVPoint { get; set; }
-        public Edge EdgeObject { get; set; }
-        public double EdgeParameter { get; set; }
 
         public void Dispose()
         {

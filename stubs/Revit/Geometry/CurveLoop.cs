@@ -25,8 +25,6 @@ namespace Autodesk.Revit.DB
             return loop;
         }
 
-        public static CurveLoop CreateViaCopy(CurveLoop original) => Create(original.curves.Select(c => c.Clone()).ToList());
-
         public static CurveLoop CreateViaTransform(CurveLoop loop, Transform transform) =>
             Create(loop.curves.Select(c => c.CreateTransformed(transform)).ToList());
 
@@ -43,40 +41,17 @@ namespace Autodesk.Revit.DB
             curves.Add(curve);
         }
 
-        public int NumberOfCurves() => curves.Count;
-
         public bool IsOpen() =>
             curves.Count == 0 || !curves[curves.Count - 1].GetEndPoint(1).IsAlmostEqualTo(curves[0].GetEndPoint(0), 1e-6);
 
         public double GetExactLength() => curves.Sum(c => c.Length);
 
-        public bool HasPlane() => TryGetPlane() != null;
-
-        public Plane GetPlane()
-        {
-            Plane p = TryGetPlane();
-            if (p == null)
-            {
-                throw new InvalidOperationException("The curve loop is not planar.");
-            }
-            return p;
-        }
-
         /// <summary>True when the loop turns counterclockwise around the normal.</summary>
         public bool IsCounterclockwise(XYZ normal) => AreaNormal().DotProduct(normal) > 0;
-
-        public void Flip()
-        {
-            var reversed = curves.Select(c => c.CreateReversed()).Reverse().ToList();
-            curves.Clear();
-            curves.AddRange(reversed);
-        }
 
         public IEnumerator<Curve> GetEnumerator() => curves.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => curves.GetEnumerator();
-
-        public bool IsValidObject => true;
 
         public void Dispose()
         {
@@ -100,8 +75,6 @@ namespace Autodesk.Revit.DB
         /// <summary>Newell's vector: its direction is the loop normal (counterclockwise), its length twice the area.</summary>
         internal XYZ AreaNormal() => NewellVector(Points());
 
-        internal double Area() => AreaNormal().GetLength() / 2;
-
         internal static XYZ NewellVector(IList<XYZ> pts)
         {
             double x = 0, y = 0, z = 0;
@@ -114,30 +87,6 @@ namespace Autodesk.Revit.DB
                 z += (a.X - b.X) * (a.Y + b.Y);
             }
             return new XYZ(x, y, z);
-        }
-
-        private Plane TryGetPlane()
-        {
-            var pts = Points();
-            if (pts.Count < 3)
-            {
-                // A single arc or a pair of curves: use the curves' own plane when there is one.
-                Arc arc = curves.OfType<Arc>().FirstOrDefault();
-                return arc == null ? null : Plane.CreateByNormalAndOrigin(arc.Normal, arc.Center);
-            }
-            XYZ n = AreaNormal();
-            if (n.IsZeroLength())
-            {
-                return null;
-            }
-            n = n.Normalize();
-            XYZ origin = pts[0];
-            if (pts.Any(p => Math.Abs((p - origin).DotProduct(n)) > 1e-6))
-            {
-                return null;
-            }
-            XYZ x = (pts[1] - pts[0]).Normalize();
-            return Plane.CreateByOriginAndBasis(origin, x, n.CrossProduct(x));
         }
 
         internal JArray ToJson() => new JArray(curves.Select(c => (JToken)c.ToJson()));
@@ -199,13 +148,7 @@ namespace Autodesk.Revit.DB
 
         public void Append(T item) => Items.Add(item);
 
-        public void Insert(T item, int index) => Items.Insert(index, item);
-
-        public void Clear() => Items.Clear();
-
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
-
-        public bool IsValidObject => true;
 
         public void Dispose()
         {

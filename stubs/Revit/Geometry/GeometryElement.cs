@@ -15,8 +15,6 @@ namespace Autodesk.Revit.DB
             this.objects = objects?.Where(o => o != null).ToList() ?? new List<GeometryObject>();
         }
 
-        public Transform Transform => Transform.Identity;
-
         public GeometryElement GetTransformed(Transform transform)
         {
             var res = new List<GeometryObject>();
@@ -47,8 +45,6 @@ namespace Autodesk.Revit.DB
         public IEnumerator<GeometryObject> GetEnumerator() => objects.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => objects.GetEnumerator();
-
-        internal IList<GeometryObject> Objects => objects;
 
         internal bool IsEmpty => objects.Count == 0;
 
@@ -136,13 +132,6 @@ namespace Autodesk.Revit.DB
 
         public Element Symbol { get; }
 
-        public ElementId GetSymbolGeometryId() => Symbol?.Id ?? ElementId.InvalidElementId;
-
-        /// <summary>The family's geometry in the family's own coordinates.</summary>
-        public GeometryElement GetSymbolGeometry() => SymbolGeometry;
-
-        public GeometryElement GetSymbolGeometry(Transform transform) => SymbolGeometry.GetTransformed(transform);
-
         /// <summary>The geometry in model coordinates (symbol geometry moved by Transform).</summary>
         public GeometryElement GetInstanceGeometry() => SymbolGeometry.GetTransformed(Transform);
 
@@ -157,22 +146,8 @@ namespace Autodesk.Revit.DB
 
         public bool IncludeNonVisibleObjects { get; set; }
 
-        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Undefined;
-
-        public View View { get; set; }
-
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
-    }
-
-    public enum ViewDetailLevel
-    {
-        Undefined = 0,
-        Coarse = 1,
-        Medium = 2,
-        Fine = 3,
     }
 }

@@ -47,30 +47,6 @@ namespace Autodesk.Revit.DB
             return new Plane(origin, x, y, n);
         }
 
-        public static Plane CreateByThreePoints(XYZ point1, XYZ point2, XYZ point3)
-        {
-            XYZ x = (point2 - point1).Normalize();
-            XYZ n = x.CrossProduct(point3 - point1).Normalize();
-            if (n.IsZeroLength())
-            {
-                throw new ArgumentException("The points are collinear.");
-            }
-            return new Plane(point1, x, n.CrossProduct(x), n);
-        }
-
-        /// <summary>Projects the point on the plane: its UV coordinates and the signed distance along the normal.</summary>
-        public void Project(XYZ point, out UV uv, out double distance)
-        {
-            XYZ d = point - Origin;
-            uv = new UV(d.DotProduct(XVec), d.DotProduct(YVec));
-            distance = d.DotProduct(Normal);
-        }
-
-        internal XYZ Evaluate(UV uv) => Origin + XVec * uv.U + YVec * uv.V;
-
-        internal Plane GetTransformed(Transform t) =>
-            new Plane(t.OfPoint(Origin), t.OfVector(XVec).Normalize(), t.OfVector(YVec).Normalize(), t.OfVector(Normal).Normalize());
-
         internal Newtonsoft.Json.Linq.JObject ToJson() => new Newtonsoft.Json.Linq.JObject
         {
             ["origin"] = Origin.ToJson(),
@@ -94,8 +70,6 @@ namespace Autodesk.Revit.DB
     /// <summary>Base of the analytic surfaces.</summary>
     public abstract partial class Surface : IDisposable
     {
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }

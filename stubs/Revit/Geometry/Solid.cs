@@ -10,21 +10,9 @@ namespace Autodesk.Revit.DB
     {
         public ElementId GraphicsStyleId { get; internal set; } = ElementId.InvalidElementId;
 
-        public bool IsElementGeometry => true;
-
-        public Visibility Visibility => Visibility.Visible;
-
-        public bool IsValidObject => true;
-
         public void Dispose()
         {
         }
-    }
-
-    public enum Visibility
-    {
-        Invisible = 0,
-        Visible = 1,
     }
 
     public partial class Solid : GeometryObject
@@ -100,30 +88,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public double SurfaceArea => faces.Sum(f => f.Area);
-
-        public XYZ ComputeCentroid()
-        {
-            var pts = faces.SelectMany(f => f.LoopPolygons()).SelectMany(p => p).ToList();
-            if (pts.Count == 0)
-            {
-                return XYZ.Zero;
-            }
-            return new XYZ(pts.Average(p => p.X), pts.Average(p => p.Y), pts.Average(p => p.Z));
-        }
-
-        public BoundingBoxXYZ GetBoundingBox()
-        {
-            var box = new BoundingBoxXYZ();
-            var pts = faces.SelectMany(f => f.LoopPolygons()).SelectMany(p => p).ToList();
-            if (pts.Count > 0)
-            {
-                box.Min = pts.Aggregate(XYZ.Min);
-                box.Max = pts.Aggregate(XYZ.Max);
-            }
-            return box;
-        }
-
         internal IList<Face> FaceList => faces;
 
         internal Solid Transformed(Transform t) => new Solid(faces.Select(f => f.Transformed(t)));
@@ -151,10 +115,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
 
-        public bool IsTwoSided => false;
-
-        public bool OrientationMatchesSurfaceOrientation => true;
-
         public Reference Reference => Owner == null ? null : Reference.ForGeometry(Owner, StableKey);
 
         public abstract double Area { get; }
@@ -162,8 +122,6 @@ namespace Autodesk.Revit.DB
         public abstract XYZ ComputeNormal(UV point);
 
         public abstract XYZ Evaluate(UV params0);
-
-        public abstract IntersectionResult Project(XYZ point);
 
         public EdgeArrayArray EdgeLoops
         {
@@ -195,18 +153,6 @@ namespace Autodesk.Revit.DB
             }
             return res;
         }
-
-        public BoundingBoxUV GetBoundingBox()
-        {
-            var uvs = LoopPolygons().SelectMany(p => p).Select(ToUV).ToList();
-            if (uvs.Count == 0)
-            {
-                return new BoundingBoxUV(0, 0, 0, 0);
-            }
-            return new BoundingBoxUV(uvs.Min(x => x.U), uvs.Min(x => x.V), uvs.Max(x => x.U), uvs.Max(x => x.V));
-        }
-
-        internal abstract UV ToUV(XYZ point);
 
         internal List<List<XYZ>> LoopPolygons()
         {
@@ -267,8 +213,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ YVector { get; }
 
-        public XYZ Normal => FaceNormal;
-
         public override double Area
         {
             get
@@ -285,19 +229,6 @@ namespace Autodesk.Revit.DB
         public override XYZ ComputeNormal(UV point) => FaceNormal;
 
         public override XYZ Evaluate(UV params0) => Origin + XVector * params0.U + YVector * params0.V;
-
-        public override IntersectionResult Project(XYZ point)
-        {
-            UV uv = ToUV(point);
-            XYZ p = Evaluate(uv);
-            return new IntersectionResult(p, 0, p.DistanceTo(point)) { UVPoint = uv };
-        }
-
-        internal override UV ToUV(XYZ point)
-        {
-            XYZ d = point - Origin;
-            return new UV(d.DotProduct(XVector), d.DotProduct(YVector));
-        }
 
         internal override Face Transformed(Transform t) =>
             CopyTagsTo(new PlanarFace(t.OfVector(FaceNormal) * (t.HasReflection ? -1 : 1), TransformLoops(Loops, t)));
@@ -344,22 +275,6 @@ namespace Autodesk.Revit.DB
             XYZ radial = start - Axis * start.DotProduct(Axis);
             Transform rot = Transform.CreateRotation(Axis, params0.U);
             return Origin + Axis * (start.DotProduct(Axis) + params0.V) + rot.OfVector(radial);
-        }
-
-        public override IntersectionResult Project(XYZ point)
-        {
-            UV uv = ToUV(point);
-            XYZ p = Evaluate(uv);
-            return new IntersectionResult(p, 0, p.DistanceTo(point)) { UVPoint = uv };
-        }
-
-        internal override UV ToUV(XYZ point)
-        {
-            XYZ start = Loops[0][0].GetEndPoint(0) - Origin;
-            XYZ r0 = (start - Axis * start.DotProduct(Axis)).Normalize();
-            XYZ d = point - Origin;
-            XYZ r = (d - Axis * d.DotProduct(Axis)).Normalize();
-            return new UV(r0.AngleOnPlaneTo(r, Axis), d.DotProduct(Axis) - start.DotProduct(Axis));
         }
 
         internal override Face Transformed(Transform t) =>
@@ -413,25 +328,6 @@ namespace Autodesk.Revit.DB
         }
 
         public Curve AsCurve() => curve.Clone();
-
-        public Curve AsCurveFollowingFace(Face faceForDir)
-        {
-            if (faces.Count > 0 && faceForDir == faces[0])
-            {
-                return curve.Clone();
-            }
-            return curve.CreateReversed();
-        }
-
-        public double ApproximateLength => curve.Length;
-
-        public XYZ Evaluate(double param) => curve.Evaluate(param, true);
-
-        public Face GetFace(int index) => index < faces.Count ? faces[index] : null;
-
-        public IList<XYZ> Tessellate() => curve.Tessellate();
-
-        public Reference Reference => faces.Count > 0 ? faces[0].Reference : null;
     }
 
     public abstract partial class Face

@@ -28,23 +28,7 @@ namespace Autodesk.Revit.DB
         public static XYZ BasisY => new XYZ(0, 1, 0);
         public static XYZ BasisZ => new XYZ(0, 0, 1);
 
-        public double this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return X;
-                    case 1: return Y;
-                    case 2: return Z;
-                    default: throw new ArgumentOutOfRangeException(nameof(index));
-                }
-            }
-        }
-
         public bool IsZeroLength() => GetLength() < Tolerance;
-
-        public bool IsUnitLength() => Math.Abs(GetLength() - 1.0) < 1e-6;
 
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
 
@@ -89,18 +73,6 @@ namespace Autodesk.Revit.DB
         public bool IsAlmostEqualTo(XYZ source, double tolerance) =>
             source != null && Math.Abs(X - source.X) <= tolerance && Math.Abs(Y - source.Y) <= tolerance &&
             Math.Abs(Z - source.Z) <= tolerance;
-
-        /// <summary>Angle between the two vectors, 0..PI.</summary>
-        public double AngleTo(XYZ source)
-        {
-            double l = GetLength() * source.GetLength();
-            if (l < Tolerance)
-            {
-                return 0;
-            }
-            double c = Math.Max(-1.0, Math.Min(1.0, DotProduct(source) / l));
-            return Math.Acos(c);
-        }
 
         /// <summary>Angle from this vector to right, both projected on the plane of normal, counterclockwise around normal, 0..2PI.</summary>
         public double AngleOnPlaneTo(XYZ right, XYZ normal)
@@ -165,10 +137,6 @@ namespace Autodesk.Revit.DB
 
     public partial class UV
     {
-        public UV()
-        {
-        }
-
         public UV(double u, double v)
         {
             U = u;
@@ -178,15 +146,9 @@ namespace Autodesk.Revit.DB
         public double U { get; }
         public double V { get; }
 
-        public static UV Zero => new UV(0, 0);
-        public static UV BasisU => new UV(1, 0);
-        public static UV BasisV => new UV(0, 1);
-
         public double GetLength() => Math.Sqrt(U * U + V * V);
 
         public double DistanceTo(UV source) => (this - source).GetLength();
-
-        public bool IsAlmostEqualTo(UV source) => Math.Abs(U - source.U) < 1e-9 && Math.Abs(V - source.V) < 1e-9;
 
         public static UV operator +(UV a, UV b) => new UV(a.U + b.U, a.V + b.V);
         public static UV operator -(UV a, UV b) => new UV(a.U - b.U, a.V - b.V);

@@ -66,8 +66,6 @@ namespace Autodesk.Windows
         public string Name { get; set; }
         public string Title { get; set; }
         public bool IsVisible { get; set; } = true;
-        public bool IsEnabled { get; set; } = true;
-        public bool IsActive { get; set; }
         public RibbonPanelCollection Panels { get; } = new RibbonPanelCollection();
 
         public override string ToString()
@@ -79,7 +77,6 @@ namespace Autodesk.Windows
     public partial class RibbonPanel
     {
         public RibbonPanelSource Source { get; set; }
-        public bool IsVisible { get; set; } = true;
         public bool IsEnabled { get; set; } = true;
         public RibbonTab Tab { get; internal set; }
 
@@ -108,7 +105,6 @@ namespace Autodesk.Windows
         public bool IsEnabled { get; set; } = true;
         public object Image { get; set; }
         public object LargeImage { get; set; }
-        public object Tag { get; set; }
 
         public override string ToString()
         {
@@ -118,8 +114,6 @@ namespace Autodesk.Windows
 
     public partial class RibbonButton : RibbonItem
     {
-        public bool ShowText { get; set; } = true;
-        public bool ShowImage { get; set; } = true;
     }
 
     public partial class RibbonSeparator : RibbonItem
@@ -146,11 +140,6 @@ namespace Autodesk.Windows
                 index = Items.Count;
             }
             Items.Insert(index, item);
-        }
-
-        public void RemoveStandardItem(RibbonItem item)
-        {
-            Items.Remove(item);
         }
 
         /// <summary>The toolbar Revit shows on a new installation.</summary>

@@ -18,7 +18,6 @@ namespace Autodesk.Revit.UI.Events
         public Document Document { get; }
         public View PreviousActiveView { get; }
         public View CurrentActiveView { get; }
-        public Autodesk.Revit.DB.Events.RevitAPIEventStatus Status => Autodesk.Revit.DB.Events.RevitAPIEventStatus.Succeeded;
     }
 
     public partial class ViewActivatingEventArgs : EventArgs
@@ -33,25 +32,15 @@ namespace Autodesk.Revit.UI.Events
         public Document Document { get; }
         public View CurrentActiveView { get; }
         public View NewActiveView { get; }
-        public bool Cancellable => false;
     }
 
     public partial class IdlingEventArgs : EventArgs
     {
         internal bool raiseWithoutDelay;
-
-        /// <summary>Asks for the next Idling without the usual pause (the host loop then polls at once).</summary>
-        public void SetRaiseWithoutDelay()
-        {
-            raiseWithoutDelay = true;
-        }
-
-        public bool Cancellable => false;
     }
 
     public partial class ApplicationClosingEventArgs : EventArgs
     {
-        public bool Cancellable => false;
     }
 }
 

@@ -12,8 +12,7 @@ namespace Autodesk.Revit.UI
     {
         Accepted = 0,
         Pending = 1,
-        Denied = 2,
-        TimedOut = 3
+        Denied = 2
     }
 
     public partial class ExternalEvent : IDisposable
@@ -40,11 +39,6 @@ namespace Autodesk.Revit.UI
                 throw new Autodesk.Revit.Exceptions.ArgumentNullException("handler");
             }
             return new ExternalEvent(handler);
-        }
-
-        public bool IsPending
-        {
-            get { lock (gate) { return isPending; } }
         }
 
         public ExternalEventRequest Raise()

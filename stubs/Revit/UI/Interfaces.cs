@@ -43,17 +43,6 @@ namespace Autodesk.Revit.UI
         }
 
         public UIApplication Application { get; set; }
-
-        public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
-
-        public View View
-        {
-            get
-            {
-                UIDocument uidoc = Application != null ? Application.ActiveUIDocument : null;
-                return uidoc != null ? uidoc.ActiveView : null;
-            }
-        }
     }
 }
 
@@ -61,13 +50,7 @@ namespace Autodesk.Revit.UI.Selection
 {
     public enum ObjectType
     {
-        Nothing = 0,
-        Element = 1,
-        PointOnElement = 2,
-        Edge = 3,
-        Face = 4,
-        LinkedElement = 5,
-        Subelement = 6
+        Element = 1
     }
 
     public interface ISelectionFilter

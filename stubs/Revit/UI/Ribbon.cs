@@ -10,23 +10,12 @@ namespace Autodesk.Revit.UI
 {
     public enum ContextualHelpType
     {
-        None = 0,
-        ContextId = 1,
-        Url = 2,
         ChmFile = 3
     }
 
     public enum RibbonItemType
     {
-        PushButton = 0,
-        PulldownButton = 1,
-        SplitButton = 2,
-        ToggleButton = 3,
-        RadioButtonGroup = 4,
-        ComboBoxMember = 5,
-        ComboBox = 6,
-        TextBox = 7,
-        SplitButtonItem = 8
+        PushButton = 0
     }
 
     public partial class ContextualHelp
@@ -39,12 +28,6 @@ namespace Autodesk.Revit.UI
 
         public ContextualHelpType HelpType { get; set; }
         public string HelpPath { get; set; }
-
-        /// <summary>Revit opens the help; the stand-in only says what it would open.</summary>
-        public void Launch()
-        {
-            Console.WriteLine("[Revit] help: " + HelpType + " " + HelpPath);
-        }
     }
 
     // ---- item data (what an add-in passes to RibbonPanel.AddItem) ----
@@ -67,11 +50,6 @@ namespace Autodesk.Revit.UI
         object toolTipImage;
         public object ToolTipImage { get { return toolTipImage; } set { toolTipImage = value; } }
         internal ContextualHelp contextualHelp;
-
-        public void SetContextualHelp(ContextualHelp contextualHelp)
-        {
-            this.contextualHelp = contextualHelp;
-        }
 
         public ContextualHelp GetContextualHelp()
         {
@@ -116,7 +94,6 @@ namespace Autodesk.Revit.UI
         object toolTipImage;
         bool enabled = true;
         bool visible = true;
-        ContextualHelp contextualHelp;
 
         internal RibbonItem(RibbonPanel panel, string name, RibbonItemType itemType)
         {
@@ -169,12 +146,6 @@ namespace Autodesk.Revit.UI
 
         public void SetContextualHelp(ContextualHelp contextualHelp)
         {
-            this.contextualHelp = contextualHelp;
-        }
-
-        public ContextualHelp GetContextualHelp()
-        {
-            return contextualHelp;
         }
 
         public override string ToString()
@@ -230,16 +201,13 @@ namespace Autodesk.Revit.UI
         readonly List<RibbonItem> items = new List<RibbonItem>();
         readonly UISession session;
         internal readonly Autodesk.Windows.RibbonPanel mirror;
-        string title;
         bool enabled = true;
-        bool visible = true;
 
         internal RibbonPanel(UISession session, string tabName, string name, Autodesk.Windows.RibbonPanel mirror)
         {
             this.session = session;
             TabName = tabName;
             Name = name;
-            title = name;
             this.mirror = mirror;
         }
 
@@ -248,22 +216,10 @@ namespace Autodesk.Revit.UI
         /// <summary>Stand-in only: the tab holding the panel.</summary>
         internal string TabName { get; }
 
-        public string Title
-        {
-            get { return title; }
-            set { title = value; if (mirror != null) mirror.Source.Title = value; }
-        }
-
         public bool Enabled
         {
             get { return enabled; }
             set { enabled = value; if (mirror != null) mirror.IsEnabled = value; }
-        }
-
-        public bool Visible
-        {
-            get { return visible; }
-            set { visible = value; if (mirror != null) mirror.IsVisible = value; }
         }
 
         public RibbonItem AddItem(RibbonItemData itemData)

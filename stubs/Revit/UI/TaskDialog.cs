@@ -15,11 +15,7 @@ namespace Autodesk.Revit.UI
         Retry = 4,
         Yes = 6,
         No = 7,
-        Close = 8,
-        CommandLink1 = 1001,
-        CommandLink2 = 1002,
-        CommandLink3 = 1003,
-        CommandLink4 = 1004
+        Close = 8
     }
 
     [Flags]
@@ -29,7 +25,6 @@ namespace Autodesk.Revit.UI
         Ok = 1,
         Yes = 2,
         No = 4,
-        Cancel = 8,
         Retry = 16,
         Close = 32
     }
@@ -38,17 +33,11 @@ namespace Autodesk.Revit.UI
     {
         TaskDialogIconNone = 0,
         TaskDialogIconWarning = 1,
-        TaskDialogIconError = 2,
-        TaskDialogIconInformation = 3,
-        TaskDialogIconShield = 4
+        TaskDialogIconError = 2
     }
 
     public enum TaskDialogCommandLinkId
     {
-        CommandLink1 = 1001,
-        CommandLink2 = 1002,
-        CommandLink3 = 1003,
-        CommandLink4 = 1004
     }
 
     public partial class TaskDialog : IDisposable
@@ -66,28 +55,9 @@ namespace Autodesk.Revit.UI
         public string MainContent { get; set; }
         public string ExpandedContent { get; set; }
         public string FooterText { get; set; }
-        public string VerificationText { get; set; }
-        public string ExtraCheckBoxText { get; set; }
         public TaskDialogIcon MainIcon { get; set; }
         public TaskDialogCommonButtons CommonButtons { get; set; }
         public TaskDialogResult DefaultButton { get; set; }
-        public bool AllowCancellation { get; set; } = true;
-        public bool EnableMarqueeProgressBar { get; set; }
-        public string Id { get; set; } = "";
-
-        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent)
-        {
-            commandLinks[id] = mainContent;
-        }
-
-        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent)
-        {
-            commandLinks[id] = mainContent + (string.IsNullOrEmpty(supportingContent) ? "" : " (" + supportingContent + ")");
-        }
-
-        public bool WasVerificationChecked() => false;
-
-        public bool WasExtraCheckBoxChecked() => false;
 
         public TaskDialogResult Show()
         {
@@ -170,16 +140,6 @@ namespace Autodesk.Revit.UI
         public static TaskDialogResult Show(string title, string mainInstruction)
         {
             return new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
-        }
-
-        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons)
-        {
-            return new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
-        }
-
-        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons, TaskDialogResult defaultButton)
-        {
-            return new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons, DefaultButton = defaultButton }.Show();
         }
 
         public void Dispose()

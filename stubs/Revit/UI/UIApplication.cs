@@ -24,10 +24,6 @@ namespace Autodesk.Revit.UI
 
         public Autodesk.Revit.ApplicationServices.ControlledApplication ControlledApplication => session.Application.Controlled;
 
-        public IntPtr MainWindowHandle => IntPtr.Zero;
-
-        public bool IsViewerModeActive => false;
-
         public void CreateRibbonTab(string tabName) => session.CreateTab(tabName);
 
         /// <summary>A panel on the Add-Ins tab.</summary>
@@ -35,32 +31,10 @@ namespace Autodesk.Revit.UI
 
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName) => session.CreatePanel(tabName, panelName);
 
-        public List<RibbonPanel> GetRibbonPanels() => session.GetPanels(UISession.AddInsTab);
-
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => session.GetPanels(tabName);
-
         public event EventHandler<ViewActivatedEventArgs> ViewActivated
         {
             add { session.ViewActivated += value; }
             remove { session.ViewActivated -= value; }
-        }
-
-        public event EventHandler<ViewActivatingEventArgs> ViewActivating
-        {
-            add { session.ViewActivating += value; }
-            remove { session.ViewActivating -= value; }
-        }
-
-        public event EventHandler<IdlingEventArgs> Idling
-        {
-            add { session.Idling += value; }
-            remove { session.Idling -= value; }
-        }
-
-        public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing
-        {
-            add { session.ApplicationClosing += value; }
-            remove { session.ApplicationClosing -= value; }
         }
     }
 
@@ -82,10 +56,6 @@ namespace Autodesk.Revit.UI
         /// <summary>The document of the active view; null when no document is open.</summary>
         public UIDocument ActiveUIDocument => session.ActiveUIDocument;
 
-        public AddInId ActiveAddInId => session.ActiveAddInId;
-
-        public bool IsValidObject => true;
-
         /// <summary>Opens a model file (DocumentOpened) and makes it the active document (ViewActivated).</summary>
         public UIDocument OpenAndActivateDocument(string fileName)
         {
@@ -102,17 +72,6 @@ namespace Autodesk.Revit.UI
     {
         readonly UISession session;
 
-        public UIDocument(Document document)
-        {
-            if (document == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException("document");
-            }
-            Document = document;
-            session = document.Application != null ? document.Application.Session : null;
-            Selection = new Autodesk.Revit.UI.Selection.Selection(this);
-        }
-
         internal UIDocument(Document document, UISession session)
         {
             Document = document;
@@ -125,8 +84,6 @@ namespace Autodesk.Revit.UI
         public Autodesk.Revit.UI.Selection.Selection Selection { get; }
 
         internal UISession Session => session;
-
-        public bool IsValidObject => Document.IsValidObject;
 
         /// <summary>The document's active view; setting it makes another view of this document active (ViewActivated).</summary>
         public View ActiveView
@@ -160,8 +117,6 @@ namespace Autodesk.Revit.UI
             }
         }
 
-        public View ActiveGraphicalView => ActiveView;
-
         /// <summary>Zooms to the elements; the stand-in checks them and notes what it would show.</summary>
         public void ShowElements(ICollection<ElementId> elementIds)
         {
@@ -187,24 +142,6 @@ namespace Autodesk.Revit.UI
             {
                 session.Note("ShowElements " + string.Join(",", ids));
             }
-        }
-
-        public void ShowElements(ElementId elementId)
-        {
-            ShowElements(new List<ElementId> { elementId });
-        }
-
-        public void ShowElements(Element element)
-        {
-            if (element == null)
-            {
-                throw new Autodesk.Revit.Exceptions.ArgumentNullException("element");
-            }
-            ShowElements(new List<ElementId> { element.Id });
-        }
-
-        public void RefreshActiveView()
-        {
         }
 
         /// <summary>
@@ -343,21 +280,6 @@ namespace Autodesk.Revit.UI.Selection
                     }
                 }
             }
-        }
-
-        public Reference PickObject(ObjectType objectType)
-        {
-            return PickObject(objectType, null, null);
-        }
-
-        public Reference PickObject(ObjectType objectType, string statusPrompt)
-        {
-            return PickObject(objectType, null, statusPrompt);
-        }
-
-        public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter)
-        {
-            return PickObject(objectType, selectionFilter, null);
         }
 
         /// <summary>

@@ -111,18 +111,6 @@ namespace Autodesk.Revit.UI
             return panel;
         }
 
-        internal List<RibbonPanel> GetPanels(string tabName)
-        {
-            lock (gate)
-            {
-                if (tabName != AddInsTab && !tabs.Contains(tabName))
-                {
-                    throw new Autodesk.Revit.Exceptions.ArgumentException("Tab \"" + tabName + "\" does not exist.", "tabName");
-                }
-                return panels.FindAll(p => p.TabName == tabName);
-            }
-        }
-
         internal void RegisterButton(PushButton button)
         {
             lock (gate)
@@ -278,22 +266,6 @@ namespace Autodesk.Revit.UI
                 }
                 answer = TaskDialogResult.None;
                 return false;
-            }
-        }
-
-        /// <summary>Queues one placement session: the points where instances go, ended by Esc.</summary>
-        internal void EnqueuePlacement(IEnumerable<XYZ> points)
-        {
-            lock (gate)
-            {
-                foreach (XYZ p in points)
-                {
-                    if (p != null)
-                    {
-                        placementAnswers.Enqueue(p);
-                    }
-                }
-                placementAnswers.Enqueue(null);
             }
         }
 
