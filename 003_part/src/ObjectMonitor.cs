@@ -468,7 +468,7 @@ namespace bimupdate_revit_pelritor
 
                         foreach (string file in loaded_rfa_files)
                         {
-                            FamilyLoadOption famLoader = new FamilyLoadOption();
+                            TalriTor.Common.FamilyLoadOption famLoader = new TalriTor.Common.FamilyLoadOption();
 
                             familyLoaded |= document.LoadFamily(file, famLoader, out Family document_family);
 

@@ -3,8 +3,7 @@ using System.Drawing;
 namespace bimupdate_revit_pelritor
 {
     /// <summary>
-    /// Images of the BIM Update button. The first commit holds no image files, so each one is a blank
-    /// placeholder of the ribbon size (32 x 32) made in code.
+    /// Images of the BIM Update button: each one is a blank placeholder of the ribbon size (32 x 32) made in code.
     /// </summary>
     internal static class Resources
     {

@@ -32,26 +32,25 @@
  *   (iShortCode "" tells the managed side "unknown").
  *
  * HTTP: one listener on 127.0.0.1, first free port in [aPort, aPort + aPortRange) of AddonBase_InitServer (range
- *   <= 0: 100; also HTTPServer_StartServer). The port is written to the file named by SOLVERIA_PORT_FILE if set and
- *   returned by HTTPServer_GetPort. HTTP/1.1, one request per connection (Connection: close), a thread per
- *   connection, bodies with Content-Length (chunked requests get 411), nothing chunked. Answers are JSON
- *   (application/json; charset=utf-8) unless a handler gives another type; errors are {"error":...}.
+ *   <= 0: 100). The port is written to the file named by SOLVERIA_PORT_FILE if set. HTTP/1.1, one request per
+ *   connection (Connection: close), a thread per connection, bodies with Content-Length (chunked requests get 411),
+ *   nothing chunked. Answers are JSON (application/json; charset=utf-8) unless a handler gives another type; errors
+ *   are {"error":...}.
  *   Every request that waits on the add-in gets an int completable id and waits until it is completed
  *   (CompleteCallback_Int/_String/_Strings, CompleteHTTPRequest, CompleteHTTPRequestDelayed + OutputStream_Close)
  *   or SOLVERIA_CORE_TIMEOUT seconds (default 60; each OutputStream_Write restarts it), then 504. A streamed answer
  *   (CompleteHTTPRequestDelayed) is collected and sent with Content-Length on OutputStream_Close. Completions of an
  *   unknown/expired id are ignored. The HTTPRequest handle stays valid until its connection is answered; after that
- *   HTTPRequest_* answer empty values. SOLVERIA_CORE_LOG=1 prints each request to stderr.
+ *   HTTPRequest_GetURI answers "". SOLVERIA_CORE_LOG=1 prints each request to stderr.
  *   Int results of handlers (attribute callbacks, completions): 0 -> 200, 100..599 -> that status, else 500; on an
  *   error a JSON object the handler left (e.g. {"error":"..."}) is the answer, else {"error":code,"message":text}.
  *
  * URL scheme (JSON bodies and answers, UTF-8):
  *   GET  /events?since=n                  -> JSON array of notifications, oldest first, each {"seq":n,"event":..,args}:
- *                                            "ProjectOpened" | "ProjectClosed" | "CloseCefWindow" | "ShowCefWindow" |
+ *                                            "ProjectOpened" | "ProjectClosed" | "CloseCefWindow" |
  *                                            "ProjectSettingsChanged" {"possibly":bool} | "SelectionChanged" {"data":null|n} |
  *                                            "ExecuteAddonCommand" {"command":n,"data":s,"dataType":s} |
  *                                            "ExecuteAddonCustomCommand" {"command":s,"data":s,"dataType":s} |
- *                                            "ShowAlert" {"title":n,"text":s} | "ShowWarning" {"text":s} |
  *                                            "InitAddon" {"software","brand","server","hideOnClose"} |
  *                                            "InitServer"/"InitServerFailed" {"port","requested","range"} |
  *                                            "PreprocessDirectory" {"path","exists"} |
@@ -63,8 +62,6 @@
  *   GET  /status/selection?details=0|1    -> StatusHandler_DoGetSelection
  *   POST /status/selection                -> StatusHandler_DoSetSelection (body = JSON) -> {"result":"ok"}
  *   POST /status/reload   (GET too)       -> StatusHandler_ReloadLocalizations -> {"result":"ok"}
- *   GET  /status/pens, /status/localization -> StatusHandler_DoGetPens / _DoGetLocalizationInfo (extra)
- *   GET  /attributes                      -> {"supported": AttributeHandler_GetSupportedAttributes()} (extra)
  *   GET  /attributes/<type>?properties=n  -> AttributeHandler_HandleAttributes (type = int AttributeType; n default -1)
  *   GET  /attributes/<type>/<id>?properties=n -> AttributeHandler_HandleAttribute
  *   POST /attributes/<type>/<id>          -> AttributeHandler_HandleSetAttribute (body JSON) -> {"result":n}
@@ -891,76 +888,6 @@ EXPORT u16 *Config_GetProperty(void *aConfig, const u16 *aProperty)
   return r;
 }
 
-EXPORT i1 Config_GetBoolProperty(void *aConfig, const char *aProperty, i1 aDefaultValue)
-{
-  Config *c = aConfig;
-  const char *v = c && aProperty ? kv_get(&c->kv, aProperty) : NULL;
-  if (!v || !*v)
-    return aDefaultValue;
-  if (!strcasecmp(v, "1") || !strcasecmp(v, "true") || !strcasecmp(v, "yes") || !strcasecmp(v, "on"))
-    return 1;
-  if (!strcasecmp(v, "0") || !strcasecmp(v, "false") || !strcasecmp(v, "no") || !strcasecmp(v, "off"))
-    return 0;
-  return aDefaultValue;
-}
-
-/* sets the key in memory and in the file (the line of the key is replaced, else appended) */
-EXPORT i1 Config_SetProperty(void *aConfig, const u16 *aProperty, const u16 *aValue)
-{
-  Config *c = aConfig;
-  static const u16 empty[1] = {0};
-  char *key = u16_to_utf8(aProperty), *val = u16_to_utf8(aValue ? aValue : empty);
-  char *text, *line, *next;
-  sbuf out = {0};
-  int done = 0;
-  FILE *f;
-  i1 ok = 0;
-  if (!c || !key || !*key)
-    goto end;
-  kv_set(&c->kv, key, val);
-  text = read_file(c->path, NULL);
-  for (line = text; line && *line; line = next)
-  {
-    char *eq, *copy;
-    size_t len;
-    next = strchr(line, '\n');
-    len = next ? (size_t)(next - line) : strlen(line);
-    if (next)
-      next++;
-    copy = xstrndup(line, len);
-    eq = strchr(copy, '=');
-    if (eq)
-    {
-      *eq = 0;
-      if (strcmp(trim(copy), key) == 0)
-      {
-        if (!done)
-          sb_fmt(&out, "%s=%s\n", key, val);
-        done = 1;
-        free(copy);
-        continue;
-      }
-    }
-    free(copy);
-    sb_add(&out, line, len);
-    sb_str(&out, "\n");
-  }
-  free(text);
-  if (!done)
-    sb_fmt(&out, "%s=%s\n", key, val);
-  f = fopen(c->path, "wb");
-  if (f)
-  {
-    ok = fwrite(out.p, 1, out.n, f) == out.n;
-    ok = (fclose(f) == 0) && ok;
-  }
-  free(out.p);
-end:
-  free(key);
-  free(val);
-  return ok;
-}
-
 /* ======================================================================= localization */
 
 #pragma pack(push, 1)
@@ -1169,20 +1096,11 @@ EXPORT void *AddonBase_Create(i1 aExecuteRequestsInMainThread, i1 aProcessDownlo
   sbuf b = {0};
   if (!a)
     abort();
-  a->execInMain = aExecuteRequestsInMainThread;
-  a->downloadInMain = aProcessDownloadInMainThread;
-  a->periodicS = aPeriodicCheckIntervalS;
-  a->version = aVersion;
-  a->processCompleted = aProcessCompleted;
+  (void)aProcessCompleted, (void)aHandleCustomUserMessage, (void)aFinishedCallback, (void)aShowApproval, (void)aShowAlert,
+    (void)aShowWarning, (void)aDoEvents;
   a->getCredentials = aGetCredentialsForRealm;
   a->processFiles = aProcessFilesOfDirectory;
-  a->customMessage = aHandleCustomUserMessage;
-  a->finished = aFinishedCallback;
   a->initProgress = aInitProgressWindow;
-  a->showApproval = aShowApproval;
-  a->showAlert = aShowAlert;
-  a->showWarning = aShowWarning;
-  a->doEvents = aDoEvents;
   a->undoable = aOp;
   pthread_mutex_lock(&g_addon_lock);
   g_addon = a;
@@ -1194,7 +1112,7 @@ EXPORT void *AddonBase_Create(i1 aExecuteRequestsInMainThread, i1 aProcessDownlo
   return a;
 }
 
-/* the addon is never freed: core threads may still hold it; it is only marked deleted */
+/* the addon is never freed: core threads may still hold it */
 EXPORT void AddonBase_Delete(void *aAddon)
 {
   Addon *a = aAddon;
@@ -1202,7 +1120,6 @@ EXPORT void AddonBase_Delete(void *aAddon)
   if (!a)
     return;
   pthread_mutex_lock(&g_addon_lock);
-  a->deleted = 1;
   if (g_addon == a)
   {
     g_addon = NULL;
@@ -1246,14 +1163,13 @@ EXPORT void AddonBase_RegisterStatusHandler(void *aAddon, StatusHandler_DoGetSel
                                             StatusHandler_ReloadLocalizations aReloadLocalizations)
 {
   Addon *a = aAddon;
+  (void)aGetPens, (void)aGetLocalizationInfo;
   if (!a)
     return;
   pthread_mutex_lock(&g_addon_lock);
   a->status.getSelection = aGetSelection;
   a->status.setSelection = aSetSelection;
-  a->status.getPens = aGetPens;
   a->status.getAddonInfo = aGetAddonInfo;
-  a->status.getLocalizationInfo = aGetLocalizationInfo;
   a->status.reload = aReloadLocalizations;
   a->status.registered = 1;
   pthread_mutex_unlock(&g_addon_lock);
@@ -1267,13 +1183,13 @@ EXPORT void AddonBase_RegisterAttributeHandler(void *aAddon, AttributeHandler_Ha
                                                AttributeHandler_UserData aGetAttributeUserData, AttributeHandler_UserData aSetAttributeUserData)
 {
   Addon *a = aAddon;
+  (void)aGetSupportedAttributes;
   if (!a)
     return;
   pthread_mutex_lock(&g_addon_lock);
   a->attr.get = aHandleAttribute;
   a->attr.set = aHandleSetAttribute;
   a->attr.list = aHandleAttributes;
-  a->attr.supported = aGetSupportedAttributes;
   a->attr.getUserData = aGetAttributeUserData;
   a->attr.setUserData = aSetAttributeUserData;
   a->attr.registered = 1;
@@ -1336,12 +1252,6 @@ EXPORT void AddonBase_CloseCefWindow(void *aAddon)
   event_simple("CloseCefWindow");
 }
 
-EXPORT void AddonBase_ShowCefWindow(void *aAddon)
-{
-  (void)aAddon;
-  event_simple("ShowCefWindow");
-}
-
 EXPORT void AddonBase_ProjectSettingsChanged(void *aAddon, i1 aPossibly)
 {
   (void)aAddon;
@@ -1378,25 +1288,6 @@ EXPORT void AddonBase_ExecuteAddonCustomCommand(void *aAddon, const u16 *aComman
   mem_u16(&b, "data", aData);
   mem_u16(&b, "dataType", aDataType);
   event_add("ExecuteAddonCustomCommand", b.p);
-  free(b.p);
-}
-
-EXPORT void AddonBase_ShowAlert(void *aAddon, int aTitle, const u16 *aText)
-{
-  sbuf b = {0};
-  (void)aAddon;
-  sb_fmt(&b, ",\"title\":%d", aTitle);
-  mem_u16(&b, "text", aText);
-  event_add("ShowAlert", b.p);
-  free(b.p);
-}
-
-EXPORT void AddonBase_ShowWarning(void *aAddon, const u16 *aText)
-{
-  sbuf b = {0};
-  (void)aAddon;
-  mem_u16(&b, "text", aText);
-  event_add("ShowWarning", b.p);
   free(b.p);
 }
 

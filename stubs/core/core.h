@@ -109,20 +109,10 @@ typedef struct
 
 typedef struct
 {
-  int deleted;
-  i1 execInMain, downloadInMain;
-  int periodicS, version;
   void *mainWindow;
-  AddonBaseCB_ProcessCompleted processCompleted;
   AddonBaseCB_GetCredentialsForRealm getCredentials;
   AddonBaseCB_ProcessFilesOfDirectory processFiles;
-  AddonBaseCB_HandleCustomUserMessage customMessage;
-  AddonBaseCB_Finished finished;
   AddonBaseCB_InitProgressWindow initProgress;
-  AddonBaseCB_ShowApproval showApproval;
-  AddonBaseCB_ShowAlert showAlert;
-  AddonBaseCB_ShowWarning showWarning;
-  AddonBaseCB_DoEvents doEvents;
   AddonBaseCB_UndoableOperation undoable;
   ProgressWindowHandler_HandleCommand progress;          /* from initProgress, asked once */
   struct
@@ -130,7 +120,7 @@ typedef struct
     int registered;
     StatusHandler_DoGetSelection getSelection;
     StatusHandler_DoSetSelection setSelection;
-    StatusHandler_DoGetString getPens, getAddonInfo, getLocalizationInfo;
+    StatusHandler_DoGetString getAddonInfo;
     StatusHandler_ReloadLocalizations reload;
   } status;
   struct
@@ -139,7 +129,6 @@ typedef struct
     AttributeHandler_HandleAttribute get;
     AttributeHandler_HandleSetAttribute set;
     AttributeHandler_HandleAttributes list;
-    AttributeHandler_GetSupportedAttributes supported;
     AttributeHandler_UserData getUserData, setUserData;
   } attr;
   ElementReg elem;

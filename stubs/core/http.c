@@ -129,42 +129,6 @@ EXPORT u16 *HTTPRequest_GetURI(void *aRequest)
   return r;
 }
 
-EXPORT u16 *HTTPRequest_GetMethod(void *aRequest)
-{
-  Req *q;
-  char m[16] = "";
-  pthread_mutex_lock(&g_lock);
-  q = req_find(aRequest);
-  if (q)
-    memcpy(m, q->method, sizeof m);
-  pthread_mutex_unlock(&g_lock);
-  return bstr_from_utf8(m);
-}
-
-/* copies up to aBufferLength bytes of the body; answers the whole body length (aOutputBuffer may be NULL) */
-EXPORT int HTTPRequest_GetBody(void *aRequest, uint8_t *aOutputBuffer, int aBufferLength)
-{
-  Req *q;
-  int len = 0;
-  pthread_mutex_lock(&g_lock);
-  q = req_find(aRequest);
-  if (q)
-  {
-    size_t n = q->body_len;
-    len = (int)n;
-    if (aOutputBuffer && aBufferLength > 0)
-      memcpy(aOutputBuffer, q->body, n < (size_t)aBufferLength ? n : (size_t)aBufferLength);
-  }
-  pthread_mutex_unlock(&g_lock);
-  return len;
-}
-
-EXPORT i1 HTTPRequest_IsShortRequest(void *aRequest)
-{
-  (void)aRequest;
-  return 1; /* the whole body is always in memory */
-}
-
 /* ======================================================================= completables */
 
 enum { K_NONE, K_INT, K_STRING, K_STRINGS, K_HTTP };
@@ -438,28 +402,6 @@ EXPORT void HTTPServer_Delete(void *aServer)
   free(s);
 }
 
-EXPORT void HTTPServer_StartServer(void *aServer, int aPort, int aRange)
-{
-  (void)aServer;
-  http_start(aPort, aRange);
-}
-
-EXPORT i1 HTTPServer_IsRunning(void *aServer)
-{
-  int r;
-  (void)aServer;
-  pthread_mutex_lock(&g_lock);
-  r = g_listen_fd >= 0;
-  pthread_mutex_unlock(&g_lock);
-  return (i1)r;
-}
-
-EXPORT int HTTPServer_GetPort(void *aServer)
-{
-  (void)aServer;
-  return http_port();
-}
-
 EXPORT void *HTTPServer_RegisterRequestHandler(void *aServer, HTTPServer_RequestCallback aCallback, const u16 *aAddress)
 {
   Route *r = calloc(1, sizeof *r);
@@ -729,15 +671,14 @@ static int route_status(Addon *a, Req *q, char **segs, int ns, Resp *r)
     return resp_err(r, 404, "not found");
   if (!a || !a->status.registered)
     return resp_err(r, 503, "no status handler registered");
-  if (strcmp(what, "info") == 0 || strcmp(what, "pens") == 0 || strcmp(what, "localization") == 0)
+  if (strcmp(what, "info") == 0)
   {
-    StatusHandler_DoGetString f = what[0] == 'i' ? a->status.getAddonInfo : what[0] == 'p' ? a->status.getPens : a->status.getLocalizationInfo;
     i1 ok;
     if (!get)
       return resp_err(r, 405, "method not allowed");
-    if (!f)
+    if (!a->status.getAddonInfo)
       return resp_err(r, 501, "not supported by the add-in");
-    ok = f(&slot);
+    ok = a->status.getAddonInfo(&slot);
     return answer_getter(r, ok, slot, "the add-in failed");
   }
   if (strcmp(what, "selection") == 0)
@@ -784,17 +725,7 @@ static int route_attributes(Addon *a, Req *q, char **segs, int ns, Resp *r)
   u16 *slot = NULL;
   if (!a || !a->attr.registered)
     return resp_err(r, 503, "no attribute handler registered");
-  if (ns == 1)
-  {
-    sbuf b = {0};
-    if (!get)
-      return resp_err(r, 405, "method not allowed");
-    if (!a->attr.supported)
-      return resp_err(r, 501, "not supported by the add-in");
-    sb_fmt(&b, "{\"supported\":%d}", a->attr.supported());
-    return resp_json(r, 200, sb_take(&b));
-  }
-  if (ns > 4 || !parse_int(segs[1], &type))
+  if (ns < 2 || ns > 4 || !parse_int(segs[1], &type))
     return resp_err(r, 404, "not found (/attributes/<int type>[/<id>[/userdata]])");
   if (ns == 2)
   {

@@ -3,10 +3,8 @@ using System.Windows.Forms;
 
 namespace Solveria.Catalogues.Forms
 {
-    /// <summary>
-    /// Asks for the credentials of a proxy (or a web resource) that requires a login.
-    /// ShowDialog returns OK when the user confirms.
-    /// </summary>
+    // Asks for the credentials of a proxy (or a web resource) that requires a login.
+    // ShowDialog returns OK when the user confirms.
     public class ProxyLoginForm : System.Windows.Forms.Form
     {
         private System.ComponentModel.IContainer components = null;
@@ -26,9 +24,7 @@ namespace Solveria.Catalogues.Forms
             btnCancel.Text = LocalizedStrings.BtnCancel;
         }
 
-        /// <summary>
-        /// The credentials are to be remembered for this address.
-        /// </summary>
+        // The credentials are to be remembered for this address.
         public bool Rememeber
         {
             get { return chkRemember.Checked; }

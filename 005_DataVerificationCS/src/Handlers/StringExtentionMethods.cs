@@ -5,11 +5,7 @@ namespace Solveria
 {
     public static class StringExtentionMethods
     {
-        /// <summary>
-        /// Converts a string id (the integer value of the element id) to ElementId
-        /// </summary>
-        /// <param name="id"></param>
-        /// <returns></returns>
+        // Converts a string id (the integer value of the element id) to ElementId
         public static ElementId ElementId(this string id)
         {
             return new ElementId(int.Parse(id, NumberStyles.Integer, CultureInfo.InvariantCulture));

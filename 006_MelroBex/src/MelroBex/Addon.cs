@@ -1,7 +1,7 @@
 // Managed MelroBex bridge: the add-in base class over the native core "SolveRia_Common_LANDANO IFC"
 // (DllImports, delegates and callback structs: SolveriaCommon.cs).
 //
-// Exchange with the core (agreed in /work/helpers/PROTOCOL.md; here what the bridge adds to it):
+// Exchange with the core (what the bridge adds to the DllImports; the core stand-in's side: the top of stubs/core/core.c):
 // - Every delegate handed to native code is kept in a field of an object the Addon keeps (this class, its
 //   StatusHandler, ProjectSettings, AttributeHandler, ElementHandler, AddonHandlerBase list, ProgressWindow).
 // - A handler's exception never reaches the core's thread: HTTP handlers answer 500 with {"error": message},
@@ -9,7 +9,6 @@
 //   element GetInfo leaves a NULL slot, SetInfo returns NULL, completion callbacks complete with -1 and the message.
 // - Progress window commands (ProgressWindowHandler_HandleCommand aCommand): 0 show (title, phases),
 //   1 new phase (phase title), 2 value (value, min, max), 3 hide; returns 0 (value: 1 = go on), -1 on error.
-// - HTTPRequest_GetBody(request, buffer, length) returns the body length and copies up to length bytes.
 // - Attribute types (int): 0 building material, 1 object, 2 sandwich, 3 story; properties (int flags): 1 attributes,
 //   2 user data; AttributeHandler_GetSupportedAttributes returns the bits 1 << type of the handled types.
 // - Element kinds and batches: see Handlers/ElementHandler.cs (ElementHandler.cs in this folder).
@@ -21,7 +20,7 @@ namespace MelroBex
     using MelroBex.Handlers;
     using Newtonsoft.Json.Linq;
 
-    /// <summary>A progress window the core drives (AddonBaseCB_InitProgressWindow).</summary>
+    // A progress window the core drives (AddonBaseCB_InitProgressWindow).
     public abstract class ProgressWindow
     {
         internal readonly SolveriaCommon.ProgressWindowHandler_HandleCommand Handler;
@@ -65,7 +64,7 @@ namespace MelroBex
         }
     }
 
-    /// <summary>Project settings the web UI reads and writes (InitProjectSettings).</summary>
+    // Project settings the web UI reads and writes (InitProjectSettings).
     public abstract class ProjectSettings
     {
         internal readonly SolveriaCommon.ProjectSettings_SyncFromSystem SyncFromSystem;
@@ -81,10 +80,10 @@ namespace MelroBex
 
         public abstract bool GetCoordinateSystemOffset(out TPoint3D offset);
 
-        /// <summary>Completes the callback, now or later, with the settings JSON.</summary>
+        // Completes the callback, now or later, with the settings JSON.
         public abstract void ReadSystemProperties(JsonCompletedCallback callback);
 
-        /// <summary>Stores the settings JSON, completes the callback now or later.</summary>
+        // Stores the settings JSON, completes the callback now or later.
         public abstract void WriteSystemProperties(JObject properties, IntCompletedCallback callback);
 
         void OnSyncFromSystem(int completable)
@@ -130,7 +129,7 @@ namespace MelroBex
         }
     }
 
-    /// <summary>The add-in on the MelroBex core: connects it, registers the handlers, forwards notifications.</summary>
+    // The add-in on the MelroBex core: connects it, registers the handlers, forwards notifications.
     public abstract class Addon : IDisposable
     {
         IntPtr handle;
@@ -180,10 +179,7 @@ namespace MelroBex
                                                           this.undoableOperation);
         }
 
-        /// <summary>The native add-in object.</summary>
-        protected IntPtr AddonHandle => this.handle;
-
-        /// <summary>Connects the add-in to the core, then registers the status, attribute, element and project-settings handlers.</summary>
+        // Connects the add-in to the core, then registers the status, attribute, element and project-settings handlers.
         public void InitAddon(IntPtr aAddonServerWindow, string aAddonSoftware, string aBrand, string aServerAddress, bool aHideOnClose)
         {
             this.software = aAddonSoftware ?? "";
@@ -211,7 +207,7 @@ namespace MelroBex
             }
         }
 
-        /// <summary>Starts the core's HTTP server on the first free port from aPort, then registers the InitHandlers handlers.</summary>
+        // Starts the core's HTTP server on the first free port from aPort, then registers the InitHandlers handlers.
         public void InitServer(int aPort, int aPortRange = 100)
         {
             SolveriaCommon.AddonBase_InitServer(this.handle, aPort, aPortRange);
@@ -226,12 +222,6 @@ namespace MelroBex
                 h.NativeHandler = SolveriaCommon.HTTPServer_RegisterRequestHandler(this.server, h.Callback, h.Address);
                 this.handlers.Add(h);
             }
-        }
-
-        /// <summary>The port the core's HTTP server listens on.</summary>
-        public int GetPort()
-        {
-            return this.server == IntPtr.Zero ? 0 : SolveriaCommon.HTTPServer_GetPort(this.server);
         }
 
         public void ExecuteAddonCommand(AddonCommand aCommand, string aData, string aDataType)
@@ -329,7 +319,7 @@ namespace MelroBex
 
         // Callbacks of the core, with their defaults.
 
-        /// <summary>A catalogue download is extracted in aPath: import it, then complete the callback.</summary>
+        // A catalogue download is extracted in aPath: import it, then complete the callback.
         protected virtual void ProcessFilesOfDirectory(string aPath, StringCompletedCallback callback)
         {
             callback.Completed(0);
@@ -364,7 +354,7 @@ namespace MelroBex
             return 0;
         }
 
-        /// <summary>Default: no dialog, the text goes to the error output; 1 = approved.</summary>
+        // Default: no dialog, the text goes to the error output; 1 = approved.
         protected virtual int ShowApproval(string aText, string aTitle)
         {
             Console.Error.WriteLine("SolveRia approval: " + aTitle + ": " + aText);
@@ -383,10 +373,8 @@ namespace MelroBex
             return true;
         }
 
-        /// <summary>
-        /// A change the core wants done as one undoable step (e.g. deleting elements): the host wraps aPerform
-        /// (UndoableOperation_PeformAndDelete) in its undo step named aName. Default: performs it as it is.
-        /// </summary>
+        // A change the core wants done as one undoable step (e.g. deleting elements): the host wraps aPerform
+        // (UndoableOperation_PeformAndDelete) in its undo step named aName. Default: performs it as it is.
         protected virtual bool UndoableOperation(string aName, Action aPerform)
         {
             aPerform();

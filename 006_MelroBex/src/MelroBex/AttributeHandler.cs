@@ -119,7 +119,7 @@ namespace MelroBex.Handlers.Attribute
         public double Level;
     }
 
-    /// <summary>Answers the web UI's attribute requests through the four attribute handlers.</summary>
+    // Answers the web UI's attribute requests through the four attribute handlers.
     public class AttributeHandler : IAttributeHandler
     {
         readonly SolveriaCommon.AttributeHandler_HandleAttribute handleAttribute;
@@ -139,7 +139,7 @@ namespace MelroBex.Handlers.Attribute
             this.setAttributeUserData = this.OnSetAttributeUserData;
         }
 
-        /// <summary>What every attribute info has; attributes and userData are null when not asked for.</summary>
+        // What every attribute info has; attributes and userData are null when not asked for.
         public class AttributeInfo
         {
             public string Id;
@@ -214,7 +214,7 @@ namespace MelroBex.Handlers.Attribute
             }
         }
 
-        /// <summary>The info of one attribute, with the parts asked for (userData: the object to fill, if given).</summary>
+        // The info of one attribute, with the parts asked for (userData: the object to fill, if given).
         AttributeInfo Get(AttributeType type, string id, AttributeProperty properties, SolveriaUserData userData)
         {
             bool attributes = (properties & AttributeProperty.Attributes) != 0;
@@ -361,7 +361,7 @@ namespace MelroBex.Handlers.Attribute
             }
         }
 
-        /// <summary>The slot receives a BSTR of the user-data XML (the core frees it).</summary>
+        // The slot receives a BSTR of the user-data XML (the core frees it).
         int OnGetAttributeUserData(int type, string id, IntPtr slot)
         {
             try
@@ -378,7 +378,7 @@ namespace MelroBex.Handlers.Attribute
             }
         }
 
-        /// <summary>The slot holds a BSTR of the user-data XML (the core frees it).</summary>
+        // The slot holds a BSTR of the user-data XML (the core frees it).
         int OnSetAttributeUserData(int type, string id, IntPtr slot)
         {
             try

@@ -1,21 +1,15 @@
 // Managed MelroBex bridge: small types of namespace MelroBex (versions, points, commands, languages, config).
-// Native exchange agreed with the core stand-in: /work/helpers/PROTOCOL.md; the details are at the top of Addon.cs.
+// The native exchange is described at the top of Addon.cs.
 namespace MelroBex
 {
     using System;
     using System.Globalization;
     using System.Runtime.InteropServices;
 
-    /// <summary>Product version handed to AddonBase_Create (by value, int-sized).</summary>
+    // Product version handed to AddonBase_Create (by value, int-sized).
     public enum BTVersion
     {
-        Revit2019 = 2019,
-        Revit2020 = 2020,
-        Revit2021 = 2021,
-        Revit2022 = 2022,
-        Revit2023 = 2023,
-        Revit2024 = 2024,
-        Revit2025 = 2025
+        Revit2024 = 2024
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -26,23 +20,15 @@ namespace MelroBex
         public double z;
     }
 
-    /// <summary>A map offset (cadastre maps).</summary>
+    // A map offset (cadastre maps).
     public struct Point2D
     {
         public double X;
         public double Y;
-
-        public Point2D(double x, double y)
-        {
-            this.X = x;
-            this.Y = y;
-        }
     }
 
-    /// <summary>
-    /// What the core hands to a progress window command: C layout with natural alignment
-    /// { uint16_t* title; int phases; uint16_t* phaseTitle; double value, min, max; }, strings UTF-16 or NULL.
-    /// </summary>
+    // What the core hands to a progress window command: C layout with natural alignment
+    // { uint16_t* title; int phases; uint16_t* phaseTitle; double value, min, max; }, strings UTF-16 or NULL.
     [StructLayout(LayoutKind.Sequential)]
     public struct ProgressWindowInfo
     {
@@ -54,16 +40,11 @@ namespace MelroBex
         public double iMaxValue;
     }
 
-    /// <summary>A catalogue command: a numeric command of the core or a custom (named) one.</summary>
+    // A catalogue command: a numeric command of the core or a custom (named) one.
     public class AddonCommand
     {
         public int Id { get; }
         public string CustomId { get; }
-
-        public AddonCommand(int id)
-        {
-            this.Id = id;
-        }
 
         public AddonCommand(string customId)
         {
@@ -100,10 +81,10 @@ namespace MelroBex
         }
     }
 
-    /// <summary>Texts and languages of the core (LocalizationManager_*).</summary>
+    // Texts and languages of the core (LocalizationManager_*).
     public static class LocalizationManager
     {
-        /// <summary>The text of a code (the code itself when unknown); its line breaks become newLine, then v is formatted in.</summary>
+        // The text of a code (the code itself when unknown); its line breaks become newLine, then v is formatted in.
         public static string GetString(string code, char newLine, params object[] v)
         {
             string text = SolveriaCommon.LocalizationManager_GetCode(code) ?? code;
@@ -125,7 +106,7 @@ namespace MelroBex
             }
         }
 
-        /// <summary>The language of an identifier (short or full code; null = the current one), null if unknown.</summary>
+        // The language of an identifier (short or full code; null = the current one), null if unknown.
         public static LanguageInfo GetLang(string identificator)
         {
             SolveriaCommon.LangInfo info = new SolveriaCommon.LangInfo();
@@ -139,7 +120,7 @@ namespace MelroBex
         }
     }
 
-    /// <summary>The core's key=value configuration.</summary>
+    // The core's key=value configuration.
     public class Config : IDisposable
     {
         IntPtr handle;
@@ -154,7 +135,7 @@ namespace MelroBex
             this.Dispose();
         }
 
-        /// <summary>The value of a key, "" when missing.</summary>
+        // The value of a key, "" when missing.
         public string GetProperty(string name)
         {
             return SolveriaCommon.Config_GetProperty(this.handle, name) ?? "";

@@ -8,7 +8,7 @@ namespace MelroBex
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 
-    /// <summary>A request of the core's HTTP server (valid until it is completed).</summary>
+    // A request of the core's HTTP server (valid until it is completed).
     public class HTTPRequest
     {
         public IntPtr Handle { get; }
@@ -18,7 +18,7 @@ namespace MelroBex
             this.Handle = handle;
         }
 
-        /// <summary>The absolute URI (the core may give only the path and query).</summary>
+        // The absolute URI (the core may give only the path and query).
         public Uri GetUri()
         {
             string uri = SolveriaCommon.HTTPRequest_GetURI(this.Handle) ?? "/";
@@ -28,28 +28,6 @@ namespace MelroBex
                 return result;
             }
             return new Uri(new Uri("http://127.0.0.1/"), uri.TrimStart('/'));
-        }
-
-        public string GetMethod()
-        {
-            return SolveriaCommon.HTTPRequest_GetMethod(this.Handle);
-        }
-
-        /// <summary>HTTPRequest_GetBody returns the body length and copies up to the buffer length.</summary>
-        public byte[] GetBody()
-        {
-            int length = SolveriaCommon.HTTPRequest_GetBody(this.Handle, null, 0);
-            byte[] body = new byte[Math.Max(length, 0)];
-            if (length > 0)
-            {
-                SolveriaCommon.HTTPRequest_GetBody(this.Handle, body, length);
-            }
-            return body;
-        }
-
-        public bool IsShortRequest()
-        {
-            return SolveriaCommon.HTTPRequest_IsShortRequest(this.Handle);
         }
     }
 
@@ -88,7 +66,7 @@ namespace MelroBex
         }
     }
 
-    /// <summary>Completes with a JSON text (CompleteCallback_String).</summary>
+    // Completes with a JSON text (CompleteCallback_String).
     public class JsonCompletedCallback : StringCompletedCallback
     {
         public JsonCompletedCallback(int completableId) : base(completableId)
@@ -123,7 +101,7 @@ namespace MelroBex
 
     internal static class BridgeErrors
     {
-        /// <summary>The message to report for a handler's exception (RevitEvent wraps the real one).</summary>
+        // The message to report for a handler's exception (RevitEvent wraps the real one).
         internal static string Message(Exception ex)
         {
             Exception inner = ex.GetBaseException();
@@ -151,7 +129,7 @@ namespace MelroBex.Handlers
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 
-    /// <summary>Answers one HTTP request of the core once (CompleteHTTPRequest or a delayed stream).</summary>
+    // Answers one HTTP request of the core once (CompleteHTTPRequest or a delayed stream).
     public class HTTPRequestCallback
     {
         readonly int id;
@@ -175,14 +153,14 @@ namespace MelroBex.Handlers
             this.Completed(code, data == null ? "null" : data.ToString(Formatting.None), "application/json");
         }
 
-        /// <summary>Starts the answer now; its body is written to the stream, disposing it ends the answer.</summary>
+        // Starts the answer now; its body is written to the stream, disposing it ends the answer.
         public Stream CompletedAsynchronously(HttpStatusCode code, string reason)
         {
             this.Begin();
             return new OutputStream(SolveriaCommon.CompleteHTTPRequestDelayed(this.id, (int)code, reason ?? ""));
         }
 
-        /// <summary>Answers 500 with the message if nothing was answered yet.</summary>
+        // Answers 500 with the message if nothing was answered yet.
         internal void Fail(Exception ex)
         {
             if (!this.IsCompleted)
@@ -244,7 +222,7 @@ namespace MelroBex.Handlers
         }
     }
 
-    /// <summary>A handler of the HTTP requests whose path matches its address pattern (HTTPServer_RegisterRequestHandler).</summary>
+    // A handler of the HTTP requests whose path matches its address pattern (HTTPServer_RegisterRequestHandler).
     public abstract class AddonHandlerBase
     {
         internal readonly SolveriaCommon.HTTPServer_RequestCallback Callback;

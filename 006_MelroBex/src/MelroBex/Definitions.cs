@@ -13,7 +13,7 @@ namespace MelroBex.Handlers.Element.Definitions
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 
-    /// <summary>Element kinds in the core's order (int from the core).</summary>
+    // Element kinds in the core's order (int from the core).
     public enum TElementType
     {
         Wall,
@@ -82,7 +82,7 @@ namespace MelroBex.Handlers.Element.Definitions
         Arbitrary
     }
 
-    /// <summary>An element id as text; empty = none.</summary>
+    // An element id as text; empty = none.
     [JsonConverter(typeof(DefinitionsJson))]
     public struct TStringId
     {
@@ -112,7 +112,7 @@ namespace MelroBex.Handlers.Element.Definitions
         public static bool operator !(TStringId id) => string.IsNullOrEmpty(id.value);
     }
 
-    /// <summary>A three-state boolean.</summary>
+    // A three-state boolean.
     [JsonConverter(typeof(DefinitionsJson))]
     public struct TBool3
     {
@@ -132,7 +132,7 @@ namespace MelroBex.Handlers.Element.Definitions
         public override string ToString() => this.Value == null ? "Undefined" : this.Value.ToString();
     }
 
-    /// <summary>A part of an info that is filled only when asked for: Value creates it.</summary>
+    // A part of an info that is filled only when asked for: Value creates it.
     [JsonConverter(typeof(DefinitionsJson))]
     public class TOptional<T> : IOptional where T : class, new()
     {
@@ -194,7 +194,7 @@ namespace MelroBex.Handlers.Element.Definitions
         public double Surface;
     }
 
-    /// <summary>Quantities per layer material.</summary>
+    // Quantities per layer material.
     [JsonObject(MemberSerialization.OptIn)]
     public class TCompositeQuantities
     {
@@ -214,7 +214,7 @@ namespace MelroBex.Handlers.Element.Definitions
         public double RealValue;
         public double[,] Real2DArray;
 
-        /// <summary>The value as text: the string value, else the real value.</summary>
+        // The value as text: the string value, else the real value.
         public override string ToString()
         {
             return this.StringValue ?? this.RealValue.ToString(CultureInfo.InvariantCulture);
@@ -236,7 +236,7 @@ namespace MelroBex.Handlers.Element.Definitions
             this.Items.Add(new TObjectParameter { Name = name, RealValue = value });
         }
 
-        /// <summary>The parameters by name (the last one of a name wins).</summary>
+        // The parameters by name (the last one of a name wins).
         public Dictionary<string, TObjectParameter> GetParameterDictionary()
         {
             Dictionary<string, TObjectParameter> result = new Dictionary<string, TObjectParameter>();
@@ -279,7 +279,7 @@ namespace MelroBex.Handlers.Element.Definitions
         public TStringId RenovationFilterId;
     }
 
-    /// <summary>What every element info has.</summary>
+    // What every element info has.
     public class TElementInfo
     {
         public TElementHeader Header = new TElementHeader();
@@ -427,7 +427,7 @@ namespace MelroBex.Handlers.Element.Definitions
         public TObjectQuantities Quantities = new TObjectQuantities();
     }
 
-    /// <summary>JSON form of TStringId, TBool3, TOptional and TObjectParameters.</summary>
+    // JSON form of TStringId, TBool3, TOptional and TObjectParameters.
     internal class DefinitionsJson : JsonConverter
     {
         public override bool CanConvert(Type t)

@@ -88,7 +88,7 @@ namespace MelroBex.Handlers.Element
         TElementOperation GetFeatures(TElementType aType);
     }
 
-    /// <summary>Answers the web UI's element requests through the per-kind handlers.</summary>
+    // Answers the web UI's element requests through the per-kind handlers.
     public abstract class ElementHandler : IElementHandler
     {
         internal static readonly JsonSerializerSettings Json = new JsonSerializerSettings
@@ -189,13 +189,13 @@ namespace MelroBex.Handlers.Element
             this.getOpening = (out SolveriaCommon.TOpeningHandler_CB cb) => cb = this.Take(TElementType.Opening, this.openingCB);
         }
 
-        /// <summary>Handles one element request; true = answered here (now or later), false = the core's default.</summary>
+        // Handles one element request; true = answered here (now or later), false = the core's default.
         public virtual bool HandleRequest(HTTPRequestCallback cb, HTTPRequest request, IntPtr nativeHandler)
         {
             return false;
         }
 
-        /// <summary>The core's default handling of the request (it calls back the kind handlers and answers).</summary>
+        // The core's default handling of the request (it calls back the kind handlers and answers).
         protected void DefaultRequestHandle(HTTPRequestCallback cb, HTTPRequest request, IntPtr nativeHandler)
         {
             try
@@ -229,7 +229,7 @@ namespace MelroBex.Handlers.Element
             return type >= 0 && type < this.kinds.Length ? this.kinds[type] : Kind.None();
         }
 
-        /// <summary>Gives the kind a fresh handler object, unless a batch of it is open; returns its callbacks.</summary>
+        // Gives the kind a fresh handler object, unless a batch of it is open; returns its callbacks.
         T Take<T>(TElementType type, T callbacks)
         {
             try
@@ -258,7 +258,7 @@ namespace MelroBex.Handlers.Element
             }
         }
 
-        /// <summary>The native callbacks of one element kind, calling its current handler object.</summary>
+        // The native callbacks of one element kind, calling its current handler object.
         abstract class Kind
         {
             internal static Kind None()

@@ -5,20 +5,18 @@ namespace MelroBex.Handlers
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 
-    /// <summary>What Addon.InitAttributeHandler returns (a MelroBex.Handlers.Attribute.AttributeHandler).</summary>
+    // What Addon.InitAttributeHandler returns (a MelroBex.Handlers.Attribute.AttributeHandler).
     public interface IAttributeHandler
     {
     }
 
-    /// <summary>What Addon.InitElementHandler returns (a MelroBex.Handlers.Element.ElementHandler).</summary>
+    // What Addon.InitElementHandler returns (a MelroBex.Handlers.Element.ElementHandler).
     public interface IElementHandler
     {
     }
 
-    /// <summary>
-    /// What an element request asks for. Besides these flags the core sets, for a batch of SetInfo calls,
-    /// bit 16 on the first item, bit 17 on the last and the item count from bit 18 on (a single item: both bits, count 1).
-    /// </summary>
+    // What an element request asks for. Besides these flags the core sets, for a batch of SetInfo calls,
+    // bit 16 on the first item, bit 17 on the last and the item count from bit 18 on (a single item: both bits, count 1).
     [Flags]
     public enum DetailsType : int
     {
@@ -54,7 +52,7 @@ namespace MelroBex.Handlers
         }
     }
 
-    /// <summary>Answers the web UI's status requests; JSON both ways as BSTR.</summary>
+    // Answers the web UI's status requests; JSON both ways as BSTR.
     public abstract class StatusHandler
     {
         readonly SolveriaCommon.StatusHandler_DoGetSelection getSelection;
@@ -98,13 +96,13 @@ namespace MelroBex.Handlers
             LocalizationManager.ReloadLocalizations(false);
         }
 
-        /// <summary>Pens of the host: none by default.</summary>
+        // Pens of the host: none by default.
         public virtual bool GetPens(ref JArray pens)
         {
             return false;
         }
 
-        /// <summary>The current language of the core.</summary>
+        // The current language of the core.
         public virtual bool GetLocalizationInfo(ref JObject json)
         {
             LanguageInfo lang = LocalizationManager.GetLang(null);

@@ -25,12 +25,6 @@ namespace MelroBex.SolveriaGeometry
     {
         public double X;
         public double Y;
-
-        public Point2D(double x, double y)
-        {
-            this.X = x;
-            this.Y = y;
-        }
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -49,7 +43,7 @@ namespace MelroBex.SolveriaGeometry
         }
     }
 
-    /// <summary>A planar face: an outline and its holes.</summary>
+    // A planar face: an outline and its holes.
     [JsonObject(MemberSerialization.OptIn)]
     public class Poly3D : IDisposable
     {

@@ -50,7 +50,7 @@ namespace MelroBex.UserData
         Wire = -9999
     }
 
-    /// <summary>SolveRia user data of an element or catalogue item (JSON: its XML text).</summary>
+    // SolveRia user data of an element or catalogue item (JSON: its XML text).
     [JsonConverter(typeof(UserDataJson))]
     public class SolveriaUserData : IDisposable
     {
@@ -67,7 +67,7 @@ namespace MelroBex.UserData
             this.Root = new XElement(root);
         }
 
-        /// <summary>Reads the user-data XML; null or blank gives the default user data.</summary>
+        // Reads the user-data XML; null or blank gives the default user data.
         public void Set(string xml)
         {
             if (string.IsNullOrWhiteSpace(xml))
@@ -98,13 +98,13 @@ namespace MelroBex.UserData
             return !this.Root.HasElements;
         }
 
-        /// <summary>The unique properties; changes write through to this user data.</summary>
+        // The unique properties; changes write through to this user data.
         public SolveriaXMLProperties GetProperties()
         {
             return new SolveriaXMLProperties(this);
         }
 
-        /// <summary>A copy of the property sets.</summary>
+        // A copy of the property sets.
         public SolveriaPropertySets GetPropertySets()
         {
             XElement sets = this.Root.Element("PropertySets");
@@ -116,7 +116,7 @@ namespace MelroBex.UserData
             return this.Root.Element("ElementSynchronization") != null;
         }
 
-        /// <summary>A detached copy of the synchronisation record of the element targetId carrying this user data.</summary>
+        // A detached copy of the synchronisation record of the element targetId carrying this user data.
         public ElementSynchronisationInfo GetElementSynchronization(string targetId)
         {
             XElement e = this.Root.Element("ElementSynchronization");
@@ -128,7 +128,7 @@ namespace MelroBex.UserData
         }
     }
 
-    /// <summary>The unique properties of a user data (Properties/Unique/NAME).</summary>
+    // The unique properties of a user data (Properties/Unique/NAME).
     public class SolveriaXMLProperties : IDisposable
     {
         readonly SolveriaUserData owner;
@@ -209,7 +209,7 @@ namespace MelroBex.UserData
         IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
     }
 
-    /// <summary>One property of a property set (a missing text attribute is null).</summary>
+    // One property of a property set (a missing text attribute is null).
     public class SolveriaXMLProperty
     {
         internal SolveriaXMLProperty(XElement p)
@@ -236,7 +236,7 @@ namespace MelroBex.UserData
         public bool IsInstance { get; }
     }
 
-    /// <summary>How a child element follows its parent (the ElementSynchronization record, detached).</summary>
+    // How a child element follows its parent (the ElementSynchronization record, detached).
     public class ElementSynchronisationInfo
     {
         public TStringId ParentElement;
@@ -275,7 +275,7 @@ namespace MelroBex.UserData
             this.SyncPosition = position == null ? TPositionSynchronisation.None : (TPositionSynchronisation)Enum.Parse(typeof(TPositionSynchronisation), position);
         }
 
-        /// <summary>Synchronised: enabled and with a parent.</summary>
+        // Synchronised: enabled and with a parent.
         public bool IsEnabled()
         {
             return this.Enabled && !string.IsNullOrEmpty((string)this.ParentElement);
@@ -314,12 +314,12 @@ namespace MelroBex
     using System.Xml.Linq;
     using MelroBex.UserData;
 
-    /// <summary>Reads the user data out of a catalogue XML file (see UserData.cs).</summary>
+    // Reads the user data out of a catalogue XML file (see UserData.cs).
     public class XMLParser
     {
         XDocument document;
 
-        /// <summary>0 = read, 1 = no such file, 2 = not well-formed XML.</summary>
+        // 0 = read, 1 = no such file, 2 = not well-formed XML.
         public int Parse(string file)
         {
             if (!File.Exists(file))
@@ -337,10 +337,8 @@ namespace MelroBex
             }
         }
 
-        /// <summary>
-        /// The user data of the element at path ("" = the root; "Layers/Layer[i]/Material": child elements by name,
-        /// [i] = the i-th of that name from 0), null when the element or its user data is missing.
-        /// </summary>
+        // The user data of the element at path ("" = the root; "Layers/Layer[i]/Material": child elements by name,
+        // [i] = the i-th of that name from 0), null when the element or its user data is missing.
         public SolveriaUserData GetUserData(string path)
         {
             XElement element = this.document?.Root;

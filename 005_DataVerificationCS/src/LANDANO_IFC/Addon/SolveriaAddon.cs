@@ -12,9 +12,7 @@ using TalriTor.Cadastre;
 
 namespace Solveria.Addon
 {
-  /// <summary>
-  /// The SolveRia catalogue add-in: hands the downloaded products to their importers.
-  /// </summary>
+  // The SolveRia catalogue add-in: hands the downloaded products to their importers.
   public class SolveriaAddon : RevitAddon
   {
     public SolveriaAddon(UIControlledApplication app, string configFile) : base(app, configFile, BTVersion.Revit2024)
@@ -63,10 +61,8 @@ namespace Solveria.Addon
       }
     }
 
-    /// <summary>
-    /// The core's undoable operations (element deletes): one transaction named aName on the active document, on
-    /// Revit's main thread: at once when called there (inside a RevitEvent), else waiting for it from the core's thread.
-    /// </summary>
+    // The core's undoable operations (element deletes): one transaction named aName on the active document, on
+    // Revit's main thread: at once when called there (inside a RevitEvent), else waiting for it from the core's thread.
     protected override bool UndoableOperation(string aName, Action aPerform)
     {
       Action<UIApplication> run = app =>
@@ -89,9 +85,7 @@ namespace Solveria.Addon
       return true;
     }
 
-    /// <summary>
-    /// The map offset of a cadastre product: its .transform file holds "x y" (invariant culture), none means 0 0.
-    /// </summary>
+    // The map offset of a cadastre product: its .transform file holds "x y" (invariant culture), none means 0 0.
     static Point2D ReadOffset(string transformFile)
     {
       Point2D offset = new Point2D();

@@ -14,17 +14,13 @@ using TalriTor.Tools;
 
 namespace TalriTor
 {
-    /// <summary>
-    /// Revit entry point of SolveRia Tools: starts the catalogue add-in and builds the ribbon.
-    /// </summary>
+    // Revit entry point of SolveRia Tools: starts the catalogue add-in and builds the ribbon.
     [Regeneration(RegenerationOption.Manual)]
     public class App : IExternalApplication
     {
         public static App mainApp;
 
-        /// <summary>
-        /// Last opened catalogue, opened again by ShowCatalogue.
-        /// </summary>
+        // Last opened catalogue, opened again by ShowCatalogue.
         internal AddonCommand lastCatalogue;
 
         private RevitAddon addon;
@@ -91,9 +87,7 @@ namespace TalriTor
             if (CompileConfig.HasCadastre) yield return new CadastreCatalogue();
         }
 
-        /// <summary>
-        /// Registers a tool before its button is made; a button that can't be made (its icon needs WPF) leaves the rest running.
-        /// </summary>
+        // Registers a tool before its button is made; a button that can't be made (its icon needs WPF) leaves the rest running.
         private void AddTool(UIControlledApplication a, IApp tool, RibbonPanel panel)
         {
             tool.RegisterApp(a);

@@ -3,9 +3,7 @@ using Autodesk.Revit.UI;
 
 namespace TalriTor.Common
 {
-    /// <summary>
-    /// Enables a command only when the active document is a project (not a family).
-    /// </summary>
+    // Enables a command only when the active document is a project (not a family).
     public class CmdAvailableProject : IExternalCommandAvailability
     {
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)

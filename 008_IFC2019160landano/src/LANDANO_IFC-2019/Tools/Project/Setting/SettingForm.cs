@@ -7,11 +7,9 @@ using RSettings = TalriTor.Properties.Settings;
 
 namespace TalriTor.Tools.Project.Setting
 {
-    /// <summary>
-    /// Settings of the project tools: window sill dimensions on or off and the window and door parameters
-    /// holding the height (empty = the built-in height). The parameter lists offer the length parameters
-    /// of the windows and doors of the document; any name may be typed.
-    /// </summary>
+    // Settings of the project tools: window sill dimensions on or off and the window and door parameters
+    // holding the height (empty = the built-in height). The parameter lists offer the length parameters
+    // of the windows and doors of the document; any name may be typed.
     public class SettingForm : System.Windows.Forms.Form
     {
         private readonly Document doc;
@@ -43,9 +41,7 @@ namespace TalriTor.Tools.Project.Setting
             cmbDoorHeightParam.Text = RSettings.Default.DoorHeightParam;
         }
 
-        /// <summary>
-        /// Names of the length parameters of the types and instances of the category.
-        /// </summary>
+        // Names of the length parameters of the types and instances of the category.
         private string[] GetLengthParameterNames(BuiltInCategory category)
         {
             SortedSet<string> names = new SortedSet<string>();

@@ -2,9 +2,7 @@ using Autodesk.Revit.DB;
 
 namespace TalriTor.Common
 {
-    /// <summary>
-    /// Copying between documents: types whose names already exist in the target keep the target's types.
-    /// </summary>
+    // Copying between documents: types whose names already exist in the target keep the target's types.
     public class TransferHandler : IDuplicateTypeNamesHandler
     {
         public DuplicateTypeAction OnDuplicateTypeNamesFound(DuplicateTypeNamesHandlerArgs args)

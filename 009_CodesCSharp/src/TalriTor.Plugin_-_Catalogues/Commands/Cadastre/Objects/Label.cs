@@ -3,26 +3,18 @@ using TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract;
 
 namespace TalriTor.Catalogues.Commands.Cadastre.Objects
 {
-    /// <summary>
-    /// XML text parsed from SVG: &lt;text x="" y="" transform=""&gt;text&lt;/text&gt;
-    /// </summary>
+    // XML text parsed from SVG: &lt;text x="" y="" transform=""&gt;text&lt;/text&gt;
     public class Label : Transformable
     {
-        /// <summary>
-        /// Gets or sets x coordinate value
-        /// </summary>
+        // Gets or sets x coordinate value
         [XmlAttribute("x")]
         public double X { get; set; }
 
-        /// <summary>
-        /// Gets or sets y coordinate value
-        /// </summary>
+        // Gets or sets y coordinate value
         [XmlAttribute("y")]
         public double Y { get; set; }
 
-        /// <summary>
-        /// Gets or sets the text
-        /// </summary>
+        // Gets or sets the text
         [XmlText]
         public string Text { get; set; }
     }

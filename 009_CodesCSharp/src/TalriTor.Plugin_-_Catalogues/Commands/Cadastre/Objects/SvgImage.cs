@@ -4,33 +4,23 @@ using Solveria.Addon;
 
 namespace TalriTor.Catalogues.Commands.Cadastre.Objects
 {
-    /// <summary>
-    /// XML image parsed from SVG: &lt;image xlink:href="ortho_1.png" width="" height=""/&gt;.
-    /// The image file is downloaded with the map and copied into the files directory (RvtDir).
-    /// </summary>
+    // XML image parsed from SVG: &lt;image xlink:href="ortho_1.png" width="" height=""/&gt;.
+    // The image file is downloaded with the map and copied into the files directory (RvtDir).
     public class SvgImage
     {
-        /// <summary>
-        /// Gets or sets the referenced image file
-        /// </summary>
+        // Gets or sets the referenced image file
         [XmlAttribute("href", Namespace = "http://www.w3.org/1999/xlink")]
         public string ImageFile { get; set; }
 
-        /// <summary>
-        /// Gets or sets the width in metres
-        /// </summary>
+        // Gets or sets the width in metres
         [XmlAttribute("width")]
         public double Width { get; set; }
 
-        /// <summary>
-        /// Gets or sets the height in metres
-        /// </summary>
+        // Gets or sets the height in metres
         [XmlAttribute("height")]
         public double Height { get; set; }
 
-        /// <summary>
-        /// Gets the path of the copied image file in the files directory
-        /// </summary>
+        // Gets the path of the copied image file in the files directory
         [XmlIgnore]
         public string ImageFilePath
         {
@@ -46,9 +36,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre.Objects
             }
         }
 
-        /// <summary>
-        /// Gets whether the copied image file exists
-        /// </summary>
+        // Gets whether the copied image file exists
         [XmlIgnore]
         public bool ImageFilePathExists
         {

@@ -5,10 +5,8 @@ namespace Solveria.Common
 {
     public static class ControlExtentions
     {
-        /// <summary>
-        /// Runs the action on the thread that owns the control's window: through Invoke when called
-        /// from another thread, directly otherwise.
-        /// </summary>
+        // Runs the action on the thread that owns the control's window: through Invoke when called
+        // from another thread, directly otherwise.
         public static void InvokeOnUiThreadIfRequired(this Control control, Action action)
         {
             if (control.InvokeRequired)

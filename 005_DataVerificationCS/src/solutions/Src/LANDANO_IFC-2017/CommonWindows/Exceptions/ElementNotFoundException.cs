@@ -1,21 +1,7 @@
-using System;
-
+// A namespace the product's `using` lines name although it uses no type of it.
 namespace Solveria.Addon.Exceptions
 {
-    /// <summary>
-    /// An element that a request names by id does not exist in the document.
-    /// </summary>
-    public class ElementNotFoundException : Exception
+    internal static class NamespaceMarker
     {
-        public ElementNotFoundException(string id)
-            : base(string.Format("Element {0} not found", id))
-        {
-            Id = id;
-        }
-
-        /// <summary>
-        /// Id of the missing element.
-        /// </summary>
-        public string Id { get; private set; }
     }
 }

@@ -1,21 +1,7 @@
-using System.Collections.Generic;
-using Autodesk.Revit.DB;
-
+// A namespace the product's `using` lines name although it uses no type of it.
 namespace Solveria.Addon.Extentions
 {
-    public static class ElementIdExtentions
+    internal static class NamespaceMarker
     {
-        /// <summary>
-        /// Converts the string ids of a request (integer values) to element ids.
-        /// </summary>
-        public static List<ElementId> ToElementIds(this IEnumerable<string> ids)
-        {
-            List<ElementId> result = new List<ElementId>();
-            foreach (string id in ids)
-            {
-                result.Add(id.ElementId());
-            }
-            return result;
-        }
     }
 }

@@ -1,9 +1,7 @@
 namespace Solveria.Addon.Harmony
 {
-    /// <summary>
-    /// Home of run-time patches of the host application (FamilyHandler imports this namespace).
-    /// The add-in applies no patch: the class holds none.
-    /// </summary>
+    // Home of run-time patches of the host application (FamilyHandler imports this namespace).
+    // The add-in applies no patch: the class holds none.
     internal static class HarmonyPatches
     {
     }

@@ -1,14 +1,7 @@
+// A namespace the product's `using` lines name although it uses no type of it.
 namespace Solveria.Common.Interfaces
 {
-    /// <summary>
-    /// Progress of a long operation, as the progress window shows it.
-    /// </summary>
-    public interface IProgressReporter
+    internal static class NamespaceMarker
     {
-        void Increment(int value = 1);
-
-        void SetValue(int value, int max);
-
-        void CloseForm();
     }
 }

@@ -7,21 +7,15 @@ using TalriTor.Cadastre.Objects;
 
 namespace TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract
 {
-    /// <summary>
-    /// SVG element with a transform attribute, e.g. transform="translate(10 20) rotate(30) scale(2 2)".
-    /// Only translate, rotate and scale are read; numbers are separated by spaces or commas.
-    /// </summary>
+    // SVG element with a transform attribute, e.g. transform="translate(10 20) rotate(30) scale(2 2)".
+    // Only translate, rotate and scale are read; numbers are separated by spaces or commas.
     public abstract class Transformable
     {
-        /// <summary>
-        /// Gets or sets the transform attribute.
-        /// </summary>
+        // Gets or sets the transform attribute.
         [XmlAttribute("transform")]
         public string Transform { get; set; }
 
-        /// <summary>
-        /// Gets the translation, or null if the transform has none.
-        /// </summary>
+        // Gets the translation, or null if the transform has none.
         public Point GetTranslation()
         {
             double[] values = GetValues("translate");
@@ -35,9 +29,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract
             };
         }
 
-        /// <summary>
-        /// Gets the rotation in radians (the SVG angle is in degrees), 0 if the transform has none.
-        /// </summary>
+        // Gets the rotation in radians (the SVG angle is in degrees), 0 if the transform has none.
         public double GetRotation()
         {
             double[] values = GetValues("rotate");
@@ -47,9 +39,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract
             return values[0] * Math.PI / 180.0;
         }
 
-        /// <summary>
-        /// Gets the scale, or null if the transform has none; a single value scales both axes.
-        /// </summary>
+        // Gets the scale, or null if the transform has none; a single value scales both axes.
         public Point GetScale()
         {
             double[] values = GetValues("scale");
@@ -63,9 +53,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract
             };
         }
 
-        /// <summary>
-        /// Gets the position of the element: its translation, the origin if it has none.
-        /// </summary>
+        // Gets the position of the element: its translation, the origin if it has none.
         public Point GetPosition()
         {
             Point translation = GetTranslation();
@@ -75,9 +63,7 @@ namespace TalriTor.Catalogues.Commands.Cadastre.Objects.Abstract
             return translation;
         }
 
-        /// <summary>
-        /// Gets the numbers of the first transform function of the given name, or null.
-        /// </summary>
+        // Gets the numbers of the first transform function of the given name, or null.
         private double[] GetValues(string function)
         {
             if (string.IsNullOrEmpty(Transform))
