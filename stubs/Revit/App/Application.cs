@@ -40,15 +40,6 @@ namespace Autodesk.Revit.ApplicationServices
                 closed?.Invoke(d);
                 d.Application?.OnDocumentClosed(d);
             };
-            Action<Document, FailuresProcessingEventArgs> failures = Document.FailuresProcessingHook;
-            Document.FailuresProcessingHook = (d, e) =>
-            {
-                failures?.Invoke(d, e);
-                if (d.Application != null)
-                {
-                    Autodesk.Revit.UI.EventRaiser.Raise(d.Application.FailuresProcessing, d.Application, e, "FailuresProcessing");
-                }
-            };
         }
 
         /// <summary>Stand-in only: the host creates the one Application of a session.</summary>
@@ -181,9 +172,8 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
-        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
 
-        /// <summary>Raised by Transaction.Commit (and undo/redo) of the DB stand-in after a document changed.</summary>
+        /// <summary>Raised by Transaction.Commit of the DB stand-in after a document changed.</summary>
         internal void RaiseDocumentChanged(DocumentChangedEventArgs e)
         {
             Autodesk.Revit.UI.EventRaiser.Raise(DocumentChanged, this, e, "DocumentChanged");

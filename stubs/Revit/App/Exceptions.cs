@@ -1,7 +1,6 @@
 // Part of the Revit API stand-in: Autodesk.Revit.Exceptions, the exception types the Revit API throws.
 // As in Revit they derive from Autodesk.Revit.Exceptions.ApplicationException (itself a System.ApplicationException),
 // not from the System exceptions of the same name.
-using System;
 
 namespace Autodesk.Revit.Exceptions
 {

@@ -19,7 +19,7 @@
 //   Result r = host.RunCommand("TalriTor.LayersTag.CmdLayersTag", out string message);
 //                                                     // checks the button's availability class first (not available:
 //                                                     // Cancelled); a command's exception gives Failed + its message
-//   host.RunLoop(TimeSpan.FromSeconds(5));            // main loop: queued ExternalEvents, Idling, availability polling
+//   host.RunLoop(TimeSpan.FromSeconds(5));            // main loop: queued ExternalEvents, availability polling
 //                                                     // (every button with an availability class, the toolbar one too);
 //                                                     // at least one pass; also RunLoop(CancellationToken)
 //   host.CloseDocument();                             // DocumentClosing (sender = Application), no save
@@ -39,7 +39,6 @@ using System.Xml.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.Host
 {
@@ -73,7 +72,6 @@ namespace Autodesk.Revit.Host
         readonly object workGate = new object();
         readonly Queue<Action> work = new Queue<Action>();
         readonly AutoResetEvent workSignal = new AutoResetEvent(false);
-        readonly ManualResetEvent stopEvent = new ManualResetEvent(false);
         readonly ManualResetEvent ready = new ManualResetEvent(false);
         readonly List<AddInInfo> addIns = new List<AddInInfo>();
         readonly Dictionary<string, Assembly> assembliesByPath = new Dictionary<string, Assembly>(StringComparer.Ordinal);
@@ -101,11 +99,6 @@ namespace Autodesk.Revit.Host
             ExternalEvent.ClearPending();
             UIApplication = new UIApplication(Application);
             AppDomain.CurrentDomain.AssemblyResolve += ResolveAssembly;
-            AddInId.AddInNameHook = guid =>
-            {
-                AddInInfo info = AddIns.FirstOrDefault(i => i.AddInId == guid);
-                return info != null ? info.Name : "";
-            };
 
             mainThread = new Thread(MainThreadLoop) { Name = "Revit main thread", IsBackground = true };
             mainThread.SetApartmentState(ApartmentState.STA);
@@ -737,23 +730,22 @@ namespace Autodesk.Revit.Host
 
         // ---- the main loop ----
 
-        /// <summary>Runs the main loop for the given time (Timeout.InfiniteTimeSpan: until Stop).</summary>
+        /// <summary>Runs the main loop for the given time (Timeout.InfiniteTimeSpan: without end).</summary>
         public void RunLoop(TimeSpan duration)
         {
             RunLoop(duration, CancellationToken.None);
         }
 
-        /// <summary>Runs the main loop until Stop or the cancellation.</summary>
+        /// <summary>Runs the main loop until the cancellation.</summary>
         public void RunLoop(CancellationToken cancellation)
         {
             RunLoop(Timeout.InfiniteTimeSpan, cancellation);
         }
 
         /// <summary>
-        /// Runs the main loop: each pass runs the queued ExternalEvents (and placements they posted), raises Idling and
-        /// polls every button's availability class. Makes one pass at once, then passes every IdleInterval until the
-        /// time is up, Stop is called (a Stop with no loop running ends the next loop after its first pass) or the
-        /// cancellation is requested. Not callable on the main thread.
+        /// Runs the main loop: each pass runs the queued ExternalEvents (and placements they posted) and polls every
+        /// button's availability class. Makes one pass at once, then passes every IdleInterval until the time is up or
+        /// the cancellation is requested. Not callable on the main thread.
         /// </summary>
         public void RunLoop(TimeSpan duration, CancellationToken cancellation)
         {
@@ -768,7 +760,7 @@ namespace Autodesk.Revit.Host
             workSignal.Set();
             try
             {
-                WaitHandle[] handles = { stopEvent, cancellation.WaitHandle };
+                WaitHandle[] handles = { cancellation.WaitHandle };
                 while (true)
                 {
                     TimeSpan left = end == DateTime.MaxValue ? TimeSpan.FromMilliseconds(-1) : end - DateTime.UtcNow;
@@ -786,7 +778,6 @@ namespace Autodesk.Revit.Host
             finally
             {
                 Interlocked.Decrement(ref looping);
-                stopEvent.Reset();
             }
         }
 
@@ -799,9 +790,7 @@ namespace Autodesk.Revit.Host
             }
             ExternalEvent.RunPending(UIApplication, e => RunPostedPlacements());
             RunPostedPlacements();
-            IdlingEventArgs idling = new IdlingEventArgs();
-            EventRaiser.Raise(session.Idling, UIApplication, idling, "Idling");
-            if (idling.raiseWithoutDelay || ExternalEvent.AnyPending)
+            if (ExternalEvent.AnyPending)
             {
                 raiseWithoutDelay = true;
             }
@@ -825,7 +814,6 @@ namespace Autodesk.Revit.Host
                 {
                     return;
                 }
-                EventRaiser.Raise(session.ApplicationClosing, UIApplication, new ApplicationClosingEventArgs(), "ApplicationClosing");
                 foreach (AddInInfo info in AddIns.Where(i => i.Started))
                 {
                     AddInId previous = session.ActiveAddInId;

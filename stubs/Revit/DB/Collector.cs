@@ -1,5 +1,5 @@
 // Part of the Revit API stand-in: FilteredElementCollector and the element filters (class, multiclass, category,
-// multicategory, element type, owner view, exclusion, family symbol, level, logical and/or).
+// element type).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -111,7 +111,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly Document document;
         private readonly List<ElementFilter> filters = new List<ElementFilter>();
-        private readonly HashSet<ElementId> restrictTo;
         private readonly ElementId viewId;
 
         public FilteredElementCollector(Document document)
@@ -152,10 +151,6 @@ namespace Autodesk.Revit.DB
             var view = viewId == null ? null : document.GetElement(viewId) as View;
             foreach (var e in document.AllElements())
             {
-                if (restrictTo != null && !restrictTo.Contains(e.Id))
-                {
-                    continue;
-                }
                 if (view != null && !IsInView(e, view))
                 {
                     continue;

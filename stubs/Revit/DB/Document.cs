@@ -1,5 +1,5 @@
 // Part of the Revit API stand-in: Autodesk.Revit.DB.Document, an in-memory set of elements keyed by ElementId,
-// with transactions, change tracking, undo/redo and the JSON model file (see DocumentFile.cs).
+// with transactions, change tracking and the JSON model file (see DocumentFile.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Part of the Revit API stand-in: the JSON model file (.rvt .rfa .rft .rte .dwg are all read in this format) and
-// the in-memory snapshots that transactions, undo and redo restore.
+// the in-memory snapshots that transactions restore.
 //
 // { "version":1, "isFamily":bool, "title":"..", "nextId":n,
 //   "elements":[ { "id":n, "class":"Wall", "name":"..", "uniqueId":"..", "category":-2000011, "typeId":n, "levelId":n,

@@ -139,7 +139,7 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        /// <summary>Called after the element state was reloaded (open, rollback, undo); subclasses drop caches.</summary>
+        /// <summary>Called after the element state was reloaded (open, rollback); subclasses drop caches.</summary>
         internal virtual void OnStateLoaded()
         {
         }

@@ -16,7 +16,7 @@ namespace Autodesk.Revit.DB
 
     public partial class DuplicateTypeNamesHandlerArgs
     {
-        internal DuplicateTypeNamesHandlerArgs(IList<ElementId> typeIds)
+        internal DuplicateTypeNamesHandlerArgs()
         {
         }
     }
@@ -119,7 +119,7 @@ namespace Autodesk.Revit.DB
             if (duplicates.Count > 0)
             {
                 var handler = options?.GetDuplicateTypeNamesHandler();
-                var action = handler?.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs(duplicates))
+                var action = handler?.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs())
                     ?? DuplicateTypeAction.UseDestinationTypes;
                 if (action == DuplicateTypeAction.Abort)
                 {

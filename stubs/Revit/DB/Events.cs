@@ -1,5 +1,5 @@
 // Part of the Revit API stand-in: Autodesk.Revit.DB.Events, the event arguments of document events
-// (opened, created, closing, closed, saving, changed) and the UndoOperation of DocumentChanged.
+// (opened, created, closing, closed, changed) and the UndoOperation of DocumentChanged.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,8 +10,7 @@ namespace Autodesk.Revit.DB.Events
     {
         TransactionCommitted = 0,
         TransactionUndone = 1,
-        TransactionRedone = 2,
-        TransactionGroupRolledBack = 3
+        TransactionRedone = 2
     }
 
     public partial class RevitAPIEventArgs : EventArgs, IDisposable
@@ -94,7 +93,7 @@ namespace Autodesk.Revit.DB.Events
         }
     }
 
-    /// <summary>What a committed (undone, redone, rolled-back) transaction changed.</summary>
+    /// <summary>What a committed transaction changed.</summary>
     public partial class DocumentChangedEventArgs : RevitAPISingleEventArgs
     {
         private readonly Document document;
@@ -143,8 +142,4 @@ namespace Autodesk.Revit.DB.Events
             }).ToList();
         }
     }
-}
-
-namespace Autodesk.Revit.DB
-{
 }

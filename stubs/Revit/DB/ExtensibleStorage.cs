@@ -226,7 +226,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             }
             var f = new FieldDefinition { Name = name, Container = container, ValueType = valueType, KeyType = keyType };
             definition.Fields.Add(f);
-            return new FieldBuilder(f);
+            return new FieldBuilder();
         }
 
         public Schema Finish()
@@ -261,7 +261,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public partial class FieldBuilder : IDisposable
     {
-        internal FieldBuilder(FieldDefinition field)
+        internal FieldBuilder()
         {
         }
 

@@ -1,24 +1,19 @@
-// Part of the Revit API stand-in: failure handling. Elements post FailureMessages during a transaction
-// (Document.PostFailure); on commit the transaction's IFailuresPreprocessor sees them through a FailuresAccessor,
-// then the application's FailuresProcessing handlers (Document.FailuresProcessingHook); unresolved errors roll back.
+// Part of the Revit API stand-in: the failure-handling types. A transaction's FailureHandlingOptions take an
+// IFailuresPreprocessor, but nothing in the stand-in posts failures, so no commit calls it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.Revit.DB.Events;
 
 namespace Autodesk.Revit.DB
 {
     public enum FailureSeverity
     {
-        Warning = 1,
-        Error = 2,
-        DocumentCorruption = 3
+        Warning = 1
     }
 
     public enum FailureProcessingResult
     {
-        Continue = 0,
-        ProceedWithRollBack = 2
+        Continue = 0
     }
 
     public partial class FailureDefinitionId : IEquatable<FailureDefinitionId>
@@ -81,9 +76,8 @@ namespace Autodesk.Revit.DB
     public partial class FailuresAccessor : IDisposable
     {
         internal readonly List<FailureMessage> remaining;
-        internal bool rollBackRequested;
 
-        internal FailuresAccessor(Document document, List<FailureMessage> failures, Transaction transaction)
+        internal FailuresAccessor(List<FailureMessage> failures)
         {
             remaining = failures;
         }
@@ -117,29 +111,18 @@ namespace Autodesk.Revit.DB
 
     public partial class FailureHandlingOptions : IDisposable
     {
-        private IFailuresPreprocessor preprocessor;
-
         public FailureHandlingOptions()
         {
         }
 
-        public IFailuresPreprocessor GetFailuresPreprocessor() => preprocessor;
-
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor failuresPreprocessor)
         {
-            preprocessor = failuresPreprocessor;
             return this;
         }
 
         public void Dispose()
         {
         }
-    }
-
-    public partial class Document
-    {
-        /// <summary>The application's FailuresProcessing handlers (H5 wires it); called after the preprocessor.</summary>
-        internal static Action<Document, FailuresProcessingEventArgs> FailuresProcessingHook;
     }
 }
 
@@ -148,7 +131,6 @@ namespace Autodesk.Revit.DB.Events
     public partial class FailuresProcessingEventArgs : RevitAPIEventArgs
     {
         private readonly FailuresAccessor accessor;
-        private FailureProcessingResult result = FailureProcessingResult.Continue;
 
         internal FailuresProcessingEventArgs(FailuresAccessor accessor)
         {
@@ -156,7 +138,5 @@ namespace Autodesk.Revit.DB.Events
         }
 
         public FailuresAccessor GetFailuresAccessor() => accessor;
-
-        public FailureProcessingResult GetProcessingResult() => result;
     }
 }

@@ -181,10 +181,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class Element
-    {
-    }
-
     /// <summary>Thermal properties of a material (internal units).</summary>
     public partial class ThermalAsset : IDisposable
     {

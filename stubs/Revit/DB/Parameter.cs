@@ -155,12 +155,12 @@ namespace Autodesk.Revit.DB
                 }
                 value = Normalize(storage, v);
                 hasValue = true;
-                owner.Document?.NoteModified(owner, ChangeKind.Parameter | ChangeKind.Geometry, Id.Value);
+                owner.Document?.NoteModified(owner, ChangeKind.Parameter | ChangeKind.Geometry);
                 return true;
             }
             value = Normalize(storage, v);
             hasValue = true;
-            owner?.Document?.NoteModified(owner, ChangeKind.Parameter, Id.Value);
+            owner?.Document?.NoteModified(owner, ChangeKind.Parameter);
             return true;
         }
 

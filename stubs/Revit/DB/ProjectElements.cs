@@ -1,7 +1,6 @@
 // Part of the Revit API stand-in: ElementType (base of all types), ElementTypeGroup, and the project-wide elements
 // ProjectInfo, SiteLocation, ProjectLocation (+ ProjectPosition) and Level.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;

@@ -1,10 +1,9 @@
-// Part of the Revit API stand-in: Transaction, SubTransaction, TransactionGroup, TransactionStatus, the change
-// tracking of a Document, the updater rounds on commit, DocumentChanged, and undo/redo.
+// Part of the Revit API stand-in: Transaction, SubTransaction, TransactionStatus, the change tracking of a Document,
+// the updater rounds on commit and DocumentChanged.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.Events;
-using Newtonsoft.Json.Linq;
 
 namespace Autodesk.Revit.DB
 {
@@ -22,7 +21,6 @@ namespace Autodesk.Revit.DB
         internal readonly List<ElementId> Added = new List<ElementId>();
         internal readonly Dictionary<long, ChangeKind> Modified = new Dictionary<long, ChangeKind>();
         internal readonly List<ElementId> Deleted = new List<ElementId>();
-        internal readonly Dictionary<long, HashSet<long>> Parameters = new Dictionary<long, HashSet<long>>();
 
         internal bool IsEmpty => Added.Count == 0 && Modified.Count == 0 && Deleted.Count == 0;
 
@@ -35,7 +33,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        internal void NoteModified(ElementId id, ChangeKind kind, long parameterId)
+        internal void NoteModified(ElementId id, ChangeKind kind)
         {
             if (Added.Contains(id))
             {
@@ -43,20 +41,11 @@ namespace Autodesk.Revit.DB
             }
             Modified.TryGetValue(id.Value, out var old);
             Modified[id.Value] = old | kind;
-            if (parameterId != 0)
-            {
-                if (!Parameters.TryGetValue(id.Value, out var set))
-                {
-                    Parameters[id.Value] = set = new HashSet<long>();
-                }
-                set.Add(parameterId);
-            }
         }
 
         internal void NoteDeleted(ElementId id)
         {
             Modified.Remove(id.Value);
-            Parameters.Remove(id.Value);
             if (Added.Remove(id))
             {
                 return;
@@ -76,38 +65,19 @@ namespace Autodesk.Revit.DB
                 c.Modified[kv.Key] = kv.Value;
             }
             c.Deleted.AddRange(Deleted);
-            foreach (var kv in Parameters)
-            {
-                c.Parameters[kv.Key] = new HashSet<long>(kv.Value);
-            }
             return c;
         }
 
         internal IList<ElementId> ModifiedIds => Modified.Keys.Select(k => new ElementId(k)).ToList();
     }
 
-    /// <summary>One entry of the undo stack.</summary>
-    internal sealed class UndoRecord
-    {
-        internal List<string> Names = new List<string>();
-        internal DocumentState Before;
-        internal DocumentState After;
-    }
-
     public partial class Document
     {
         internal Transaction ActiveTransaction;
         internal readonly Stack<SubTransaction> subTransactions = new Stack<SubTransaction>();
-        internal readonly Stack<TransactionGroup> transactionGroups = new Stack<TransactionGroup>();
         internal ChangeSet txChanges;
         internal ChangeSet roundChanges;
         internal int runningUpdaters;
-        internal readonly List<UndoRecord> undoStack = new List<UndoRecord>();
-        internal readonly List<UndoRecord> redoStack = new List<UndoRecord>();
-        internal readonly List<FailureMessage> postedFailures = new List<FailureMessage>();
-
-        /// <summary>Raised after each commit, undo, redo or group rollback (H5 forwards it to the application).</summary>
-        internal static Action<Document, DocumentChangedEventArgs> DocumentChangedHook;
 
         /// <summary>Throws as Revit does when the model is changed outside a transaction.</summary>
         internal void EnsureModifiable()
@@ -146,15 +116,15 @@ namespace Autodesk.Revit.DB
             roundChanges?.NoteAdded(e.Id);
         }
 
-        internal void NoteModified(Element e, ChangeKind kind, long parameterId = 0)
+        internal void NoteModified(Element e, ChangeKind kind)
         {
             if (loading > 0 || e.Id == null || !elements.ContainsKey(e.Id.Value))
             {
                 return;
             }
             EnsureModifiable();
-            txChanges?.NoteModified(e.Id, kind, parameterId);
-            roundChanges?.NoteModified(e.Id, kind, parameterId);
+            txChanges?.NoteModified(e.Id, kind);
+            roundChanges?.NoteModified(e.Id, kind);
         }
 
         internal void NoteDeleted(Element e)
@@ -167,7 +137,7 @@ namespace Autodesk.Revit.DB
             roundChanges?.NoteDeleted(e.Id);
         }
 
-        // --- Transaction plumbing used by Transaction / SubTransaction / TransactionGroup ---
+        // --- Transaction plumbing used by Transaction / SubTransaction ---
 
         internal void BeginTransaction(Transaction t)
         {
@@ -183,7 +153,6 @@ namespace Autodesk.Revit.DB
             ActiveTransaction = t;
             txChanges = new ChangeSet();
             roundChanges = new ChangeSet();
-            postedFailures.Clear();
         }
 
         internal void EndTransaction()
@@ -192,7 +161,6 @@ namespace Autodesk.Revit.DB
             subTransactions.Clear();
             txChanges = null;
             roundChanges = null;
-            postedFailures.Clear();
         }
 
         /// <summary>Runs the updaters whose triggers match the pending changes, round after round (bounded).</summary>
@@ -239,47 +207,7 @@ namespace Autodesk.Revit.DB
         {
             var args = new DocumentChangedEventArgs(this, names, changes.Added.ToList(), changes.ModifiedIds,
                 changes.Deleted.ToList(), operation);
-            DocumentChangedHook?.Invoke(this, args);
             Application?.RaiseDocumentChanged(args);
-        }
-
-        internal void PushUndo(string name, DocumentState before)
-        {
-            var group = transactionGroups.Count > 0 ? transactionGroups.Peek() : null;
-            var record = new UndoRecord { Before = before, After = CaptureState() };
-            record.Names.Add(name ?? "");
-            undoStack.Add(record);
-            group?.records.Add(record);
-            redoStack.Clear();
-            isModified = true;
-        }
-
-        // --- Undo / redo (driven by the host) ---
-
-        /// <summary>The changes that restoring a state would make to the current document.</summary>
-        internal ChangeSet Diff(DocumentState target)
-        {
-            var c = new ChangeSet();
-            var current = CaptureState();
-            foreach (var kv in target.Elements)
-            {
-                if (!current.Elements.ContainsKey(kv.Key))
-                {
-                    c.Added.Add(new ElementId(kv.Key));
-                }
-                else if (!JToken.DeepEquals(current.Elements[kv.Key].State, kv.Value.State))
-                {
-                    c.Modified[kv.Key] = ChangeKind.All;
-                }
-            }
-            foreach (var kv in current.Elements)
-            {
-                if (!target.Elements.ContainsKey(kv.Key))
-                {
-                    c.Deleted.Add(new ElementId(kv.Key));
-                }
-            }
-            return c;
         }
     }
 
@@ -340,7 +268,6 @@ namespace Autodesk.Revit.DB
             {
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
             }
-            options = options ?? failureOptions;
             try
             {
                 document.RunUpdaters();
@@ -350,55 +277,15 @@ namespace Autodesk.Revit.DB
                 RollBackInternal();
                 throw;
             }
-            if (!ProcessFailures(options))
-            {
-                RollBackInternal();
-                return status;
-            }
             var changes = document.txChanges ?? new ChangeSet();
             document.EndTransaction();
             status = TransactionStatus.Committed;
             if (!changes.IsEmpty)
             {
-                document.PushUndo(name, before);
+                document.isModified = true;
                 document.RaiseDocumentChanged(new List<string> { name }, changes, UndoOperation.TransactionCommitted);
             }
             return status;
-        }
-
-        /// <summary>Lets the preprocessor see the posted failures; false when the transaction must roll back.</summary>
-        private bool ProcessFailures(FailureHandlingOptions options)
-        {
-            var failures = document.postedFailures.ToList();
-            if (failures.Count == 0)
-            {
-                return true;
-            }
-            var accessor = new FailuresAccessor(document, failures, this);
-            var pre = options.GetFailuresPreprocessor();
-            if (pre != null)
-            {
-                var result = pre.PreprocessFailures(accessor);
-                if (result == FailureProcessingResult.ProceedWithRollBack || accessor.rollBackRequested)
-                {
-                    return false;
-                }
-            }
-            if (accessor.remaining.Count > 0 && Document.FailuresProcessingHook != null)
-            {
-                var args = new FailuresProcessingEventArgs(accessor);
-                Document.FailuresProcessingHook(document, args);
-                if (args.GetProcessingResult() == FailureProcessingResult.ProceedWithRollBack || accessor.rollBackRequested)
-                {
-                    return false;
-                }
-            }
-            failures = accessor.remaining;
-            if (failures.Any(f => f.GetSeverity() == FailureSeverity.Error || f.GetSeverity() == FailureSeverity.DocumentCorruption))
-            {
-                return false;
-            }
-            return true;
         }
 
         public TransactionStatus RollBack() => RollBack(failureOptions);
@@ -497,61 +384,6 @@ namespace Autodesk.Revit.DB
         public void Dispose()
         {
             if (status == TransactionStatus.Started && document.ActiveTransaction != null)
-            {
-                RollBack();
-            }
-        }
-    }
-
-    public partial class TransactionGroup : IDisposable
-    {
-        private readonly Document document;
-        private TransactionStatus status = TransactionStatus.Uninitialized;
-        private DocumentState before;
-        internal readonly List<UndoRecord> records = new List<UndoRecord>();
-
-        public TransactionStatus RollBack()
-        {
-            EnsureStarted();
-            Pop();
-            var changes = document.Diff(before);
-            document.RestoreState(before);
-            foreach (var r in records)
-            {
-                document.undoStack.Remove(r);
-            }
-            status = TransactionStatus.RolledBack;
-            if (!changes.IsEmpty)
-            {
-                document.RaiseDocumentChanged(records.SelectMany(r => r.Names).ToList(), changes,
-                    UndoOperation.TransactionGroupRolledBack);
-            }
-            return status;
-        }
-
-        private void EnsureStarted()
-        {
-            if (status != TransactionStatus.Started)
-            {
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction group has not been started.");
-            }
-            if (document.ActiveTransaction != null)
-            {
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("A transaction inside the group is still open.");
-            }
-        }
-
-        private void Pop()
-        {
-            if (document.transactionGroups.Count > 0 && document.transactionGroups.Peek() == this)
-            {
-                document.transactionGroups.Pop();
-            }
-        }
-
-        public void Dispose()
-        {
-            if (status == TransactionStatus.Started && document.ActiveTransaction == null)
             {
                 RollBack();
             }

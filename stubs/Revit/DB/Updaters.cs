@@ -23,9 +23,6 @@ namespace Autodesk.Revit.DB
             guid = val;
         }
 
-        /// <summary>The host answers the add-in name of a GUID (from the manifest).</summary>
-        internal static Func<Guid, string> AddInNameHook;
-
         public bool Equals(AddInId other) => other != null && other.guid == guid;
 
         public override bool Equals(object obj) => Equals(obj as AddInId);
@@ -76,17 +73,14 @@ namespace Autodesk.Revit.DB
             Any,
             Addition,
             Deletion,
-            Geometry,
-            Parameter
+            Geometry
         }
 
         internal readonly Kind kind;
-        internal readonly long parameterId;
 
-        private ChangeType(Kind kind, long parameterId = 0)
+        private ChangeType(Kind kind)
         {
             this.kind = kind;
-            this.parameterId = parameterId;
         }
 
         internal static ChangeType Any => new ChangeType(Kind.Any);
@@ -106,8 +100,7 @@ namespace Autodesk.Revit.DB
         private readonly List<ElementId> modified;
         private readonly List<ElementId> deleted;
 
-        internal UpdaterData(Document document, List<ElementId> added, List<ElementId> modified, List<ElementId> deleted,
-            ChangeSet changes)
+        internal UpdaterData(Document document, List<ElementId> added, List<ElementId> modified, List<ElementId> deleted)
         {
             this.document = document;
             this.added = added;
@@ -133,9 +126,7 @@ namespace Autodesk.Revit.DB
     {
         internal sealed class Trigger
         {
-            internal Document Document;
             internal ElementFilter Filter;
-            internal ICollection<ElementId> Ids;
             internal ChangeType Change;
         }
 
@@ -144,8 +135,6 @@ namespace Autodesk.Revit.DB
             internal IUpdater Updater;
             internal UpdaterId Id;
             internal Document Document;
-            internal bool Optional;
-            internal bool Enabled = true;
             internal readonly List<Trigger> Triggers = new List<Trigger>();
             internal int Order;
 
@@ -157,10 +146,6 @@ namespace Autodesk.Revit.DB
                 var deleted = new List<ElementId>();
                 foreach (var t in Triggers)
                 {
-                    if (t.Document != null && t.Document != doc)
-                    {
-                        continue;
-                    }
                     foreach (var id in pending.Added)
                     {
                         if (!added.Contains(id) && Passes(t, doc, id) && Matches(t.Change, id, pending))
@@ -179,7 +164,7 @@ namespace Autodesk.Revit.DB
                     {
                         foreach (var id in pending.Deleted)
                         {
-                            if (!deleted.Contains(id) && (t.Ids == null || t.Ids.Contains(id)) && t.Change.kind == ChangeType.Kind.Deletion)
+                            if (!deleted.Contains(id) && t.Change.kind == ChangeType.Kind.Deletion)
                             {
                                 deleted.Add(id);
                             }
@@ -190,15 +175,11 @@ namespace Autodesk.Revit.DB
                 {
                     return null;
                 }
-                return new UpdaterData(doc, added, modified, deleted, pending);
+                return new UpdaterData(doc, added, modified, deleted);
             }
 
             private static bool Passes(Trigger t, Document doc, ElementId id)
             {
-                if (t.Ids != null)
-                {
-                    return t.Ids.Contains(id);
-                }
                 var e = doc.GetElement(id);
                 return e != null && (t.Filter == null || t.Filter.PassesFilter(e));
             }
@@ -219,16 +200,14 @@ namespace Autodesk.Revit.DB
                     return changes.Deleted.Contains(id);
                 case ChangeType.Kind.Geometry:
                     return changes.Modified.TryGetValue(id.Value, out var k) && (k & ChangeKind.Geometry) != 0;
-                case ChangeType.Kind.Parameter:
-                    return changes.Parameters.TryGetValue(id.Value, out var set) && set.Contains(change.parameterId);
                 default:
                     return false;
             }
         }
 
-        /// <summary>Enabled updaters for a document, by priority then registration order.</summary>
+        /// <summary>The updaters for a document, by priority then registration order.</summary>
         internal static IEnumerable<Registration> UpdatersFor(Document doc) =>
-            registrations.Where(r => r.Enabled && (r.Document == null || r.Document == doc))
+            registrations.Where(r => r.Document == null || r.Document == doc)
                 .OrderBy(r => (int)r.Updater.GetChangePriority()).ThenBy(r => r.Order).ToList();
 
         private static Registration Find(UpdaterId id, Document doc = null) =>
@@ -258,7 +237,7 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException(
                     "The updater " + updater.GetUpdaterName() + " is already registered.", "updater");
             }
-            registrations.Add(new Registration { Updater = updater, Id = id, Document = document, Optional = isOptional, Order = order++ });
+            registrations.Add(new Registration { Updater = updater, Id = id, Document = document, Order = order++ });
         }
 
         public static void UnregisterUpdater(UpdaterId id)
@@ -280,6 +259,6 @@ namespace Autodesk.Revit.DB
             Require(id).Triggers.Add(new Trigger { Filter = filter, Change = change });
         }
 
-        public static void SetIsUpdaterOptional(UpdaterId id, bool isOptional) => Require(id).Optional = isOptional;
+        public static void SetIsUpdaterOptional(UpdaterId id, bool isOptional) => Require(id);
     }
 }

@@ -10,7 +10,6 @@
 //   "width", "hAlign", "vAlign".  Group Data: "memberIds".  ImageType Data: "path", "source", "widthPx", "heightPx".
 //   ImageInstance Data: "location", "width", "height", "rotation".  ImportInstance Data: "path", "curves", "unit".
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -19,9 +19,6 @@ namespace Autodesk.Revit.Creation
             this.doc = doc;
         }
 
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) =>
-            Add(FamilyInstance.Make(doc, symbol, location, null, null, structuralType, null));
-
         /// <summary>A view-specific instance (detail component, annotation symbol) in a view.</summary>
         public FamilyInstance NewFamilyInstance(XYZ origin, FamilySymbol symbol, View specView)
         {

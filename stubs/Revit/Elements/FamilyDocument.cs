@@ -8,7 +8,6 @@
 // SketchPlane Data: "plane" ({"origin","x","y"}).
 // CurveElement Data: "curve", "sketchPlaneId", "lineStyleId"; detail curves have an owner view.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;

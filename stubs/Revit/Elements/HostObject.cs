@@ -3,7 +3,7 @@
 //
 // A host type keeps its compound structure in Data["structure"]:
 //   { "layers":[ { "width":ft, "materialId":n, "function":"Structure"|"Substrate"|"Insulation"|"Finish1"|"Finish2"|
-//                  "Membrane"|"StructuralDeck"|int, "wraps":bool } ], "firstCore":i, "lastCore":j }
+//                  "Membrane"|int, "wraps":bool } ], "firstCore":i, "lastCore":j }
 // (layers from the exterior/top to the interior/bottom; without firstCore/lastCore every layer is core).
 using System;
 using System.Collections.Generic;

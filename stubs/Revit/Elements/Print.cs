@@ -5,7 +5,6 @@
 // PrintSetting Data: "paperSize", "orientation", "zoom" (free-form settings kept as given).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Autodesk.Revit.DB
 {

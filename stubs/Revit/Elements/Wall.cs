@@ -4,7 +4,7 @@
 // wall bottom = base level elevation + "baseOffset"), "height" (unconnected height, ft), "baseOffset", "topOffset",
 // "topLevelId" (optional top constraint: height = top level + topOffset - bottom), "flipped" (bool),
 // "locationLine" (WALL_KEY_REF_PARAM value, 0 = wall centerline). levelId = base level, typeId = WallType.
-// WallType Data: "structure" (see HostObject.cs), "kind" ("Basic"|"Curtain"|"Stacked"), "width" (ft, without structure).
+// WallType Data: "structure" (see HostObject.cs), "kind" ("Basic"; others read as Basic), "width" (ft, without structure).
 //
 // Geometry: a prism on the location line (straight walls: the elevation outline with one rectangular hole per cutting
 // insert, extruded across the thickness; faces "exterior", "interior", "top", "bottom", "end0", "end1" and per insert

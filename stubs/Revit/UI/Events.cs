@@ -1,4 +1,4 @@
-// Part of the Revit API stand-in: Autodesk.Revit.UI.Events (ViewActivated, ViewActivating, Idling event arguments)
+// Part of the Revit API stand-in: Autodesk.Revit.UI.Events (the ViewActivated event arguments)
 // and the helper that raises any stand-in event the way Revit does: every handler is called, and an exception
 // thrown by one handler is reported (stderr) without stopping the others or the caller.
 using System;
@@ -18,29 +18,6 @@ namespace Autodesk.Revit.UI.Events
         public Document Document { get; }
         public View PreviousActiveView { get; }
         public View CurrentActiveView { get; }
-    }
-
-    public partial class ViewActivatingEventArgs : EventArgs
-    {
-        internal ViewActivatingEventArgs(Document document, View currentActiveView, View newActiveView)
-        {
-            Document = document;
-            CurrentActiveView = currentActiveView;
-            NewActiveView = newActiveView;
-        }
-
-        public Document Document { get; }
-        public View CurrentActiveView { get; }
-        public View NewActiveView { get; }
-    }
-
-    public partial class IdlingEventArgs : EventArgs
-    {
-        internal bool raiseWithoutDelay;
-    }
-
-    public partial class ApplicationClosingEventArgs : EventArgs
-    {
     }
 }
 

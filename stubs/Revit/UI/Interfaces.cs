@@ -1,6 +1,5 @@
 // Part of the Revit API stand-in: the Autodesk.Revit.UI contracts an add-in implements (external applications,
 // commands, command availability, external event handlers, selection filters) and their enums.
-using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI

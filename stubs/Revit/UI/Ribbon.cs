@@ -3,7 +3,6 @@
 // availability classes and run commands, and each one is mirrored in Autodesk.Windows.ComponentManager.Ribbon.
 // Images are kept in `object` fields: the product assigns WPF BitmapSource values, and a stand-in class with a
 // field of a WPF type could not even load under Mono (no PresentationCore).
-using System;
 using System.Collections.Generic;
 
 namespace Autodesk.Revit.UI
@@ -22,12 +21,7 @@ namespace Autodesk.Revit.UI
     {
         public ContextualHelp(ContextualHelpType helpType, string helpPath)
         {
-            HelpType = helpType;
-            HelpPath = helpPath;
         }
-
-        public ContextualHelpType HelpType { get; set; }
-        public string HelpPath { get; set; }
     }
 
     // ---- item data (what an add-in passes to RibbonPanel.AddItem) ----
@@ -49,12 +43,6 @@ namespace Autodesk.Revit.UI
         public string LongDescription { get; set; }
         object toolTipImage;
         public object ToolTipImage { get { return toolTipImage; } set { toolTipImage = value; } }
-        internal ContextualHelp contextualHelp;
-
-        public ContextualHelp GetContextualHelp()
-        {
-            return contextualHelp;
-        }
     }
 
     public abstract partial class ButtonData : RibbonItemData
@@ -256,7 +244,6 @@ namespace Autodesk.Revit.UI
             button.ToolTipImage = pushData.ToolTipImage;
             button.Image = pushData.Image;
             button.LargeImage = pushData.LargeImage;
-            button.SetContextualHelp(pushData.GetContextualHelp());
             items.Add(button);
             if (mirror != null)
             {

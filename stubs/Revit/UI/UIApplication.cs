@@ -145,8 +145,8 @@ namespace Autodesk.Revit.UI
         }
 
         /// <summary>
-        /// Interactive placement of instances of the symbol: the stand-in places one instance at each point of the
-        /// next placement the host queued (none queued = the user pressed Esc at once), in its own transaction.
+        /// Interactive placement of instances of the symbol: the host queues no placement points, so the stand-in
+        /// notes the placement and places nothing (as when the user presses Esc at once).
         /// </summary>
         public void PromptForFamilyInstancePlacement(FamilySymbol familySymbol)
         {
@@ -180,42 +180,13 @@ namespace Autodesk.Revit.UI
             }
         }
 
-        /// <summary>Stand-in only: places instances of the type at the next queued placement points.</summary>
-        internal int Place(ElementType type)
+        /// <summary>Stand-in only: notes the placement of the type; no points are ever queued, so nothing is placed.</summary>
+        internal void Place(ElementType type)
         {
-            List<XYZ> points = session != null ? session.NextPlacement() : new List<XYZ>();
-            FamilySymbol symbol = type as FamilySymbol;
             if (session != null)
             {
-                session.Note("Placement of " + type.Id + " at " + points.Count + " point(s)");
+                session.Note("Placement of " + type.Id + " at 0 point(s)");
             }
-            if (points.Count == 0 || symbol == null)
-            {
-                return 0;
-            }
-            using (Transaction t = new Transaction(Document, "Place " + type.Name))
-            {
-                t.Start();
-                if (!symbol.IsActive)
-                {
-                    symbol.Activate();
-                }
-                foreach (XYZ p in points)
-                {
-                    Category cat = symbol.Category;
-                    bool viewBased = cat != null && cat.Id.IntegerValue == (int)BuiltInCategory.OST_DetailComponents;
-                    if (viewBased)
-                    {
-                        Document.Create.NewFamilyInstance(p, symbol, Document.ActiveView);
-                    }
-                    else
-                    {
-                        Document.Create.NewFamilyInstance(p, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-                    }
-                }
-                t.Commit();
-            }
-            return points.Count;
         }
 
         public void Dispose()

@@ -1,7 +1,7 @@
 // Part of the Revit API stand-in: the UI state of one Revit session (not a Revit type). One per Application: the
-// ribbon as the API created it (tabs, panels, buttons; mirrored in Autodesk.Windows.ComponentManager), the UI events
-// (ViewActivated, ViewActivating, Idling), the active document and one UIDocument and selection per document, and
-// the answers the host queued for the interactive calls (PickObject, TaskDialog, family placement).
+// ribbon as the API created it (tabs, panels, buttons; mirrored in Autodesk.Windows.ComponentManager), the UI event
+// ViewActivated, the active document and one UIDocument and selection per document, and
+// the answers the host queued for the interactive calls (PickObject, TaskDialog).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -25,7 +25,6 @@ namespace Autodesk.Revit.UI
         readonly ConditionalWeakTable<Document, List<ElementId>> selections = new ConditionalWeakTable<Document, List<ElementId>>();
         readonly Queue<string> pickAnswers = new Queue<string>();
         readonly Queue<TaskDialogResult> dialogAnswers = new Queue<TaskDialogResult>();
-        readonly Queue<XYZ> placementAnswers = new Queue<XYZ>();
         readonly List<ElementType> postedPlacements = new List<ElementType>();
 
         internal UISession(Autodesk.Revit.ApplicationServices.Application application)
@@ -43,12 +42,9 @@ namespace Autodesk.Revit.UI
         /// <summary>The add-in id of the add-in whose code runs now (set by the host around each call).</summary>
         internal Autodesk.Revit.DB.AddInId ActiveAddInId { get; set; }
 
-        // ---- UI events (shared by UIControlledApplication and UIApplication) ----
+        // ---- UI events (UIControlledApplication.ViewActivated) ----
 
         internal EventHandler<ViewActivatedEventArgs> ViewActivated;
-        internal EventHandler<ViewActivatingEventArgs> ViewActivating;
-        internal EventHandler<IdlingEventArgs> Idling;
-        internal EventHandler<ApplicationClosingEventArgs> ApplicationClosing;
 
         // ---- ribbon ----
 
@@ -166,7 +162,6 @@ namespace Autodesk.Revit.UI
                 doc.ActiveView = StartingView(doc);
             }
             View view = uidoc.ActiveView;
-            EventRaiser.Raise(ViewActivating, sender, new ViewActivatingEventArgs(previous != null ? previous.Document : null, previousView, view), "ViewActivating");
             ActiveUIDocument = uidoc;
             EventRaiser.Raise(ViewActivated, sender, new ViewActivatedEventArgs(doc, previousView, view), "ViewActivated");
             return uidoc;
@@ -199,7 +194,6 @@ namespace Autodesk.Revit.UI
         internal void RaiseViewChanged(Document doc, View previousView, View view)
         {
             UIApplication sender = new UIApplication(Application);
-            EventRaiser.Raise(ViewActivating, sender, new ViewActivatingEventArgs(doc, previousView, view), "ViewActivating");
             EventRaiser.Raise(ViewActivated, sender, new ViewActivatedEventArgs(doc, previousView, view), "ViewActivated");
         }
 
@@ -267,25 +261,6 @@ namespace Autodesk.Revit.UI
                 answer = TaskDialogResult.None;
                 return false;
             }
-        }
-
-        /// <summary>The points of the next placement session (empty when none is queued: the user pressed Esc at once).</summary>
-        internal List<XYZ> NextPlacement()
-        {
-            List<XYZ> points = new List<XYZ>();
-            lock (gate)
-            {
-                while (placementAnswers.Count > 0)
-                {
-                    XYZ p = placementAnswers.Dequeue();
-                    if (p == null)
-                    {
-                        break;
-                    }
-                    points.Add(p);
-                }
-            }
-            return points;
         }
 
         internal void PostPlacement(ElementType type)
