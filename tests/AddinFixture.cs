@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.Host;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Solveria.Tests
@@ -63,13 +64,19 @@ namespace Solveria.Tests
         }
 
         /// <summary>
-        /// A fresh copy of the sample model, opened and made active, for a test that changes the model; the test closes it
-        /// with Host.CloseDocument(doc).
+        /// A fresh copy of the sample model (its JSON changed by edit, if given), opened and made active, for a test that
+        /// changes the model; the test closes it with Host.CloseDocument(doc).
         /// </summary>
-        public Document OpenSample()
+        public Document OpenSample(Action<JObject> edit = null)
         {
             string model = Path.Combine(Home, Guid.NewGuid().ToString("N") + ".rvt");
             File.Copy(Path.Combine(Root, "example", "sample.rvt"), model);
+            if (edit != null)
+            {
+                JObject json = JObject.Parse(File.ReadAllText(model));
+                edit(json);
+                File.WriteAllText(model, json.ToString());
+            }
             return Host.OpenDocument(model);
         }
 

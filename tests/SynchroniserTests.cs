@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Autodesk.Revit.DB;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -19,13 +18,9 @@ namespace Solveria.Tests
         }
 
         // A sample copy with three free windows at the wall's middle, 1 m along X: 900 follows position, heading and existence;
-        // 901 length (into "Sync Length") and height; 902 heading only. Reopened, so DocumentOpened runs Init.
-        Document Open()
+        // 901 length (into "Sync Length") and height; 902 heading only. Opened with them, so DocumentOpened runs Init.
+        Document Open() => addin.OpenSample(model =>
         {
-            Document doc = addin.OpenSample();
-            string path = doc.PathName;
-            addin.Host.CloseDocument(doc);
-            JObject model = JObject.Parse(File.ReadAllText(path));
             model["nextId"] = 1000;
             string position = "SyncPosition=\"LCS\" PositionOrigin=\"0.5\" PositionOffsetX=\"1\" SyncHeading=\"true\" SyncExistence=\"true\"";
             string size = "SyncLength=\"true\" SyncLengthParameter=\"Sync Length\" SyncHeight=\"true\"";
@@ -40,9 +35,7 @@ namespace Solveria.Tests
                     entities = new JObject { ["a01429bf-023b-4919-ad76-f126b17c6a9d"] = new JObject { ["solveria_data"] = ud } },
                 }));
             }
-            File.WriteAllText(path, model.ToString());
-            return addin.Host.OpenDocument(path);
-        }
+        });
 
         void Change(Document doc, Action<Wall> change)
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -126,16 +125,13 @@ namespace Solveria.Tests
         /// </summary>
         string DimensionToWindow(bool oneReferenceFirst = false)
         {
-            Document doc = addin.OpenSample();
-            if (oneReferenceFirst)
+            Document doc = addin.OpenSample(model =>
             {
-                string path = doc.PathName;
-                addin.Host.CloseDocument(doc);
-                JObject model = JObject.Parse(File.ReadAllText(path));
-                ((JArray)model["elements"]).Add(JObject.FromObject(new { id = 98, @class = "Dimension", ownerViewId = 21, data = new { references = new[] { new { id = 81 } } } }));
-                File.WriteAllText(path, model.ToString());
-                doc = addin.Host.OpenDocument(path);
-            }
+                if (oneReferenceFirst)
+                {
+                    ((JArray)model["elements"]).Add(JObject.FromObject(new { id = 98, @class = "Dimension", ownerViewId = 21, data = new { references = new[] { new { id = 81 } } } }));
+                }
+            });
             Element window = doc.GetElement(new ElementId(81L));
             ReferenceArray refs = new ReferenceArray();
             refs.Append(new Reference(window));
