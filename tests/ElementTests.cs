@@ -185,7 +185,8 @@ namespace Solveria.Tests
             addin.Host.CloseDocument(doc);
         }
 
-        // W12: a slab opening with a polygon outline gives its shape and no place along a wall.
+        // W12: a slab opening with a polygon outline gives its shape and no place along a wall; so do a shaft
+        // opening (no host) and a window hosted by a slab.
         [Fact]
         public void SlabOpeningInfoGivesPolygonShape()
         {
@@ -195,10 +196,18 @@ namespace Solveria.Tests
                 o["id"] = 90;
                 o["data"] = JObject.Parse("{'hostId':60,'boundary':[[{'type':'line','p0':[1,1,0],'p1':[5,1,0]},"
                     + "{'type':'line','p0':[5,1,0],'p1':[1,5,0]},{'type':'line','p0':[1,5,0],'p1':[1,1,0]}]]}");
-                ((JArray)m["elements"]).Add(o);
+                var shaft = (JObject)o.DeepClone();
+                shaft["id"] = 91;
+                shaft["data"]["hostId"].Parent.Remove();
+                var w = (JObject)m["elements"].First(e => (int)e["id"] == 81).DeepClone();
+                w["id"] = 92;
+                w["data"] = JObject.Parse("{'hostId':60,'point':[3,3,0]}");
+                ((JArray)m["elements"]).Add(new[] { o, shaft, w });
             });
             JObject info = Info("opening", 90);
             Assert.Equal(new[] { "60", "Arbitrary", "0" }, new[] { info["Attributes"]["ParentId"], info["Placement"]["ShapeType"], info["Placement"]["ObjectLocation"] }.Select(v => (string)v));
+            Assert.Equal(new[] { "Arbitrary", "0" }, new[] { Info("opening", 91)["Placement"]["ShapeType"], Info("opening", 91)["Placement"]["ObjectLocation"] }.Select(v => (string)v));
+            Assert.NotNull(Info("window", 92)["Placement"]);
             addin.Host.CloseDocument(doc);
         }
 

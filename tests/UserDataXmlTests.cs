@@ -50,7 +50,7 @@ namespace Solveria.Tests
             string xml = WriteToXml.SerializeToString(data);
             Assert.StartsWith("<SolveRiaUserData version=\"2\">", xml);
             Assert.Equal("s1", WriteToXml.DeserializeFromString<SolveRiaUserData>(xml).CustomProperties.Composition.Sandwiches[0].Guid);
-            Assert.Throws<System.Exception>(() => WriteToXml.DeserializeElement<SolveRiaUserData>(file + ".missing"));
+            Assert.Throws<System.IO.FileNotFoundException>(() => WriteToXml.DeserializeElement<SolveRiaUserData>(file + ".missing"));
         }
     }
 }

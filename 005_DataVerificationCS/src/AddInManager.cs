@@ -297,7 +297,7 @@ namespace Solveria.Addon {
             hostFlipped = false;
 
             if (element is FamilyInstance fi) {
-                if (fi.Host != null) {
+                if (fi.Host is Wall) {
                     var hostPrm = fi.HostParameter;
                     var hostRotation = GetElementRotation(fi.Host);
                     var transform = Transform.CreateRotation(XYZ.BasisZ, -hostRotation);

@@ -44,9 +44,9 @@ namespace Solveria.Common
                     throw new FileNotFoundException(string.Format("File not found: {0}", file.ToString()));
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                throw new Exception(e.Message, e);
+                throw;
             }
         }
 
@@ -94,9 +94,9 @@ namespace Solveria.Common
                     return (T)serializer.Deserialize(reader);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                throw new Exception(e.Message, e);
+                throw;
             }
         }
     }

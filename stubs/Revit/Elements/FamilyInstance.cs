@@ -107,12 +107,16 @@ namespace Autodesk.Revit.DB
 
         public XYZ HandOrientation => BaseFacing().CrossProduct(XYZ.BasisZ).Normalize() * (HandFlipped ? -1 : 1);
 
-        /// <summary>Position of a wall-hosted instance along the wall curve (raw curve parameter).</summary>
+        /// <summary>Position of a wall-hosted instance along the wall curve (raw curve parameter); refused for other instances.</summary>
         public double HostParameter
         {
             get
             {
-                Curve c = (Host as Wall)?.LineCurve();
+                if (!(Host is Wall))
+                {
+                    throw new Autodesk.Revit.Exceptions.InvalidOperationException("Only hosted instances of type Wall can support this functionality.");
+                }
+                Curve c = (Host as Wall).LineCurve();
                 if (c == null)
                 {
                     return 0;

@@ -437,7 +437,7 @@ namespace Solveria.Addon
             hostParam = 0;
             width = 0;
             hostFlipped = false;
-            if (element is FamilyInstance inst && inst.Host != null)
+            if (element is FamilyInstance inst && inst.Host is Wall)
             {
                 double param = inst.HostParameter;
                 var angle = GetElementRotation(inst.Host);

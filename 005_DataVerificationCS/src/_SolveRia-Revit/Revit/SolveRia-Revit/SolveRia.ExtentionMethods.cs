@@ -446,18 +446,19 @@ namespace Solveria
                 throw new ArgumentException("Unknown opening type");
             }
 
-            var hostGeometry = host.get_Geometry(new Options());
+            // none when the opening has no host, e.g. a shaft
+            var hostGeometry = host?.get_Geometry(new Options());
 
             if (t != null)
             {
-                hostGeometry = hostGeometry.GetTransformed(t);
+                hostGeometry = hostGeometry?.GetTransformed(t);
             }
 
             var bb = new BoundingBoxXYZ();
             bb.Clear();
             bool faceFound = false;
 
-            foreach (var geometryObject in hostGeometry)
+            foreach (var geometryObject in hostGeometry ?? Enumerable.Empty<GeometryObject>())
             {
                 if (geometryObject is Solid solid)
                 {

@@ -456,13 +456,13 @@ namespace Solveria
                   "Unknown opening type");
             }
 
-            // Extract the hosting element's geometry
+            // Extract the hosting element's geometry (none when the opening has no host, e.g. a shaft)
 
-            GeometryElement geo = e.get_Geometry(new Options());
+            GeometryElement geo = e?.get_Geometry(new Options());
 
             if (t != null)
             {
-                geo = geo.GetTransformed(t);
+                geo = geo?.GetTransformed(t);
             }
 
             BoundingBoxXYZ box = new BoundingBoxXYZ();
@@ -473,7 +473,7 @@ namespace Solveria
 
             bool found = false;
 
-            foreach (GeometryObject o in geo)
+            foreach (GeometryObject o in geo ?? Enumerable.Empty<GeometryObject>())
             {
                 Solid s = o as Solid;
                 if (null == s)

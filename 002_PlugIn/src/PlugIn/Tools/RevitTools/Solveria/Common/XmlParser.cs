@@ -49,9 +49,9 @@ namespace Solveria.Common
                 else
                     throw new System.IO.FileNotFoundException(LocalizedStrings.Get("ErrFileNotFound", file.ToString()));
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                throw new System.Exception(ex.Message, ex);
+                throw;
             }
         }
         public static void DeserializeUserData(BaseProduct material, string file)
