@@ -112,11 +112,11 @@ namespace Autodesk.Revit.DB
         {
             get
             {
-                if (!(Host is Wall))
+                if (!(Host is Wall wall))
                 {
                     throw new Autodesk.Revit.Exceptions.InvalidOperationException("Only hosted instances of type Wall can support this functionality.");
                 }
-                Curve c = (Host as Wall).LineCurve();
+                Curve c = wall.LineCurve();
                 if (c == null)
                 {
                     return 0;

@@ -138,7 +138,7 @@ namespace Solveria.Addon.Element
                         placement.ObjectLocation = instance.HostParameter - lCurve.Curve.GetEndParameter(0);
                     }
                     else
-                        placement.ObjectLocation = instance.Host is Wall ? instance.HostParameter : 0;
+                        placement.ObjectLocation = 0;
                     placement.ObjectLocation = UnitUtils.ConvertFromInternalUnits(placement.ObjectLocation + offsetTreshold, DisplayUnitType.DUT_METERS);
 
                     placement.DirectionX = instance.FacingOrientation.X;

@@ -147,7 +147,7 @@ namespace Solveria.Addon.Element
                     }
                     else
                     {
-                        placement.ObjectLocation = fi.Host is Wall ? fi.HostParameter : 0;
+                        placement.ObjectLocation = 0;
                     }
                     placement.ObjectLocation = UnitUtils.ConvertFromInternalUnits (placement.ObjectLocation + lowerHeight, UnitTypeId.Meters);
                     placement.DirectionX = fi.FacingOrientation.X;
