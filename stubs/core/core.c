@@ -1,6 +1,6 @@
 /*
  * Core stand-in: libSolveRiaCommon.so stands in for the native MelroBex core "SolveRia_Common_LANDANO IFC"
- * (the DllImports of 006_MelroBex/src/MelroBex/SolveriaCommon.cs). Plain C99, pthreads and sockets only.
+ * (the DllImports of src/MelroBex/SolveriaCommon.cs). Plain C99, pthreads and sockets only.
  * Mapped by `<dllmap dll="SolveRia_Common_LANDANO IFC" target="libSolveRiaCommon.so"/>` in Solveria.dll.config.
  * Files: core.c (this: strings, config, localization, addon, notifications, event log), http.c (listener, requests,
  * completables, routes, default element handler), core.h. Build: `make -C stubs/core` (or `sh stubs/core/build.sh`).
