@@ -1,6 +1,6 @@
 // Managed MelroBex bridge: namespace MelroBex.UserData (SolveRia user data) and MelroBex.XMLParser. Managed only.
 //
-// The user-data XML is the serialised form of Solveria.Common.UserData.SolveRiaUserData (007_Common, WriteToXml),
+// The user-data XML is the serialised form of Solveria.Common.UserData.SolveRiaUserData (src/Solveria/Common, WriteToXml),
 // extended by property sets and the element-synchronisation record. Root "SolveRiaUserData", no namespace:
 //
 //   <SolveRiaUserData version="1">
