@@ -814,7 +814,7 @@ namespace Solveria.Common
         public void ImportPsetProperties(Document targetDoc, Element importedElement, SolveriaPropertySets psets, bool isInstance)
         {
             var dataType = SpecTypeId.String.Text;
-            var paramGroup = (BuiltInParameterGroup)(-5000175);   // -5000175 = PG_DATA
+            var paramGroup = BuiltInParameterGroup.PG_DATA;
             using (Transaction trans = new Transaction(targetDoc))
             {
                 trans.Start("SolveRia - Adding Pset Properties");
