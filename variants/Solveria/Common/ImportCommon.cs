@@ -844,15 +844,15 @@ namespace Solveria.Common
                             if (!psetPropertyName.StartsWith(" "))
                                 psetPropertyName = " " + psetProperty.Name;
 
-                            string pspetPropertyDescription = psetProperty.Description;
+                            string psetPropertyDescription = psetProperty.Description;
                             if (psetProperty.Description == null)
-                                pspetPropertyDescription = string.Empty;
+                                psetPropertyDescription = string.Empty;
 
 
                             ParameterImporter.AddDefinitionToProject(
                                 targetDoc, importedElement.Category,
                                 psetProperty.Name, psetProperty.Guid,
-                                pspetPropertyDescription,
+                                psetPropertyDescription,
                                 selectedParamGroup, isInstance, 
                                 builtInParamGroup, false);
 
