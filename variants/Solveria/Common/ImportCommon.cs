@@ -824,7 +824,7 @@ namespace Solveria.Common
 
         public void ImportPsetProperties(Document targetDoc, Element importedElement, SolveriaPropertySets psets, bool isInstance)
         {
-            ForgeTypeId selectedParamGroup = ParameterTypeId.TextText;
+            ForgeTypeId selectedParamType = ParameterTypeId.TextText;
             BuiltInParameterGroup builtInParamGroup = BuiltInParameterGroup.PG_TEXT;
 
             using (Transaction t = new Transaction(targetDoc))
@@ -853,7 +853,7 @@ namespace Solveria.Common
                                 targetDoc, importedElement.Category,
                                 psetProperty.Name, psetProperty.Guid,
                                 psetPropertyDescription,
-                                selectedParamGroup, isInstance, 
+                                selectedParamType, isInstance, 
                                 builtInParamGroup, false);
 
                             rvtParam = importedElement.get_Parameter(new Guid(psetProperty.Guid));
