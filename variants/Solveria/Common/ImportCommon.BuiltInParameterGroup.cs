@@ -538,7 +538,7 @@ namespace Solveria.Common
 		public void ImportPsetProperties(Autodesk.Revit.DB.Document targetDoc, Element importedElement, SolveriaPropertySets psets, bool isInstance)
 		{
 			int paramType = 1;
-			BuiltInParameterGroup bugroup = BuiltInParameterGroup.PG_DATA;
+			BuiltInParameterGroup paramGroup = BuiltInParameterGroup.PG_DATA;
 			using(Transaction t = new Transaction(targetDoc))
 			{
 				t.Start("SolveRia - Adding Pset Properties");
@@ -556,7 +556,7 @@ namespace Solveria.Common
 							if(p.Description == null)
 								description = string.Empty;
 							
-							ParameterImporter.AddDefinitionToProject(targetDoc, importedElement.Category, p.Name, p.Guid, description, paramType, isInstance, bugroup, false);
+							ParameterImporter.AddDefinitionToProject(targetDoc, importedElement.Category, p.Name, p.Guid, description, paramType, isInstance, paramGroup, false);
 							param = importedElement.get_Parameter(new Guid(p.Guid));
 						}
 						if(param != null)
