@@ -229,7 +229,7 @@ namespace Solveria.Addon.Element
                 var key = parameter.Definition.Name;
 
                 var intParam = parameter.Definition as InternalDefinition;
-                if (intParam != null && (long) intParam.BuiltInParameter != -1)
+                if (intParam != null && intParam.BuiltInParameter != BuiltInParameter.INVALID)
                 {
                     key = intParam.BuiltInParameter.ToString();
                 }
