@@ -73,7 +73,7 @@ namespace Solveria
             IList<ElementId> ids = hostObject.FindInserts(true, true, true, true);
 
             double area = 0;
-            double area2 = area = hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
+            area = hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
             double vol = hostObject.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble();
             double[] result = { Utils.CovertToM2(area), Utils.CovertToM3(vol) };
 
