@@ -335,9 +335,7 @@ namespace Solveria
             {
                 WallLocationLine wl = (WallLocationLine)ho.get_Parameter(BuiltInParameter.WALL_KEY_REF_PARAM).AsInteger();
                 CompoundStructure cs = w.WallType.GetCompoundStructure();
-                double d = ho.BT_Thickness() / 2;
-
-                return d;
+                return ho.BT_Thickness() / 2;
             }
             return 0;
         }
