@@ -60,8 +60,7 @@ namespace Solveria.Common
         {
             get
             {
-                string path = Path.GetFullPath(Path.Combine(Settings.CurrentAssemblyPath, @"..\Resources\"));
-                return path;
+                return Path.GetFullPath(Path.Combine(Settings.CurrentAssemblyPath, @"..\Resources\"));
             }
         }
 
