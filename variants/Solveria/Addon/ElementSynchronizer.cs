@@ -198,23 +198,23 @@ namespace Solveria.Addon
                         var info = ud.GetElementSynchronization(elementId.ToString());
                         var found = false;
 
-                        foreach (var test1 in sync.Values)
+                        foreach (var targets in sync.Values)
                         {
-                            foreach (var it1 in test1.Values)
+                            foreach (var targetInfo in targets.Values)
                             {
-                                if (it1.TargetElement.ElementId() != elementId)
+                                if (targetInfo.TargetElement.ElementId() != elementId)
                                 {
                                     continue;
                                 }
 
-                                if (info.IsEnabled() && info.ParentElement.ElementId() == it1.ParentElement.ElementId())
+                                if (info.IsEnabled() && info.ParentElement.ElementId() == targetInfo.ParentElement.ElementId())
                                 {
-                                    test1[elementId] = info;
+                                    targets[elementId] = info;
                                     found = true;
                                 }
                                 else
                                 {
-                                    test1.Remove(elementId);
+                                    targets.Remove(elementId);
                                 }
 
                                 break;
@@ -298,13 +298,13 @@ namespace Solveria.Addon
                     XYZ position;
                     if (hasHostParam)
                     {
-                        var tmp = hostWidth * info.PositionOrigin - hostWidth / 2.0;
+                        var shift = hostWidth * info.PositionOrigin - hostWidth / 2.0;
                         if (hostFlipped)
                         {
-                            tmp = -tmp;
+                            shift = -shift;
                         }
 
-                        position = this.GetElementPosition(element, hostParam + tmp, false, info.PositionReference, info.PositionOriginZ);
+                        position = this.GetElementPosition(element, hostParam + shift, false, info.PositionReference, info.PositionOriginZ);
                     }
                     else
                     {
