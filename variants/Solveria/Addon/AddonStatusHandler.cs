@@ -58,7 +58,7 @@ namespace Solveria.Addon
                     int val = aType.Category.Id.IntegerValue;
                     if (val == (int)BuiltInCategory.OST_Windows) return "window";
                     if (val == (int)BuiltInCategory.OST_Doors) return "door";
-                    if (val == -2000520) return "lamp";
+                    if (val == (int)BuiltInCategory.OST_Lights) return "lamp";
                     if (val == (int)BuiltInCategory.OST_StructuralColumns) return "column";
                 }
                 if (aType is WallType) return "wall";
