@@ -549,9 +549,9 @@ namespace Solveria.Addon.Element
 
 		protected static string GetAnchorTemplateFamily(string lang)
 		{
-			var path = $"{Settings.AssemblyResourcesDir}{Settings.Version}\\{"BT_ETICS"}_{lang}{RFT_EXT}";
+			var path = $"{Settings.AssemblyResourcesDir}{Settings.Version}\\BT_ETICS_{lang}{RFT_EXT}";
 			if (!File.Exists(path))
-				path = $"{Settings.AssemblyResourcesDir}{Settings.Version}\\{"BT_ETICS"}_en{RFT_EXT}";
+				path = $"{Settings.AssemblyResourcesDir}{Settings.Version}\\BT_ETICS_en{RFT_EXT}";
 			if (!File.Exists(path))
 				throw new FileNotFoundException(path);
 			return path;
@@ -559,7 +559,7 @@ namespace Solveria.Addon.Element
 
 		protected static string GetWindloadTemplateFamily()
 		{
-			var path = $"{Settings.AssemblyResourcesDir}{Settings.Version}\\{"BT_LOAD"}{RFT_EXT}";
+			var path = $"{Settings.AssemblyResourcesDir}{Settings.Version}\\BT_LOAD{RFT_EXT}";
 			if (!File.Exists(path))
 				throw new FileNotFoundException(path);
 			return path;
