@@ -83,10 +83,10 @@ namespace Solveria.Addon.Element
                     double height = UnitUtils.ConvertFromInternalUnits (bbox.Max.Z - bbox.Min.Z, UnitTypeId.Meters);
                     double width = UnitUtils.ConvertFromInternalUnits (Math.Abs (bbox.Max.Y - bbox.Min.Y), UnitTypeId.Meters);
                     lowerHeight = (bbox.Max.Y + bbox.Min.Y) / 2- insPoint.Y;
-                    Wall wd = fi.Host as Wall;
-                    if (wd != null)
+                    Wall hostWall = fi.Host as Wall;
+                    if (hostWall != null)
                     {
-                        if (wd.Flipped)
+                        if (hostWall.Flipped)
                         {
                             lowerHeight = -lowerHeight;
                         }
