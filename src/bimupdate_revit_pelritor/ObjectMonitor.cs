@@ -204,7 +204,7 @@ namespace bimupdate_revit_pelritor
             }
         }
 
-        private void UIControlledApplication_ViewActivated(object sendr, ViewActivatedEventArgs e)
+        private void UIControlledApplication_ViewActivated(object sender, ViewActivatedEventArgs e)
         {
             // Empty session, closing Revit
             if (e.Document == null)
