@@ -37,7 +37,7 @@ namespace bimupdate_revit_pelritor
     }
 
     internal delegate void FamilyDownloadedHandler(
-        VersionCheckState check, string downloadedData,
+        VersionCheckState check, string filePath,
         string filename, string oldFamilyName);
 
     /// <summary>
