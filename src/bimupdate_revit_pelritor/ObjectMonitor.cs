@@ -429,7 +429,7 @@ namespace bimupdate_revit_pelritor
             {
                 if (e.Name == name)
                 {
-                    return (T)(object)e;
+                    return (T)e;
                 }
             }
             return null;
