@@ -37,7 +37,7 @@ namespace bimupdate_revit_pelritor
     }
 
     internal delegate void FamilyDownloadedHandler(
-        VersionCheckState check, string downloadedData,
+        VersionCheckState check, string filePath,
         string filename, string oldFamilyName);
 
     /// <summary>
@@ -204,7 +204,7 @@ namespace bimupdate_revit_pelritor
             }
         }
 
-        private void UIControlledApplication_ViewActivated(object sendr, ViewActivatedEventArgs e)
+        private void UIControlledApplication_ViewActivated(object sender, ViewActivatedEventArgs e)
         {
             // Empty session, closing Revit
             if (e.Document == null)
@@ -429,7 +429,7 @@ namespace bimupdate_revit_pelritor
             {
                 if (e.Name == name)
                 {
-                    return (T)(object)e;
+                    return (T)e;
                 }
             }
             return null;
