@@ -13,7 +13,6 @@ using System.Threading;
 using System.Globalization;
 
 using Autodesk.Windows;
-using Solveria.Addon.Windows;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Solveria.Catalogues.Forms;

@@ -1,7 +1,0 @@
-// A namespace the product's `using` lines name although it uses no type of it.
-namespace Solveria.Addon.Windows
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
