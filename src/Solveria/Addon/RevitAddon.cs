@@ -469,7 +469,7 @@ namespace Solveria.Addon
       ProxyLoginForm f = new ProxyLoginForm(adress);
       if (f.ShowDialog() == DialogResult.OK)
       {
-        if (f.Rememeber)
+        if (f.Remember)
         {
           Properties.Settings.Default.ProxyAddress = adress;
           Properties.Settings.Default.ProxyUsername = f.Username;

@@ -25,7 +25,7 @@ namespace Solveria.Catalogues.Forms
         }
 
         // The credentials are to be remembered for this address.
-        public bool Rememeber
+        public bool Remember
         {
             get { return chkRemember.Checked; }
         }
