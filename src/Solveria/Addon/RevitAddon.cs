@@ -37,7 +37,7 @@ namespace Solveria.Addon
 
     public static RevitAddon Instance;
     int activeProjectHash;
-    int credenatialsAttemptFromSettings;
+    int credentialsAttemptFromSettings;
     string lastCommand;
     ProgressWindow progressWindow;
     AddonStatusHandler _StatusHandler;
@@ -240,7 +240,7 @@ namespace Solveria.Addon
       }
     }
 
-    void UIControlledApplication_ViewActivated(Object sendr, ViewActivatedEventArgs e)
+    void UIControlledApplication_ViewActivated(Object sender, ViewActivatedEventArgs e)
     {
       if (e.Document == null)
       {
@@ -458,20 +458,20 @@ namespace Solveria.Addon
 
     protected override void GetCredentialsForRealm(string aResourceURI, bool aIsProxy, string aRealm, int aLastError, StringsCompletedCallback callback)
     {
-      string adress = aResourceURI;
-      if (adress == Properties.Settings.Default.ProxyAddress && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyUsername) && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyPassword)
-        && this.credenatialsAttemptFromSettings == 0)
+      string address = aResourceURI;
+      if (address == Properties.Settings.Default.ProxyAddress && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyUsername) && !String.IsNullOrEmpty(Properties.Settings.Default.ProxyPassword)
+        && this.credentialsAttemptFromSettings == 0)
       {
-        credenatialsAttemptFromSettings++;
+        credentialsAttemptFromSettings++;
         callback.Completed(Properties.Settings.Default.ProxyUsername, Properties.Settings.Default.ProxyPassword, 0);
         return;
       }
-      ProxyLoginForm f = new ProxyLoginForm(adress);
+      ProxyLoginForm f = new ProxyLoginForm(address);
       if (f.ShowDialog() == DialogResult.OK)
       {
         if (f.Remember)
         {
-          Properties.Settings.Default.ProxyAddress = adress;
+          Properties.Settings.Default.ProxyAddress = address;
           Properties.Settings.Default.ProxyUsername = f.Username;
           Properties.Settings.Default.ProxyPassword = f.Password;
           Properties.Settings.Default.Save();
