@@ -184,7 +184,7 @@ namespace Solveria.Addon {
                     var parentInclination = GetElementInclination(el);
                     GetElementDimensions(el, out var parentLength, out var parentHeight);
 
-                    bool isHosted = GetElementHostPrameter(el, out var parentHostPrm, out var parentHostSize, out var hostFlipped);
+                    bool isHosted = GetElementHostParameter(el, out var parentHostPrm, out var parentHostSize, out var hostFlipped);
 
                     foreach (var data in synch.Values) {
                         var childElem = doc.GetElement(data.TargetElement.ElementId());
@@ -291,7 +291,7 @@ namespace Solveria.Addon {
         private void SetElementHostParameter(Autodesk.Revit.DB.Element target, double v) {
         }
 
-        private bool GetElementHostPrameter(Autodesk.Revit.DB.Element element, out double hostParam, out double width, out bool hostFlipped) {
+        private bool GetElementHostParameter(Autodesk.Revit.DB.Element element, out double hostParam, out double width, out bool hostFlipped) {
             hostParam = 0;
             width = 0;
             hostFlipped = false;

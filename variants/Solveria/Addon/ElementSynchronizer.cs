@@ -285,7 +285,7 @@ namespace Solveria.Addon
 
                 double hostParam, hostWidth;
                 bool hostFlipped;
-                var hasHostParam = this.GetElementHostPrameter(element, out hostParam, out hostWidth, out hostFlipped);
+                var hasHostParam = this.GetElementHostParameter(element, out hostParam, out hostWidth, out hostFlipped);
 
                 foreach (var info in infoMap.Values)
                 {
@@ -432,7 +432,7 @@ namespace Solveria.Addon
         {
         }
 
-        private bool GetElementHostPrameter(Element element, out double hostParam, out double width, out bool hostFlipped)
+        private bool GetElementHostParameter(Element element, out double hostParam, out double width, out bool hostFlipped)
         {
             hostParam = 0;
             width = 0;
