@@ -306,9 +306,9 @@ namespace Solveria.Addon {
                         hostBb = fi.get_Geometry(new Options()).GetTransformed(transform).GetBoundingBox();
                     }
                     var loc_pt = fi.Location as LocationPoint;
-                    var vr = transform.OfPoint(loc_pt.Point);
-                    var w = (hostBb.Max.X + hostBb.Min.X) / 2 - vr.X;
-                    hostPrm += w;
+                    var turnedLocation = transform.OfPoint(loc_pt.Point);
+                    var offset = (hostBb.Max.X + hostBb.Min.X) / 2 - turnedLocation.X;
+                    hostPrm += offset;
                     hostParam = hostPrm;
                     width = hostBb.Max.X - hostBb.Min.X;
                     if (fi.Host is Wall wall) {
@@ -318,11 +318,11 @@ namespace Solveria.Addon {
                 }
             } else if (element is Opening opening) {
                 if (opening.Host != null && opening.Host is Wall) {
-                    XYZ portion = (opening.BoundaryRect[0] + opening.BoundaryRect[1]) / 2;
+                    XYZ center = (opening.BoundaryRect[0] + opening.BoundaryRect[1]) / 2;
                     var lc = opening.Host.Location as LocationCurve;
                     if (lc != null) {
-                        portion = new XYZ(portion.X, portion.Y, lc.Curve.GetEndPoint(0).Z);
-                        hostParam = portion.DistanceTo(lc.Curve.GetEndPoint(0));
+                        center = new XYZ(center.X, center.Y, lc.Curve.GetEndPoint(0).Z);
+                        hostParam = center.DistanceTo(lc.Curve.GetEndPoint(0));
                         return true;
                     }                    
                 }
