@@ -39,7 +39,7 @@ namespace Solveria.Addon.Element
             TElementInfo info,
             ref TOpeningAttributes attributes,
             ref TOpeningPlacement placement,
-            ref TOpeningQuantitiesBase quantitites)
+            ref TOpeningQuantitiesBase quantities)
         {
             using (var instance = baseHandler.App.ActiveUIDocument.Document.GetElement(info.Header.Id.ElementId()) as FamilyInstance)
             {
@@ -109,24 +109,24 @@ namespace Solveria.Addon.Element
 
                     if (details.HasFlag(DetailsType.Quantities))
                     {
-                        quantitites.HeadHeight.Nominal = instance.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).BT_AsDouble();
-                        quantitites.HeadHeight.Opposite = quantitites.HeadHeight.Nominal;
-                        quantitites.HeadHeight.Reveal = quantitites.HeadHeight.Nominal;
-                        quantitites.SillHeight.Nominal = instance.get_Parameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).BT_AsDouble();
-                        quantitites.SillHeight.Opposite = quantitites.SillHeight.Nominal;
-                        quantitites.SillHeight.Reveal = quantitites.SillHeight.Nominal;
+                        quantities.HeadHeight.Nominal = instance.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).BT_AsDouble();
+                        quantities.HeadHeight.Opposite = quantities.HeadHeight.Nominal;
+                        quantities.HeadHeight.Reveal = quantities.HeadHeight.Nominal;
+                        quantities.SillHeight.Nominal = instance.get_Parameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).BT_AsDouble();
+                        quantities.SillHeight.Opposite = quantities.SillHeight.Nominal;
+                        quantities.SillHeight.Reveal = quantities.SillHeight.Nominal;
 
-                        quantitites.Volume.Net = instance.BT_NetVolume();
-                        quantitites.Volume.Gross = W * H * thickness;
+                        quantities.Volume.Net = instance.BT_NetVolume();
+                        quantities.Volume.Gross = W * H * thickness;
 
-                        quantitites.Surface.Net = instance.BT_NetArea();
-                        quantitites.Surface.Gross = W * H * 2 + W * thickness * 2 + thickness * H * 2;
+                        quantities.Surface.Net = instance.BT_NetArea();
+                        quantities.Surface.Gross = W * H * 2 + W * thickness * 2 + thickness * H * 2;
 
-                        quantitites.RevealSize.Height = H2;
-                        quantitites.RevealSize.Width = H;
-                        quantitites.OppositeSize = quantitites.RevealSize;
-                        quantitites.RevealNominalSize = quantitites.RevealSize;
-                        quantitites.OppositeNominalSize = quantitites.RevealSize;
+                        quantities.RevealSize.Height = H2;
+                        quantities.RevealSize.Width = H;
+                        quantities.OppositeSize = quantities.RevealSize;
+                        quantities.RevealNominalSize = quantities.RevealSize;
+                        quantities.OppositeNominalSize = quantities.RevealSize;
                     }
                 }
 

@@ -35,7 +35,7 @@ namespace Solveria.Addon.Element
             baseHandler.App.ActiveUIDocument.Document.Delete (deletes);
         }
 
-        protected void GetElementInfo (DetailsType details, TElementInfo info, ref TOpeningAttributes attributes, ref TOpeningPlacement placement, ref TOpeningQuantitiesBase quantitites)
+        protected void GetElementInfo (DetailsType details, TElementInfo info, ref TOpeningAttributes attributes, ref TOpeningPlacement placement, ref TOpeningQuantitiesBase quantities)
         {
             using (FamilyInstance fi = baseHandler.App.ActiveUIDocument.Document.GetElement (info.Header.Id.ElementId ()) as FamilyInstance)
             {
@@ -115,25 +115,25 @@ namespace Solveria.Addon.Element
                     if (details.HasFlag (DetailsType.SELECT_QUANTITIES))
                     {
                         //quantities
-                        quantitites.HeadHeight.Nominal = fi.get_Parameter (BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).BT_AsDouble ();
-                        quantitites.HeadHeight.Opposite = quantitites.HeadHeight.Nominal;
-                        quantitites.HeadHeight.Reveal = quantitites.HeadHeight.Nominal;
+                        quantities.HeadHeight.Nominal = fi.get_Parameter (BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).BT_AsDouble ();
+                        quantities.HeadHeight.Opposite = quantities.HeadHeight.Nominal;
+                        quantities.HeadHeight.Reveal = quantities.HeadHeight.Nominal;
 
-                        quantitites.SillHeight.Nominal = fi.get_Parameter (BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).BT_AsDouble ();
-                        quantitites.SillHeight.Opposite = quantitites.SillHeight.Nominal;
-                        quantitites.SillHeight.Reveal = quantitites.SillHeight.Nominal;
+                        quantities.SillHeight.Nominal = fi.get_Parameter (BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).BT_AsDouble ();
+                        quantities.SillHeight.Opposite = quantities.SillHeight.Nominal;
+                        quantities.SillHeight.Reveal = quantities.SillHeight.Nominal;
 
-                        quantitites.Volume.Net = fi.BT_NetVolume ();
-                        quantitites.Volume.Gross = height * width * thickness;
+                        quantities.Volume.Net = fi.BT_NetVolume ();
+                        quantities.Volume.Gross = height * width * thickness;
 
-                        quantitites.Surface.Net = fi.BT_NetArea ();
-                        quantitites.Surface.Gross = height * width * 2 + height * thickness * 2 + thickness * width * 2;
+                        quantities.Surface.Net = fi.BT_NetArea ();
+                        quantities.Surface.Gross = height * width * 2 + height * thickness * 2 + thickness * width * 2;
 
-                        quantitites.RevealSize.Height = cutHoleHeight;
-                        quantitites.RevealSize.Width = width;
-                        quantitites.OppositeSize = quantitites.RevealSize;
-                        quantitites.RevealNominalSize = quantitites.RevealSize;
-                        quantitites.OppositeNominalSize = quantitites.RevealSize;
+                        quantities.RevealSize.Height = cutHoleHeight;
+                        quantities.RevealSize.Width = width;
+                        quantities.OppositeSize = quantities.RevealSize;
+                        quantities.RevealNominalSize = quantities.RevealSize;
+                        quantities.OppositeNominalSize = quantities.RevealSize;
                     }
                 }
 
