@@ -70,14 +70,14 @@ namespace Solveria.Addon.Element
 
                 BoundingBoxXYZ bbox = opening.BT_GetCutHoleBoundary(tr);
 
-                double W = UnitUtils.ConvertFromInternalUnits(bbox.Max.Z - bbox.Min.Z,  DisplayUnitType.DUT_METERS);
-                double H = UnitUtils.ConvertFromInternalUnits(Math.Abs(bbox.Max.Y - bbox.Min.Y), DisplayUnitType.DUT_METERS);
+                double height = UnitUtils.ConvertFromInternalUnits(bbox.Max.Z - bbox.Min.Z,  DisplayUnitType.DUT_METERS);
+                double width = UnitUtils.ConvertFromInternalUnits(Math.Abs(bbox.Max.Y - bbox.Min.Y), DisplayUnitType.DUT_METERS);
 
                 if (details.HasFlag(DetailsType.Attributes))
                 {
                     info.Attributes.Name = opening.Name;
-                    info.Attributes.Height = W;
-                    info.Attributes.Width = H;
+                    info.Attributes.Height = height;
+                    info.Attributes.Width = width;
                 }
 
                 if (details.HasFlag(DetailsType.Placement))

@@ -80,8 +80,8 @@ namespace Solveria.Addon.Element
 
                     BoundingBoxXYZ bbox = instance.BT_GetCutHoleBoundary(tr);
                     XYZ origin = tr.OfPoint((instance.Location as LocationPoint).Point);
-                    double W = UnitUtils.ConvertFromInternalUnits(bbox.Max.Z - bbox.Min.Z, DisplayUnitType.DUT_METERS);
-                    double H = UnitUtils.ConvertFromInternalUnits(Math.Abs(bbox.Max.Y - bbox.Min.Y), DisplayUnitType.DUT_METERS);
+                    double height = UnitUtils.ConvertFromInternalUnits(bbox.Max.Z - bbox.Min.Z, DisplayUnitType.DUT_METERS);
+                    double width = UnitUtils.ConvertFromInternalUnits(Math.Abs(bbox.Max.Y - bbox.Min.Y), DisplayUnitType.DUT_METERS);
 
                     offsetTreshold = (bbox.Max.Y + bbox.Min.Y) / 2 - origin.Y;
                     Wall host = (instance.Host as Wall);
@@ -91,19 +91,19 @@ namespace Solveria.Addon.Element
                     }
 
 
-                    double H2 = instance.Symbol.get_Parameter(BuiltInParameter.GENERIC_HEIGHT).BT_AsDouble();
-                    if( H2 == 0)
-                        H2 = offsetReveal - offsetLower;
-                    if (H2 < W)
-                        H2 = W;
+                    double cutHoleHeight = instance.Symbol.get_Parameter(BuiltInParameter.GENERIC_HEIGHT).BT_AsDouble();
+                    if( cutHoleHeight == 0)
+                        cutHoleHeight = offsetReveal - offsetLower;
+                    if (cutHoleHeight < height)
+                        cutHoleHeight = height;
 
                     if (details.HasFlag(DetailsType.Attributes))
                     {
                         DumpParameters(instance.Parameters, attributes.ObjectParameters);
                         DumpParameters(instance.Symbol.Parameters, attributes.ObjectParameters);
 
-                        attributes.Height = H2;
-                        attributes.Width = H;
+                        attributes.Height = cutHoleHeight;
+                        attributes.Width = width;
                         attributes.Name = instance.Symbol.Family.Name;
                     }
 
@@ -117,13 +117,13 @@ namespace Solveria.Addon.Element
                         quantities.SillHeight.Reveal = quantities.SillHeight.Nominal;
 
                         quantities.Volume.Net = instance.BT_NetVolume();
-                        quantities.Volume.Gross = W * H * thickness;
+                        quantities.Volume.Gross = height * width * thickness;
 
                         quantities.Surface.Net = instance.BT_NetArea();
-                        quantities.Surface.Gross = W * H * 2 + W * thickness * 2 + thickness * H * 2;
+                        quantities.Surface.Gross = height * width * 2 + height * thickness * 2 + thickness * width * 2;
 
-                        quantities.RevealSize.Height = H2;
-                        quantities.RevealSize.Width = H;
+                        quantities.RevealSize.Height = cutHoleHeight;
+                        quantities.RevealSize.Width = width;
                         quantities.OppositeSize = quantities.RevealSize;
                         quantities.RevealNominalSize = quantities.RevealSize;
                         quantities.OppositeNominalSize = quantities.RevealSize;
