@@ -46,8 +46,7 @@ namespace Solveria.Addon
 
         ICollection<Autodesk.Revit.DB.ElementId> GetSelectionRevit()
         {
-            ICollection<Autodesk.Revit.DB.ElementId> ids = Solveria.Common.SelectionHandlerCommandEnabler.GetSelectedIDs();
-            return ids;
+            return Solveria.Common.SelectionHandlerCommandEnabler.GetSelectedIDs();
         }
 
         private string ElementTypeToString(Autodesk.Revit.DB.Element aType)
