@@ -61,7 +61,7 @@ namespace Solveria.Addon
                         return "window";
                     case (int)Autodesk.Revit.DB.BuiltInCategory.OST_Doors:
                         return "door";
-                    case -2000520:
+                    case (int)Autodesk.Revit.DB.BuiltInCategory.OST_Lights:
                         return "lamp";
                     case (int)Autodesk.Revit.DB.BuiltInCategory.OST_StructuralColumns:
                         return "column";
