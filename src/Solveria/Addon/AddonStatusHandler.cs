@@ -256,13 +256,13 @@ namespace Solveria.Addon
 
                 if (typeIDElement is Autodesk.Revit.DB.FloorType)
                 {
-                    Autodesk.Revit.DB.Floor aSelctedFloor = el as Autodesk.Revit.DB.Floor;
-                    aProps["thickness"] = aSelctedFloor.BT_Thickness();
+                    Autodesk.Revit.DB.Floor aSelectedFloor = el as Autodesk.Revit.DB.Floor;
+                    aProps["thickness"] = aSelectedFloor.BT_Thickness();
                 }
                 if (typeIDElement is Autodesk.Revit.DB.CeilingType)
                 {
-                    Autodesk.Revit.DB.Ceiling aSelctedCeiling = el as Autodesk.Revit.DB.Ceiling;
-                    aProps["thickness"] = aSelctedCeiling.BT_Thickness();
+                    Autodesk.Revit.DB.Ceiling aSelectedCeiling = el as Autodesk.Revit.DB.Ceiling;
+                    aProps["thickness"] = aSelectedCeiling.BT_Thickness();
                 }
             }
 
