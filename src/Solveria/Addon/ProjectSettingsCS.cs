@@ -70,13 +70,13 @@ namespace Solveria.Addon
 			  }
 			  catch { }
 
-			  String dm = "";
-			  if (jsonProperties.ContainsKey("CLIENT_PREFIXTITLE")) { dm = String.Format("{0} ", jsonProperties["CLIENT_PREFIXTITLE"]); }
-			  if (jsonProperties.ContainsKey("CLIENT_GIVENNAME")) { dm += String.Format("{0} ", jsonProperties["CLIENT_GIVENNAME"]); }
-			  if (jsonProperties.ContainsKey("CLIENT_MIDDLENAME")) { dm += String.Format("{0} ", jsonProperties["CLIENT_MIDDLENAME"]); }
-			  if (jsonProperties.ContainsKey("CLIENT_FAMILYNAME")) { dm += String.Format("{0} ", jsonProperties["CLIENT_FAMILYNAME"]); }
-			  if (jsonProperties.ContainsKey("CLIENT_SUFFIXTITLE")) { dm += String.Format("{0} ", jsonProperties["CLIENT_SUFFIXTITLE"]); }
-			  if (dm.Length > 0) { doc.ProjectInformation.ClientName = dm.Trim(); }
+			  String clientName = "";
+			  if (jsonProperties.ContainsKey("CLIENT_PREFIXTITLE")) { clientName = String.Format("{0} ", jsonProperties["CLIENT_PREFIXTITLE"]); }
+			  if (jsonProperties.ContainsKey("CLIENT_GIVENNAME")) { clientName += String.Format("{0} ", jsonProperties["CLIENT_GIVENNAME"]); }
+			  if (jsonProperties.ContainsKey("CLIENT_MIDDLENAME")) { clientName += String.Format("{0} ", jsonProperties["CLIENT_MIDDLENAME"]); }
+			  if (jsonProperties.ContainsKey("CLIENT_FAMILYNAME")) { clientName += String.Format("{0} ", jsonProperties["CLIENT_FAMILYNAME"]); }
+			  if (jsonProperties.ContainsKey("CLIENT_SUFFIXTITLE")) { clientName += String.Format("{0} ", jsonProperties["CLIENT_SUFFIXTITLE"]); }
+			  if (clientName.Length > 0) { doc.ProjectInformation.ClientName = clientName.Trim(); }
 
 				t.Commit();
 			}
@@ -116,9 +116,9 @@ namespace Solveria.Addon
 		  settings["SITEFULLADDRESS"] = curDoc.ProjectInformation.Address != null ? curDoc.ProjectInformation.Address.Replace("\n", ";") : String.Empty;
 			// the client name is written composed of these parts: kept while they still compose it, else the whole name is the given name
 			String[] clientKeys = { "CLIENT_PREFIXTITLE", "CLIENT_GIVENNAME", "CLIENT_MIDDLENAME", "CLIENT_FAMILYNAME", "CLIENT_SUFFIXTITLE" };
-			String dm = "";
-			foreach (String key in clientKeys) { if (settings.ContainsKey(key)) { dm += String.Format("{0} ", settings[key]); } }
-			if (dm.Length == 0 || dm.Trim() != curDoc.ProjectInformation.ClientName)
+			String clientName = "";
+			foreach (String key in clientKeys) { if (settings.ContainsKey(key)) { clientName += String.Format("{0} ", settings[key]); } }
+			if (clientName.Length == 0 || clientName.Trim() != curDoc.ProjectInformation.ClientName)
 			{
 				foreach (String key in clientKeys) { settings.Remove(key); }
 				settings["CLIENT_GIVENNAME"] = curDoc.ProjectInformation.ClientName;
