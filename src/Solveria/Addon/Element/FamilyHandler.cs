@@ -529,7 +529,7 @@ namespace Solveria.Addon.Element
                     {
                         try
                         {
-                            currentCurveArr.Append(Line.CreateBound(lastInPolygon.ToInternalXYZ(), firstInPolygon.ToInternalXYZ()) as Curve);
+                            currentCurveArr.Append(Line.CreateBound(lastInPolygon.ToInternalXYZ(), firstInPolygon.ToInternalXYZ()));
                         }
                         catch (Exception ex)
                         {
@@ -544,7 +544,7 @@ namespace Solveria.Addon.Element
                 {
                     try
                     {
-                        currentCurveArr.Append(Line.CreateBound(lastInPolygon.ToInternalXYZ(), current.ToInternalXYZ()) as Curve);
+                        currentCurveArr.Append(Line.CreateBound(lastInPolygon.ToInternalXYZ(), current.ToInternalXYZ()));
                     }
                     catch (Exception e)
                     {
@@ -560,7 +560,7 @@ namespace Solveria.Addon.Element
             try
             {
                 Line line = Line.CreateBound(lastInPolygon.ToInternalXYZ(), firstInPolygon.ToInternalXYZ());
-                currentCurveArr.Append(line as Curve);
+                currentCurveArr.Append(line);
             }
             catch (Exception ex)
             {
