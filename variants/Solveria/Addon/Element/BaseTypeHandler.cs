@@ -193,12 +193,12 @@ namespace Solveria.Addon.Element
         public void DumpPlacementCommon(HostObject ho,
             MelroBex.Handlers.Element.Definitions.TElementPlacement placement)
         {
-            var siblinds = JoinedElements(ho);
-            foreach (var siblind in siblinds)
+            var siblings = JoinedElements(ho);
+            foreach (var sibling in siblings)
             {
                 placement.AppendRelation(new MelroBex.Handlers.Element.Definitions.TRelation()
                 {
-                    SiblingId = (MelroBex.Handlers.Element.Definitions.TStringId)siblind.IntegerValue,
+                    SiblingId = (MelroBex.Handlers.Element.Definitions.TStringId)sibling.IntegerValue,
                     Type = MelroBex.Handlers.Element.Definitions.TRelationType.TYPE_ADJACENCY
                 });
             }
