@@ -101,8 +101,8 @@ namespace Solveria
                 if (hostObject is Wall wall)
                 {
                     var length = wall.BT_Length();
-                    var width = wall.BT_Height();
-                    var area = length * width;
+                    var height = wall.BT_Height();
+                    var area = length * height;
                     var volume = area * wall.BT_Thickness();
                     gav = new double[] { area, volume };
                 }
@@ -174,10 +174,10 @@ namespace Solveria
                 if (curve is Line)
                 {
                     var l = curve as Line;
-                    var X = new XYZ(l.GetEndPoint(0).X, l.GetEndPoint(0).Y, elevation);
-                    var Y = new XYZ(l.GetEndPoint(1).X, l.GetEndPoint(1).Y, elevation);
+                    var start = new XYZ(l.GetEndPoint(0).X, l.GetEndPoint(0).Y, elevation);
+                    var end = new XYZ(l.GetEndPoint(1).X, l.GetEndPoint(1).Y, elevation);
 
-                    return Line.CreateBound(X, Y);
+                    return Line.CreateBound(start, end);
                 }
 
                 if (curve is Arc)
