@@ -343,7 +343,7 @@ namespace Solveria
             // na tomhle lze stavet metody co maji za ukol zjistit pozici
             // prvku ve stenovem celku (dist => 0 -> POR -> tloustka Elementu)
 
-            if ((ho as Wall) is Wall wall)
+            if (ho is Wall wall)
             {
                 var thickness = ho.BT_Thickness();
                 var orientation = ho.get_Parameter(BuiltInParameter.WALL_KEY_REF_PARAM);
