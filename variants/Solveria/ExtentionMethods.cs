@@ -101,8 +101,8 @@ namespace Solveria
                 if (hostObject is Wall wall)
                 {
                     var length = wall.BT_Length();
-                    var width = wall.BT_Height();
-                    var area = length * width;
+                    var height = wall.BT_Height();
+                    var area = length * height;
                     var volume = area * wall.BT_Thickness();
                     gav = new double[] { area, volume };
                 }
@@ -174,10 +174,10 @@ namespace Solveria
                 if (curve is Line)
                 {
                     var l = curve as Line;
-                    var X = new XYZ(l.GetEndPoint(0).X, l.GetEndPoint(0).Y, elevation);
-                    var Y = new XYZ(l.GetEndPoint(1).X, l.GetEndPoint(1).Y, elevation);
+                    var start = new XYZ(l.GetEndPoint(0).X, l.GetEndPoint(0).Y, elevation);
+                    var end = new XYZ(l.GetEndPoint(1).X, l.GetEndPoint(1).Y, elevation);
 
-                    return Line.CreateBound(X, Y);
+                    return Line.CreateBound(start, end);
                 }
 
                 if (curve is Arc)
@@ -343,7 +343,7 @@ namespace Solveria
             // na tomhle lze stavet metody co maji za ukol zjistit pozici
             // prvku ve stenovem celku (dist => 0 -> POR -> tloustka Elementu)
 
-            if ((ho as Wall) is Wall wall)
+            if (ho is Wall wall)
             {
                 var thickness = ho.BT_Thickness();
                 var orientation = ho.get_Parameter(BuiltInParameter.WALL_KEY_REF_PARAM);

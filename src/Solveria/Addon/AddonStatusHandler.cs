@@ -46,8 +46,7 @@ namespace Solveria.Addon
 
         ICollection<Autodesk.Revit.DB.ElementId> GetSelectionRevit()
         {
-            ICollection<Autodesk.Revit.DB.ElementId> ids = Solveria.Common.SelectionHandlerCommandEnabler.GetSelectedIDs();
-            return ids;
+            return Solveria.Common.SelectionHandlerCommandEnabler.GetSelectedIDs();
         }
 
         private string ElementTypeToString(Autodesk.Revit.DB.Element aType)
@@ -62,7 +61,7 @@ namespace Solveria.Addon
                         return "window";
                     case (int)Autodesk.Revit.DB.BuiltInCategory.OST_Doors:
                         return "door";
-                    case -2000520:
+                    case (int)Autodesk.Revit.DB.BuiltInCategory.OST_Lights:
                         return "lamp";
                     case (int)Autodesk.Revit.DB.BuiltInCategory.OST_StructuralColumns:
                         return "column";
@@ -257,13 +256,13 @@ namespace Solveria.Addon
 
                 if (typeIDElement is Autodesk.Revit.DB.FloorType)
                 {
-                    Autodesk.Revit.DB.Floor aSelctedFloor = el as Autodesk.Revit.DB.Floor;
-                    aProps["thickness"] = aSelctedFloor.BT_Thickness();
+                    Autodesk.Revit.DB.Floor aSelectedFloor = el as Autodesk.Revit.DB.Floor;
+                    aProps["thickness"] = aSelectedFloor.BT_Thickness();
                 }
                 if (typeIDElement is Autodesk.Revit.DB.CeilingType)
                 {
-                    Autodesk.Revit.DB.Ceiling aSelctedCeiling = el as Autodesk.Revit.DB.Ceiling;
-                    aProps["thickness"] = aSelctedCeiling.BT_Thickness();
+                    Autodesk.Revit.DB.Ceiling aSelectedCeiling = el as Autodesk.Revit.DB.Ceiling;
+                    aProps["thickness"] = aSelectedCeiling.BT_Thickness();
                 }
             }
 

@@ -11,12 +11,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Creation;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Solveria.Addon.Exceptions;
-using Solveria.Addon.Extentions;
-using Solveria.Addon.Harmony;
-using Solveria.Addon.Selection;
 using Solveria.Common;
-using Solveria.Common.Interfaces;
 using Newtonsoft.Json;
 using MelroBex;
 using MelroBex.SolveriaGeometry;
@@ -534,7 +529,7 @@ namespace Solveria.Addon.Element
                     {
                         try
                         {
-                            currentCurveArr.Append(Line.CreateBound(lastInPolygon.ToInternalXYZ(), firstInPolygon.ToInternalXYZ()) as Curve);
+                            currentCurveArr.Append(Line.CreateBound(lastInPolygon.ToInternalXYZ(), firstInPolygon.ToInternalXYZ()));
                         }
                         catch (Exception ex)
                         {
@@ -549,7 +544,7 @@ namespace Solveria.Addon.Element
                 {
                     try
                     {
-                        currentCurveArr.Append(Line.CreateBound(lastInPolygon.ToInternalXYZ(), current.ToInternalXYZ()) as Curve);
+                        currentCurveArr.Append(Line.CreateBound(lastInPolygon.ToInternalXYZ(), current.ToInternalXYZ()));
                     }
                     catch (Exception e)
                     {
@@ -565,7 +560,7 @@ namespace Solveria.Addon.Element
             try
             {
                 Line line = Line.CreateBound(lastInPolygon.ToInternalXYZ(), firstInPolygon.ToInternalXYZ());
-                currentCurveArr.Append(line as Curve);
+                currentCurveArr.Append(line);
             }
             catch (Exception ex)
             {

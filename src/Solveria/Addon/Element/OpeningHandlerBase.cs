@@ -39,7 +39,7 @@ namespace Solveria.Addon.Element
             TElementInfo info,
             ref TOpeningAttributes attributes,
             ref TOpeningPlacement placement,
-            ref TOpeningQuantitiesBase quantitites)
+            ref TOpeningQuantitiesBase quantities)
         {
             using (var instance = baseHandler.App.ActiveUIDocument.Document.GetElement(info.Header.Id.ElementId()) as FamilyInstance)
             {
@@ -80,8 +80,8 @@ namespace Solveria.Addon.Element
 
                     BoundingBoxXYZ bbox = instance.BT_GetCutHoleBoundary(tr);
                     XYZ origin = tr.OfPoint((instance.Location as LocationPoint).Point);
-                    double W = UnitUtils.ConvertFromInternalUnits(bbox.Max.Z - bbox.Min.Z, DisplayUnitType.DUT_METERS);
-                    double H = UnitUtils.ConvertFromInternalUnits(Math.Abs(bbox.Max.Y - bbox.Min.Y), DisplayUnitType.DUT_METERS);
+                    double height = UnitUtils.ConvertFromInternalUnits(bbox.Max.Z - bbox.Min.Z, DisplayUnitType.DUT_METERS);
+                    double width = UnitUtils.ConvertFromInternalUnits(Math.Abs(bbox.Max.Y - bbox.Min.Y), DisplayUnitType.DUT_METERS);
 
                     offsetTreshold = (bbox.Max.Y + bbox.Min.Y) / 2 - origin.Y;
                     Wall host = (instance.Host as Wall);
@@ -91,42 +91,42 @@ namespace Solveria.Addon.Element
                     }
 
 
-                    double H2 = instance.Symbol.get_Parameter(BuiltInParameter.GENERIC_HEIGHT).BT_AsDouble();
-                    if( H2 == 0)
-                        H2 = offsetReveal - offsetLower;
-                    if (H2 < W)
-                        H2 = W;
+                    double cutHoleHeight = instance.Symbol.get_Parameter(BuiltInParameter.GENERIC_HEIGHT).BT_AsDouble();
+                    if( cutHoleHeight == 0)
+                        cutHoleHeight = offsetReveal - offsetLower;
+                    if (cutHoleHeight < height)
+                        cutHoleHeight = height;
 
                     if (details.HasFlag(DetailsType.Attributes))
                     {
                         DumpParameters(instance.Parameters, attributes.ObjectParameters);
                         DumpParameters(instance.Symbol.Parameters, attributes.ObjectParameters);
 
-                        attributes.Height = H2;
-                        attributes.Width = H;
+                        attributes.Height = cutHoleHeight;
+                        attributes.Width = width;
                         attributes.Name = instance.Symbol.Family.Name;
                     }
 
                     if (details.HasFlag(DetailsType.Quantities))
                     {
-                        quantitites.HeadHeight.Nominal = instance.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).BT_AsDouble();
-                        quantitites.HeadHeight.Opposite = quantitites.HeadHeight.Nominal;
-                        quantitites.HeadHeight.Reveal = quantitites.HeadHeight.Nominal;
-                        quantitites.SillHeight.Nominal = instance.get_Parameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).BT_AsDouble();
-                        quantitites.SillHeight.Opposite = quantitites.SillHeight.Nominal;
-                        quantitites.SillHeight.Reveal = quantitites.SillHeight.Nominal;
+                        quantities.HeadHeight.Nominal = instance.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).BT_AsDouble();
+                        quantities.HeadHeight.Opposite = quantities.HeadHeight.Nominal;
+                        quantities.HeadHeight.Reveal = quantities.HeadHeight.Nominal;
+                        quantities.SillHeight.Nominal = instance.get_Parameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).BT_AsDouble();
+                        quantities.SillHeight.Opposite = quantities.SillHeight.Nominal;
+                        quantities.SillHeight.Reveal = quantities.SillHeight.Nominal;
 
-                        quantitites.Volume.Net = instance.BT_NetVolume();
-                        quantitites.Volume.Gross = W * H * thickness;
+                        quantities.Volume.Net = instance.BT_NetVolume();
+                        quantities.Volume.Gross = height * width * thickness;
 
-                        quantitites.Surface.Net = instance.BT_NetArea();
-                        quantitites.Surface.Gross = W * H * 2 + W * thickness * 2 + thickness * H * 2;
+                        quantities.Surface.Net = instance.BT_NetArea();
+                        quantities.Surface.Gross = height * width * 2 + height * thickness * 2 + thickness * width * 2;
 
-                        quantitites.RevealSize.Height = H2;
-                        quantitites.RevealSize.Width = H;
-                        quantitites.OppositeSize = quantitites.RevealSize;
-                        quantitites.RevealNominalSize = quantitites.RevealSize;
-                        quantitites.OppositeNominalSize = quantitites.RevealSize;
+                        quantities.RevealSize.Height = cutHoleHeight;
+                        quantities.RevealSize.Width = width;
+                        quantities.OppositeSize = quantities.RevealSize;
+                        quantities.RevealNominalSize = quantities.RevealSize;
+                        quantities.OppositeNominalSize = quantities.RevealSize;
                     }
                 }
 
