@@ -650,11 +650,11 @@ namespace MelroBex
         public delegate int AttributeHandler_GetSupportedAttributes();
 
         public delegate int AttributeHandler_HandleAttribute(int aAttributeType, [MarshalAs(UnmanagedType.LPStr)] string attributeId, int aProperties,
-                                                             [MarshalAs(UnmanagedType.BStr)] ref string aSerialziedJson);
+                                                             [MarshalAs(UnmanagedType.BStr)] ref string aSerializedJson);
 
-        public delegate int AttributeHandler_HandleAttributes(int attributeType, int aProperties, [MarshalAs(UnmanagedType.BStr)] ref string aSerialziedJson);
+        public delegate int AttributeHandler_HandleAttributes(int attributeType, int aProperties, [MarshalAs(UnmanagedType.BStr)] ref string aSerializedJson);
 
-        public delegate int AttributeHandler_HandleSetAttribute(int attributeType, [MarshalAs(UnmanagedType.LPStr)] string attributeId, [MarshalAs(UnmanagedType.LPWStr)] string aSerialziedJson);
+        public delegate int AttributeHandler_HandleSetAttribute(int attributeType, [MarshalAs(UnmanagedType.LPStr)] string attributeId, [MarshalAs(UnmanagedType.LPWStr)] string aSerializedJson);
 
         public delegate int AttributeHandler_SetAttributeUserData(int attributeType, [MarshalAs(UnmanagedType.LPStr)] string attributeId, IntPtr aUserData);
 
