@@ -169,7 +169,7 @@ namespace MelroBex
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool LocalizationManager_GetLanguage(ref LangInfo aOutLanguag, int aLanguageIndex);
+        public static extern bool LocalizationManager_GetLanguage(ref LangInfo aOutLanguage, int aLanguageIndex);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
         public static extern void InitProjectSettings(ProjectSettings_SyncFromSystem aSyncFromSystemCB, ProjectSettings_SaveToSystem aPropertyChangedCB, ProjectSettings_GetCoordinateSystemOffset aGetOffset);
@@ -188,7 +188,7 @@ namespace MelroBex
                                                       [MarshalAs(UnmanagedType.LPStr)] string aResponseReason);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern void ProgressHTTPRequest(int aCompletableId, int nominator, int denominator, [MarshalAs(UnmanagedType.LPWStr)] string aProgressMessage);
+        public static extern void ProgressHTTPRequest(int aCompletableId, int numerator, int denominator, [MarshalAs(UnmanagedType.LPWStr)] string aProgressMessage);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
         public static extern void Config_Initialize([MarshalAs(UnmanagedType.LPWStr)] string aConfigFile);
@@ -623,7 +623,7 @@ namespace MelroBex
         [return: MarshalAs(UnmanagedType.I1)]
         public delegate bool AddonBaseCB_Finished();
 
-        public delegate void AddonBaseCB_GetCredentialsForRealm([MarshalAs(UnmanagedType.LPWStr)] string aResoruceURI, [MarshalAs(UnmanagedType.I1)] bool aIsProxy,
+        public delegate void AddonBaseCB_GetCredentialsForRealm([MarshalAs(UnmanagedType.LPWStr)] string aResourceURI, [MarshalAs(UnmanagedType.I1)] bool aIsProxy,
                                                                 [MarshalAs(UnmanagedType.LPWStr)] string aRealm, int aLastError, int aCallable);
 
         public delegate int AddonBaseCB_HandleCustomUserMessage(int aCommand, int paramh, IntPtr aParaml);
