@@ -113,7 +113,7 @@ namespace MelroBex
         public static extern bool HTTPRequest_IsShortRequest(IntPtr aRequest);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern IntPtr HTTPServer_Create([MarshalAs(UnmanagedType.LPStr)] string s);
+        public static extern IntPtr HTTPServer_Create([MarshalAs(UnmanagedType.LPStr)] string aName);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
         public static extern void HTTPServer_Delete(IntPtr aServer);
@@ -231,7 +231,7 @@ namespace MelroBex
         public static extern void SolveriaUserData_Delete(IntPtr aUserData);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern int SolveriaUserData_ReadFromMemory(IntPtr aUserData, [MarshalAs(UnmanagedType.LPArray)] byte[] zData, int aDataLength);
+        public static extern int SolveriaUserData_ReadFromMemory(IntPtr aUserData, [MarshalAs(UnmanagedType.LPArray)] byte[] aData, int aDataLength);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
         [return: MarshalAs(UnmanagedType.LPStr)]
@@ -589,30 +589,30 @@ namespace MelroBex
         public static extern bool AddonBase_PreprocessDirectory(IntPtr aAddon, [MarshalAs(UnmanagedType.LPWStr)] string aPath);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern int StringVector_GetSize(IntPtr intPtr);
+        public static extern int StringVector_GetSize(IntPtr aVector);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        public static extern string StringVector_Get(IntPtr intPtr, int index);
+        public static extern string StringVector_Get(IntPtr aVector, int index);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern void StringVector_Append(IntPtr intPtr, [MarshalAs(UnmanagedType.LPWStr)] string aVal);
+        public static extern void StringVector_Append(IntPtr aVector, [MarshalAs(UnmanagedType.LPWStr)] string aVal);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern void UndoableOperation_PeformAndDelete(IntPtr intPtr);
+        public static extern void UndoableOperation_PeformAndDelete(IntPtr aOp);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        public static extern string UndoableOperation_GetName(IntPtr intPtr);
+        public static extern string UndoableOperation_GetName(IntPtr aOp);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern void OutputStream_Write(IntPtr intPtr, byte[] bytes, int offset, int bytesLength);
+        public static extern void OutputStream_Write(IntPtr aStream, byte[] bytes, int offset, int bytesLength);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern void OutputStream_Flush(IntPtr intPtr);
+        public static extern void OutputStream_Flush(IntPtr aStream);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern void OutputStream_Close(IntPtr intPtr);
+        public static extern void OutputStream_Close(IntPtr aStream);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
         public static extern IntPtr CompleteHTTPRequestDelayed(int iCompletableId, int aHTTPCode, [MarshalAs(UnmanagedType.LPStr)] string aReason);
@@ -626,7 +626,7 @@ namespace MelroBex
         public delegate void AddonBaseCB_GetCredentialsForRealm([MarshalAs(UnmanagedType.LPWStr)] string aResourceURI, [MarshalAs(UnmanagedType.I1)] bool aIsProxy,
                                                                 [MarshalAs(UnmanagedType.LPWStr)] string aRealm, int aLastError, int aCallable);
 
-        public delegate int AddonBaseCB_HandleCustomUserMessage(int aCommand, int paramh, IntPtr aParaml);
+        public delegate int AddonBaseCB_HandleCustomUserMessage(int aCommand, int aParamH, IntPtr aParamL);
 
         public delegate ProgressWindowHandler_HandleCommand AddonBaseCB_InitProgressWindow(IntPtr aMainWindow);
 
