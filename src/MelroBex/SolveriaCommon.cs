@@ -615,7 +615,7 @@ namespace MelroBex
         public static extern void OutputStream_Close(IntPtr aStream);
 
         [DllImport("SolveRia_Common_LANDANO IFC", ExactSpelling = false)]
-        public static extern IntPtr CompleteHTTPRequestDelayed(int iCompletableId, int aHTTPCode, [MarshalAs(UnmanagedType.LPStr)] string aReason);
+        public static extern IntPtr CompleteHTTPRequestDelayed(int aCompletableId, int aHTTPCode, [MarshalAs(UnmanagedType.LPStr)] string aReason);
 
         [return: MarshalAs(UnmanagedType.I1)]
         public delegate bool AddonBaseCB_DoEvents();
