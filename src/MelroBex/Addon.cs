@@ -11,7 +11,7 @@
 //   1 new phase (phase title), 2 value (value, min, max), 3 hide; returns 0 (value: 1 = go on), -1 on error.
 // - Attribute types (int): 0 building material, 1 object, 2 sandwich, 3 story; properties (int flags): 1 attributes,
 //   2 user data; AttributeHandler_GetSupportedAttributes returns the bits 1 << type of the handled types.
-// - Element kinds and batches: see Handlers/ElementHandler.cs (ElementHandler.cs in this folder).
+// - Element kinds and batches: see the top of Handlers/Element/ElementHandler.cs.
 namespace MelroBex
 {
     using System;
