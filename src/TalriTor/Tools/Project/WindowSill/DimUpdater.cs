@@ -122,7 +122,7 @@ namespace TalriTor.Tools.Project.WindowSill
                 if (insta != null)
                 {
                     int catid = insta.Category.Id.IntegerValue;
-                    if (catid == -2000014)//Window
+                    if (catid == (int)BuiltInCategory.OST_Windows)
                     {
                         double lengthVal = (insta.Symbol.get_Parameter(BuiltInParameter.DOOR_HEIGHT).AsDouble());
                         var paraControlHeightName = RSettings.Default.WinHeightParam;
@@ -152,7 +152,7 @@ namespace TalriTor.Tools.Project.WindowSill
                         }
                         return text;
                     }
-                    else if (catid == -2000023)//Door
+                    else if (catid == (int)BuiltInCategory.OST_Doors)
                     {
                         double lengthVal = (insta.Symbol.get_Parameter(BuiltInParameter.DOOR_HEIGHT).AsDouble());
                         var paraControlHeightName = RSettings.Default.DoorHeightParam;
