@@ -134,8 +134,6 @@ namespace TalriTor.Tools.Project.WindowSill
                 {
                     UpdaterRegistry.RegisterUpdater(dimUpdater, true);
 
-                    Document document = e.Document;
-
                     ElementCategoryFilter categoryFilter = new ElementCategoryFilter(BuiltInCategory.OST_Dimensions);
                     UpdaterRegistry.AddTrigger(
                         dimUpdater.GetUpdaterId(),
