@@ -9,7 +9,7 @@ using System.IO;
 namespace TalriTor.Tools.Project.WindowSill
 {
     /// <summary>
-    /// Standard class AppWindowsSill for app functionality.
+    /// Standard class AppWindowSill for app functionality.
     /// </summary>
     public class AppWindowSill : TalriTor.Common.IApp, IDisposable
     {
