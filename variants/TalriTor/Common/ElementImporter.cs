@@ -311,15 +311,15 @@ namespace TalriTor.Common
         {
             if (!string.IsNullOrEmpty(material.Manufacturer))
             {
-                colorMat.get_Parameter((BuiltInParameter)(-1010108)).Set(material.Manufacturer);
+                colorMat.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).Set(material.Manufacturer);
             }
             if (!string.IsNullOrEmpty(material.Url))
             {
-                colorMat.get_Parameter((BuiltInParameter)(-1010104)).Set(material.Url);
+                colorMat.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(material.Url);
             }
             if (!string.IsNullOrEmpty(material.Description))
             {
-                colorMat.get_Parameter((BuiltInParameter)(-1010103)).Set(material.Description);
+                colorMat.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).Set(material.Description);
             }
             if (!string.IsNullOrEmpty(material.Class))
             {
@@ -547,7 +547,7 @@ namespace TalriTor.Common
         public void ImportPsetProperties(Document targetDoc, Element importedElement, MelroBex.UserData.SolveriaPropertySets psets, bool isInstance)
         {
             int paramType = (int)ParameterType.Text;
-            BuiltInParameterGroup paramGroup = (BuiltInParameterGroup)(-5000175);
+            BuiltInParameterGroup paramGroup = BuiltInParameterGroup.PG_DATA;
 
             using (Transaction tr = new Transaction(targetDoc))
             {
@@ -658,7 +658,7 @@ namespace TalriTor.Common
                             Value = prod1.Value,
                             IsShared = true,
                             IsInstance = true,
-                            Group = -5000131,
+                            Group = (int)BuiltInParameterGroup.PG_IFC,
                             Guid = Guid.NewGuid().ToString(),
                             IsIfc = false,
                             ParameterType = (int)ParameterType.Text,
@@ -763,7 +763,7 @@ namespace TalriTor.Common
             PropertySetElement thermalProperty = FindElementByName<PropertySetElement>(targetDoc, thermalProperties.Name);
             if (thermalProperty == null)
             {
-                ThermalAsset thermalAsset = new ThermalAsset(thermalProperties.Name, (ThermalMaterialType)3);
+                ThermalAsset thermalAsset = new ThermalAsset(thermalProperties.Name, ThermalMaterialType.Solid);
                 thermalAsset.Behavior = (StructuralBehavior)thermalProperties.StructuralBehavior;
                 if (thermalProperties.ThermalConductivity != 0)
                 {
@@ -783,9 +783,9 @@ namespace TalriTor.Common
                 {
                     tr.Start("SolveRia - setting up material thermal properties");
                     thermalProperty = PropertySetElement.Create(targetDoc, thermalAsset);
-                    thermalProperty.get_Parameter((BuiltInParameter)(-1150481)).Set(material.Description);
-                    thermalProperty.get_Parameter((BuiltInParameter)(-1152340)).Set(material.Manufacturer);
-                    thermalProperty.get_Parameter((BuiltInParameter)(-1152341)).Set(material.Url);
+                    thermalProperty.get_Parameter(BuiltInParameter.PROPERTY_DESCRIPTION_PARAM).Set(material.Description);
+                    thermalProperty.get_Parameter(BuiltInParameter.PROPERTY_MANUFACTURER_PARAM).Set(material.Manufacturer);
+                    thermalProperty.get_Parameter(BuiltInParameter.PROPERTY_URL_PARAM).Set(material.Url);
                     if (thermalProperties.BuildInParams != null)
                     {
                         SetBuildInParameters(thermalProperty, thermalProperties.BuildInParams);
@@ -812,9 +812,9 @@ namespace TalriTor.Common
                 {
                     tr.Start("SolveRia - setting up material thermal properties");
                     structuralProperty = PropertySetElement.Create(targetDoc, structuralAsset);
-                    structuralProperty.get_Parameter((BuiltInParameter)(-1150481)).Set(material.Description);
-                    structuralProperty.get_Parameter((BuiltInParameter)(-1152340)).Set(material.Manufacturer);
-                    structuralProperty.get_Parameter((BuiltInParameter)(-1152341)).Set(material.Url);
+                    structuralProperty.get_Parameter(BuiltInParameter.PROPERTY_DESCRIPTION_PARAM).Set(material.Description);
+                    structuralProperty.get_Parameter(BuiltInParameter.PROPERTY_MANUFACTURER_PARAM).Set(material.Manufacturer);
+                    structuralProperty.get_Parameter(BuiltInParameter.PROPERTY_URL_PARAM).Set(material.Url);
                     if (structuralProperties.BuildInParams != null)
                     {
                         SetBuildInParameters(structuralProperty, structuralProperties.BuildInParams);
@@ -874,14 +874,14 @@ namespace TalriTor.Common
                 importedMat.SurfaceForegroundPatternColor = material.SurfacePatternColor.GetRvtColor();
             }
 
-            importedMat.get_Parameter((BuiltInParameter)(-1010103)).Set(material.Description);
-            importedMat.get_Parameter((BuiltInParameter)(-1010106)).Set(material.Comments);
-            importedMat.get_Parameter((BuiltInParameter)(-1010108)).Set(material.Manufacturer);
-            importedMat.get_Parameter((BuiltInParameter)(-1010109)).Set(material.Model);
-            importedMat.get_Parameter((BuiltInParameter)(-1010104)).Set(material.Url);
+            importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).Set(material.Description);
+            importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).Set(material.Comments);
+            importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).Set(material.Manufacturer);
+            importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(material.Model);
+            importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(material.Url);
             if (!string.IsNullOrEmpty(material.Cost))
             {
-                importedMat.get_Parameter((BuiltInParameter)(-1001205)).Set(material.Cost);
+                importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(material.Cost);
             }
         }
 
@@ -892,24 +892,24 @@ namespace TalriTor.Common
 
         private void UpdateMaterialParameters(Autodesk.Revit.DB.Material existingMat, Autodesk.Revit.DB.Material importedMat)
         {
-            existingMat.get_Parameter((BuiltInParameter)(-1010103)).Set(importedMat.get_Parameter((BuiltInParameter)(-1010103)).AsString());
-            existingMat.get_Parameter((BuiltInParameter)(-1010106)).Set(importedMat.get_Parameter((BuiltInParameter)(-1010106)).AsString());
-            existingMat.get_Parameter((BuiltInParameter)(-1010108)).Set(importedMat.get_Parameter((BuiltInParameter)(-1010108)).AsString());
-            existingMat.get_Parameter((BuiltInParameter)(-1010109)).Set(importedMat.get_Parameter((BuiltInParameter)(-1010109)).AsString());
-            existingMat.get_Parameter((BuiltInParameter)(-1010104)).Set(importedMat.get_Parameter((BuiltInParameter)(-1010104)).AsString());
+            existingMat.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).Set(importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).AsString());
+            existingMat.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).Set(importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).AsString());
+            existingMat.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).Set(importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString());
+            existingMat.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).AsString());
+            existingMat.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(importedMat.get_Parameter(BuiltInParameter.ALL_MODEL_URL).AsString());
             existingMat.Color = importedMat.Color;
         }
 
         void SetSandwichParameters<T>(Solveria.Common.Objects.Sandwich sandwich, T newSandwich) where T : HostObjAttributes
         {
-            newSandwich.get_Parameter((BuiltInParameter)(-1010103)).Set(sandwich.Description);
-            newSandwich.get_Parameter((BuiltInParameter)(-1010105)).Set(sandwich.Comments);
-            newSandwich.get_Parameter((BuiltInParameter)(-1010108)).Set(sandwich.Manufacturer);
-            newSandwich.get_Parameter((BuiltInParameter)(-1010109)).Set(sandwich.Model);
-            newSandwich.get_Parameter((BuiltInParameter)(-1010104)).Set(sandwich.Url);
+            newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).Set(sandwich.Description);
+            newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set(sandwich.Comments);
+            newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).Set(sandwich.Manufacturer);
+            newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(sandwich.Model);
+            newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(sandwich.Url);
             if (!string.IsNullOrEmpty(sandwich.Cost))
             {
-                newSandwich.get_Parameter((BuiltInParameter)(-1001205)).Set(sandwich.Cost);
+                newSandwich.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(sandwich.Cost);
             }
         }
 
@@ -1257,7 +1257,7 @@ namespace TalriTor.Common
                 DWGImportOptions dwgOptions = new DWGImportOptions()
                 {
                     Placement = (ImportPlacement)2,
-                    Unit = (ImportUnit)6,
+                    Unit = ImportUnit.Millimeter,
                     ColorMode = (ImportColorMode)0
                 };
 
@@ -1301,27 +1301,27 @@ namespace TalriTor.Common
                         {
                             if (detail.Manufacturer != null)
                             {
-                                loadedSymbol.get_Parameter((BuiltInParameter)(-1010108)).Set(detail.Manufacturer);
+                                loadedSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).Set(detail.Manufacturer);
                             }
                             if (detail.Url != null)
                             {
-                                loadedSymbol.get_Parameter((BuiltInParameter)(-1010104)).Set(detail.Url);
+                                loadedSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_URL).Set(detail.Url);
                             }
                             if (detail.Description != null)
                             {
-                                loadedSymbol.get_Parameter((BuiltInParameter)(-1010103)).Set(detail.Description);
+                                loadedSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).Set(detail.Description);
                             }
                             if (detail.Comments != null)
                             {
-                                loadedSymbol.get_Parameter((BuiltInParameter)(-1010106)).Set(detail.Comments);
+                                loadedSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).Set(detail.Comments);
                             }
                             if (detail.Model != null)
                             {
-                                loadedSymbol.get_Parameter((BuiltInParameter)(-1010109)).Set(detail.Model);
+                                loadedSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).Set(detail.Model);
                             }
                             if(!string.IsNullOrEmpty(detail.Cost))
                             {
-                                loadedSymbol.get_Parameter((BuiltInParameter)(-1001205)).Set(detail.Cost);
+                                loadedSymbol.get_Parameter(BuiltInParameter.ALL_MODEL_COST).Set(detail.Cost);
                             }
                         }
                     }
