@@ -79,7 +79,7 @@ namespace TalriTor.Common
                             using (Transaction tr = new Transaction(targetDoc))
                             {
                                 tr.Start("SolveRia - rename fill pattern");
-                                (targetDoc.GetElement(newId) as Element).Name = element.Name;
+                                targetDoc.GetElement(newId).Name = element.Name;
                                 tr.Commit();
                             }
                         }
@@ -93,7 +93,7 @@ namespace TalriTor.Common
             using (Transaction tr = new Transaction(targetDoc))
             {
                 tr.Start("SolveRia - Adding Parameters");
-                Element element = (Element)targetDoc.GetElement(newElementId);
+                Element element = targetDoc.GetElement(newElementId);
                 foreach (Solveria.Common.Objects.Parameter param in product.Parameters)
                 {
                     if (param.IsShared)
@@ -704,7 +704,7 @@ namespace TalriTor.Common
                     using (Transaction tr = new Transaction(targetDoc))
                     {
                         tr.Start("SolveRia - rename fill pattern");
-                        (targetDoc.GetElement(newFillPatternId) as Element).Name = pattern.Name;
+                        targetDoc.GetElement(newFillPatternId).Name = pattern.Name;
                         tr.Commit();
                     }
                 }
@@ -741,7 +741,7 @@ namespace TalriTor.Common
                         using (Transaction tr = new Transaction(targetDoc))
                         {
                             tr.Start("SolveRia - rename fill pattern");
-                            (targetDoc.GetElement(newAppearanceId) as Element).Name = appearance.Name;
+                            targetDoc.GetElement(newAppearanceId).Name = appearance.Name;
                             tr.Commit();
                         }
                     }
