@@ -942,7 +942,7 @@ namespace TalriTor.Common
                         }
                         rfpDoc = uiApp.Application.OpenDocumentFile(matPath);
                         Autodesk.Revit.DB.Material materialSetting;
-                        materialSetting = materialSetting = FindElementByName<Autodesk.Revit.DB.Material>(rfpDoc, family.Material.Name);
+                        materialSetting = FindElementByName<Autodesk.Revit.DB.Material>(rfpDoc, family.Material.Name);
                         if (materialSetting != null)
                         {
                             CopyPasteOptions copyPasteOptions = new CopyPasteOptions();
