@@ -243,10 +243,10 @@ namespace TalriTor.Common
                             {
                                 tr.Start("SolveRia - material rename");
                                 label.Name = material.Name;
-                                Autodesk.Revit.DB.AppearanceAssetElement app = rfpDoc.GetElement(label.AppearanceAssetId) as Autodesk.Revit.DB.AppearanceAssetElement;
-                                if (app != null)
+                                Autodesk.Revit.DB.AppearanceAssetElement appearanceAsset = rfpDoc.GetElement(label.AppearanceAssetId) as Autodesk.Revit.DB.AppearanceAssetElement;
+                                if (appearanceAsset != null)
                                 {
-                                    app.Name = material.Name;
+                                    appearanceAsset.Name = material.Name;
                                 }
                                 SetMaterialPaletteProperties(material, label);
                                 tr.Commit();
