@@ -648,14 +648,14 @@ namespace TalriTor.Common
                 var categories = data.Categories;
                 foreach (var cat in categories)
                 {
-                    var prods = cat.Properties;
-                    foreach (var prod in prods)
+                    var properties = cat.Properties;
+                    foreach (var property in properties)
                     {
-                        foreach(var prod1 in prod.Measures)
+                        foreach(var measure in property.Measures)
                         parameters.Add(new Solveria.Common.Objects.Parameter
                         {
-                            Name = prod1.Description,
-                            Value = prod1.Value,
+                            Name = measure.Description,
+                            Value = measure.Value,
                             IsShared = true,
                             IsInstance = true,
                             Group = (int)BuiltInParameterGroup.PG_IFC,
