@@ -1202,24 +1202,24 @@ namespace TalriTor.Common
             }
             else if (t == typeof(FloorType))
             {
-                List<FloorType> walls = collector.OfClass(typeof(T)).Cast<FloorType>().Where(x => !x.IsFoundationSlab).ToList();
-                if (walls.Where(x => x.Name == newName).Count() > 0)
+                List<FloorType> floors = collector.OfClass(typeof(T)).Cast<FloorType>().Where(x => !x.IsFoundationSlab).ToList();
+                if (floors.Where(x => x.Name == newName).Count() > 0)
                 {
                     return GetUniqueNameForSandwich<T>(doc, name, index + 1);
                 }
             }
             else if (t == typeof(CeilingType))
             {
-                List<CeilingType> walls = collector.OfClass(typeof(T)).Cast<CeilingType>().Where(x => x.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Ceilings && x.GetCompoundStructure() != null).ToList();
-                if (walls.Where(x => x.Name == newName).Count() > 0)
+                List<CeilingType> ceilings = collector.OfClass(typeof(T)).Cast<CeilingType>().Where(x => x.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Ceilings && x.GetCompoundStructure() != null).ToList();
+                if (ceilings.Where(x => x.Name == newName).Count() > 0)
                 {
                     return GetUniqueNameForSandwich<T>(doc, name, index + 1);
                 }
             }
             else if (t == typeof(RoofType))
             {
-                List<RoofType> walls = collector.OfClass(typeof(T)).Cast<RoofType>().Where(x => x.GetCompoundStructure() != null).ToList();
-                if (walls.Where(x => x.Name == newName).Count() > 0)
+                List<RoofType> roofs = collector.OfClass(typeof(T)).Cast<RoofType>().Where(x => x.GetCompoundStructure() != null).ToList();
+                if (roofs.Where(x => x.Name == newName).Count() > 0)
                 {
                     return GetUniqueNameForSandwich<T>(doc, name, index + 1);
                 }
