@@ -26,11 +26,11 @@ namespace TalriTor.FamilyCatalog
         {
             IEnumerable<string> data = GetData(fileName);
 
-            var dataAux = data.FirstOrDefault();
-            if (string.IsNullOrEmpty(dataAux)) return;
-            char delimiter = dataAux[0];
+            var headerLine = data.FirstOrDefault();
+            if (string.IsNullOrEmpty(headerLine)) return;
+            char delimiter = headerLine[0];
 
-            foreach (string value in dataAux.Split(delimiter))
+            foreach (string value in headerLine.Split(delimiter))
             {
                 familyTypesDgv.Columns.Add(value, value.Split('#')[0]);
             }
