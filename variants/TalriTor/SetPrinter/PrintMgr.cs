@@ -71,11 +71,11 @@ namespace TalriTor.SetPrinter
         {
             get
             {
-                var flFilter = new FilteredElementCollector(doc).OfClass(typeof(ViewSheetSet)).Cast<ViewSheetSet>();
+                var viewSheetSets = new FilteredElementCollector(doc).OfClass(typeof(ViewSheetSet)).Cast<ViewSheetSet>();
                 var names = new List<string>();
-                foreach (var view in flFilter)
+                foreach (var viewSheetSet in viewSheetSets)
                 {
-                    names.Add(view.Name);
+                    names.Add(viewSheetSet.Name);
                 }
                 if (names.Count != 0)
                 {
@@ -96,8 +96,8 @@ namespace TalriTor.SetPrinter
             SelectPrinter(printerName);
             SetPrintSetting(printSettingName);
 
-            var searchFilt = new FilteredElementCollector(doc).OfClass(typeof(ViewSheetSet)).Cast<ViewSheetSet>();
-            foreach (var vSet in searchFilt)
+            var viewSheetSets = new FilteredElementCollector(doc).OfClass(typeof(ViewSheetSet)).Cast<ViewSheetSet>();
+            foreach (var vSet in viewSheetSets)
             {
                 if (vSet.Name.Equals(viewSheetSetName))
                 {
