@@ -180,18 +180,18 @@ namespace TalriTor.LayersTag
         public void UpdateTag(Document document, Element element)
         {
             // Ziskani poctu vrstev.
-            int? numberOflayers = SetStructureLayers(document, element);
+            int? numberOfLayers = SetStructureLayers(document, element);
 
             // Pokud se element nemuzou dostat vrstvy (SetStructureLayers vraci null)
             // nebo je jejich pocet 0, tak dal se jit nemuze.
-            if (numberOflayers == null || numberOflayers == 0)
+            if (numberOfLayers == null || numberOfLayers == 0)
             {
                 return;
             }
 
             // Pokud je pocet vrstev zvoleneho elementu mensi nez 10, tak pridame pred nej do retezce "0",
             // protoze v tagu je nazev zarovnan priznakem ---0X---- (X je pocet vrstev) (napr. 02).
-            string layers = (numberOflayers < MAX_TAG_LAYERS) ? "0" + numberOflayers : numberOflayers.ToString();
+            string layers = (numberOfLayers < MAX_TAG_LAYERS) ? "0" + numberOfLayers : numberOfLayers.ToString();
             FilteredElementCollector collector = new FilteredElementCollector(document);
 
             // Filtrace elementu pro vyber rodiny tagu a jeho typu.
