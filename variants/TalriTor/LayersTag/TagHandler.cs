@@ -132,10 +132,10 @@ namespace TalriTor.LayersTag
                 FamilySymbol familySymbol = null;
 
                 // Ziskani vzoru tagu.
-                var el = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_WallTags);
+                var wallTags = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_WallTags);
                 var padLeftLayers = layers.Count < MAX_TAG_LAYERS ? "0" + layers.Count .ToString() : layers.Count.ToString();
                 // Vyber tag podle poctu vrstev
-                foreach (var element1 in el)
+                foreach (var element1 in wallTags)
                 {
                     if (element1.Name.StartsWith(padLeftLayers))
                     {
