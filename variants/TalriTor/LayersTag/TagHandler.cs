@@ -101,10 +101,10 @@ namespace TalriTor.LayersTag
                 foreach (CompoundStructureLayer layer in layers)
                 {
                     var element1 = document.GetElement(layer.MaterialId);
-                    var n = element1 == null ? byCategory.Length : element1.Name.Length;
-                    if (maxLength < n)
+                    var nameLength = element1 == null ? byCategory.Length : element1.Name.Length;
+                    if (maxLength < nameLength)
                     {
-                        maxLength = n;
+                        maxLength = nameLength;
                     }
                 }
 
@@ -283,10 +283,10 @@ namespace TalriTor.LayersTag
                 foreach (CompoundStructureLayer layer in layers)
                 {
                     var element1 = document.GetElement(layer.MaterialId);
-                    var n = element1 == null ? byCategory.Length : element1.Name.Length;
-                    if (maxLength < n)
+                    var nameLength = element1 == null ? byCategory.Length : element1.Name.Length;
+                    if (maxLength < nameLength)
                     {
-                        maxLength = n;
+                        maxLength = nameLength;
                     }
                 }
 
