@@ -8,7 +8,7 @@ using Autodesk.Revit.UI;
 namespace TalriTor.LayersTag
 {
     /// <summary>
-    /// Trida TagHanlder pro formatovani nazvu a vytvoreni novych vrstevnatych tagu.
+    /// Trida TagHandler pro formatovani nazvu a vytvoreni novych vrstevnatych tagu.
     /// </summary>
     class TagHandler
     {
