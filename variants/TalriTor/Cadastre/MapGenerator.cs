@@ -404,21 +404,21 @@ namespace TalriTor.Cadastre
             bool isFirst = true;
             foreach (var p in path.GetPoints())
             {
-                XYZ V = ConvertToXyz(p, svgOrigin, elevation);
+                XYZ currentP = ConvertToXyz(p, svgOrigin, elevation);
 
                 if (isFirst)
                 {
-                    firstP = V;
+                    firstP = currentP;
                     isFirst = false;
                 }
                 else
                 {
-                    ModelLine modelLine = ModelDetailLine(doc, tranformation.OfPoint(V), tranformation.OfPoint(prevP), lineStyle, view);
+                    ModelLine modelLine = ModelDetailLine(doc, tranformation.OfPoint(currentP), tranformation.OfPoint(prevP), lineStyle, view);
                     if (modelLine != null)
                         elements.Add(modelLine.Id);
                 }
 
-                prevP = V;
+                prevP = currentP;
             }
 
             if (path.Closed)
