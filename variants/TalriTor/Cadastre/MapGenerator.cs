@@ -273,10 +273,10 @@ namespace TalriTor.Cadastre
             {
                 if (transform.Contains("rotate"))
                 {
-                    var a = transform.Split('(')[1].Replace(")", "").Split(' ');
-                    var angle = a[0];
-                    var x = a.Length > 1 ? a[1] : "0";
-                    var y = a.Length > 2 ? a[2] : "0";
+                    var rotateVals = transform.Split('(')[1].Replace(")", "").Split(' ');
+                    var angle = rotateVals[0];
+                    var x = rotateVals.Length > 1 ? rotateVals[1] : "0";
+                    var y = rotateVals.Length > 2 ? rotateVals[2] : "0";
 
                     return double.Parse(angle, System.Globalization.CultureInfo.InvariantCulture);
                 }
