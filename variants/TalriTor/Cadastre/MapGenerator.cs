@@ -442,8 +442,7 @@ namespace TalriTor.Cadastre
             {
                 return 0;
             }
-            int col = System.Drawing.ColorTranslator.ToWin32(System.Drawing.Color.FromArgb(Convert.ToByte(array[0]), Convert.ToByte(array[1]), Convert.ToByte(array[2])));
-            return col;
+            return System.Drawing.ColorTranslator.ToWin32(System.Drawing.Color.FromArgb(Convert.ToByte(array[0]), Convert.ToByte(array[1]), Convert.ToByte(array[2])));
         }
 
         /// <summary>
