@@ -699,17 +699,17 @@ namespace TalriTor.Cadastre
         {
             var imagePath = image.ImageFilePath;
 
-            var trans = @group.GetTranslation();
+            var trans = group.GetTranslation();
 
             if (trans == null)
                 trans = new Point();
 
-            var rot = @group.GetRotation();
+            var rot = group.GetRotation();
 
             double scaleX = 1;
             double scaleY = 1;
 
-            var scale = @group.GetScale();
+            var scale = group.GetScale();
             if (scale != null)
             {
                 scaleX = scale.X;
