@@ -163,7 +163,7 @@ namespace TalriTor.Cadastre
         }
 
         /// <summary>
-        /// Genereate paths with resulting ElementIds.
+        /// Generate paths with resulting ElementIds.
         /// </summary>
         /// <param name="tranformation"></param>
         /// <param name="svgOrigin"></param>
@@ -212,7 +212,7 @@ namespace TalriTor.Cadastre
         }
 
         /// <summary>
-        /// Genereate labels with resulting ElementIds.
+        /// Generate labels with resulting ElementIds.
         /// </summary>
         /// <param name="transformation"></param>
         /// <param name="svgOrigin"></param>
@@ -289,7 +289,7 @@ namespace TalriTor.Cadastre
         }
 
         /// <summary>
-        /// Genereate symbol uses with resulting ElementIds.
+        /// Generate symbol uses with resulting ElementIds.
         /// </summary>
         /// <param name="transformation"></param>
         /// <param name="app"></param>
