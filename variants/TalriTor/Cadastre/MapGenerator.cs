@@ -163,7 +163,7 @@ namespace TalriTor.Cadastre
         }
 
         /// <summary>
-        /// Genereate paths with resulting ElementIds.
+        /// Generate paths with resulting ElementIds.
         /// </summary>
         /// <param name="tranformation"></param>
         /// <param name="svgOrigin"></param>
@@ -212,7 +212,7 @@ namespace TalriTor.Cadastre
         }
 
         /// <summary>
-        /// Genereate labels with resulting ElementIds.
+        /// Generate labels with resulting ElementIds.
         /// </summary>
         /// <param name="transformation"></param>
         /// <param name="svgOrigin"></param>
@@ -273,10 +273,10 @@ namespace TalriTor.Cadastre
             {
                 if (transform.Contains("rotate"))
                 {
-                    var a = transform.Split('(')[1].Replace(")", "").Split(' ');
-                    var angle = a[0];
-                    var x = a.Length > 1 ? a[1] : "0";
-                    var y = a.Length > 2 ? a[2] : "0";
+                    var rotateVals = transform.Split('(')[1].Replace(")", "").Split(' ');
+                    var angle = rotateVals[0];
+                    var x = rotateVals.Length > 1 ? rotateVals[1] : "0";
+                    var y = rotateVals.Length > 2 ? rotateVals[2] : "0";
 
                     return double.Parse(angle, System.Globalization.CultureInfo.InvariantCulture);
                 }
@@ -289,7 +289,7 @@ namespace TalriTor.Cadastre
         }
 
         /// <summary>
-        /// Genereate symbol uses with resulting ElementIds.
+        /// Generate symbol uses with resulting ElementIds.
         /// </summary>
         /// <param name="transformation"></param>
         /// <param name="app"></param>
@@ -404,21 +404,21 @@ namespace TalriTor.Cadastre
             bool isFirst = true;
             foreach (var p in path.GetPoints())
             {
-                XYZ V = ConvertToXyz(p, svgOrigin, elevation);
+                XYZ currentP = ConvertToXyz(p, svgOrigin, elevation);
 
                 if (isFirst)
                 {
-                    firstP = V;
+                    firstP = currentP;
                     isFirst = false;
                 }
                 else
                 {
-                    ModelLine modelLine = ModelDetailLine(doc, tranformation.OfPoint(V), tranformation.OfPoint(prevP), lineStyle, view);
+                    ModelLine modelLine = ModelDetailLine(doc, tranformation.OfPoint(currentP), tranformation.OfPoint(prevP), lineStyle, view);
                     if (modelLine != null)
                         elements.Add(modelLine.Id);
                 }
 
-                prevP = V;
+                prevP = currentP;
             }
 
             if (path.Closed)
@@ -442,8 +442,7 @@ namespace TalriTor.Cadastre
             {
                 return 0;
             }
-            int col = System.Drawing.ColorTranslator.ToWin32(System.Drawing.Color.FromArgb(Convert.ToByte(array[0]), Convert.ToByte(array[1]), Convert.ToByte(array[2])));
-            return col;
+            return System.Drawing.ColorTranslator.ToWin32(System.Drawing.Color.FromArgb(Convert.ToByte(array[0]), Convert.ToByte(array[1]), Convert.ToByte(array[2])));
         }
 
         /// <summary>
@@ -700,17 +699,17 @@ namespace TalriTor.Cadastre
         {
             var imagePath = image.ImageFilePath;
 
-            var trans = @group.GetTranslation();
+            var trans = group.GetTranslation();
 
             if (trans == null)
                 trans = new Point();
 
-            var rot = @group.GetRotation();
+            var rot = group.GetRotation();
 
             double scaleX = 1;
             double scaleY = 1;
 
-            var scale = @group.GetScale();
+            var scale = group.GetScale();
             if (scale != null)
             {
                 scaleX = scale.X;

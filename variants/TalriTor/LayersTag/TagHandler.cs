@@ -8,7 +8,7 @@ using Autodesk.Revit.UI;
 namespace TalriTor.LayersTag
 {
     /// <summary>
-    /// Trida TagHanlder pro formatovani nazvu a vytvoreni novych vrstevnatych tagu.
+    /// Trida TagHandler pro formatovani nazvu a vytvoreni novych vrstevnatych tagu.
     /// </summary>
     class TagHandler
     {
@@ -101,10 +101,10 @@ namespace TalriTor.LayersTag
                 foreach (CompoundStructureLayer layer in layers)
                 {
                     var element1 = document.GetElement(layer.MaterialId);
-                    var n = element1 == null ? byCategory.Length : element1.Name.Length;
-                    if (maxLength < n)
+                    var nameLength = element1 == null ? byCategory.Length : element1.Name.Length;
+                    if (maxLength < nameLength)
                     {
-                        maxLength = n;
+                        maxLength = nameLength;
                     }
                 }
 
@@ -132,10 +132,10 @@ namespace TalriTor.LayersTag
                 FamilySymbol familySymbol = null;
 
                 // Ziskani vzoru tagu.
-                var el = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_WallTags);
+                var wallTags = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_WallTags);
                 var padLeftLayers = layers.Count < MAX_TAG_LAYERS ? "0" + layers.Count .ToString() : layers.Count.ToString();
                 // Vyber tag podle poctu vrstev
-                foreach (var element1 in el)
+                foreach (var element1 in wallTags)
                 {
                     if (element1.Name.StartsWith(padLeftLayers))
                     {
@@ -180,18 +180,18 @@ namespace TalriTor.LayersTag
         public void UpdateTag(Document document, Element element)
         {
             // Ziskani poctu vrstev.
-            int? numberOflayers = SetStructureLayers(document, element);
+            int? numberOfLayers = SetStructureLayers(document, element);
 
             // Pokud se element nemuzou dostat vrstvy (SetStructureLayers vraci null)
             // nebo je jejich pocet 0, tak dal se jit nemuze.
-            if (numberOflayers == null || numberOflayers == 0)
+            if (numberOfLayers == null || numberOfLayers == 0)
             {
                 return;
             }
 
             // Pokud je pocet vrstev zvoleneho elementu mensi nez 10, tak pridame pred nej do retezce "0",
             // protoze v tagu je nazev zarovnan priznakem ---0X---- (X je pocet vrstev) (napr. 02).
-            string layers = (numberOflayers < MAX_TAG_LAYERS) ? "0" + numberOflayers : numberOflayers.ToString();
+            string layers = (numberOfLayers < MAX_TAG_LAYERS) ? "0" + numberOfLayers : numberOfLayers.ToString();
             FilteredElementCollector collector = new FilteredElementCollector(document);
 
             // Filtrace elementu pro vyber rodiny tagu a jeho typu.
@@ -283,10 +283,10 @@ namespace TalriTor.LayersTag
                 foreach (CompoundStructureLayer layer in layers)
                 {
                     var element1 = document.GetElement(layer.MaterialId);
-                    var n = element1 == null ? byCategory.Length : element1.Name.Length;
-                    if (maxLength < n)
+                    var nameLength = element1 == null ? byCategory.Length : element1.Name.Length;
+                    if (maxLength < nameLength)
                     {
-                        maxLength = n;
+                        maxLength = nameLength;
                     }
                 }
 

@@ -9,7 +9,7 @@ using System.IO;
 namespace TalriTor.Tools.Project.WindowSill
 {
     /// <summary>
-    /// Standard class AppWindowsSill for app functionality.
+    /// Standard class AppWindowSill for app functionality.
     /// </summary>
     public class AppWindowSill : TalriTor.Common.IApp, IDisposable
     {
@@ -133,8 +133,6 @@ namespace TalriTor.Tools.Project.WindowSill
                 if (!UpdaterRegistry.IsUpdaterRegistered(dimUpdater.GetUpdaterId()))
                 {
                     UpdaterRegistry.RegisterUpdater(dimUpdater, true);
-
-                    Document document = e.Document;
 
                     ElementCategoryFilter categoryFilter = new ElementCategoryFilter(BuiltInCategory.OST_Dimensions);
                     UpdaterRegistry.AddTrigger(
