@@ -70,15 +70,15 @@ namespace TalriTor.LayersTag
                 int strMaxLen = 0;
                 foreach (CompoundStructureLayer layer in layers)
                 {
-                    int layerLenght;
+                    int layerLength;
                     Element material = document.GetElement(layer.MaterialId);
                     if(material == null)
-                        layerLenght = byCategory.Length;
+                        layerLength = byCategory.Length;
                     else
-                        layerLenght = material.Name.Length;
-                    if (strMaxLen < layerLenght)
+                        layerLength = material.Name.Length;
+                    if (strMaxLen < layerLength)
                     {
-                        strMaxLen = layerLenght;
+                        strMaxLen = layerLength;
                     }
                 }
 
@@ -223,15 +223,15 @@ namespace TalriTor.LayersTag
                 int layersMaxNameLength = 0;
                 foreach (CompoundStructureLayer layer in layers)
                 {
-                    int layerLenght;
+                    int layerLength;
                     Element material = document.GetElement(layer.MaterialId);
                     if (material == null)
-                        layerLenght = byCategory.Length;
+                        layerLength = byCategory.Length;
                     else
-                        layerLenght = material.Name.Length;
-                    if (layersMaxNameLength < layerLenght)
+                        layerLength = material.Name.Length;
+                    if (layersMaxNameLength < layerLength)
                     {
-                        layersMaxNameLength = layerLenght;
+                        layersMaxNameLength = layerLength;
                     }
                 }
 
