@@ -9,7 +9,7 @@ namespace TalriTor.LayersTag
 {
     class TagHandler
     {
-        private const string UNITS_SUFIX = " mm";
+        private const string UNITS_SUFFIX = " mm";
         private const string PARAM_NAME_PREFIX = "layer_";
         private const int MAX_TAG_LAYERS = 10;
 
@@ -91,11 +91,11 @@ namespace TalriTor.LayersTag
                         Element layerMat = document.GetElement(layers[j].MaterialId);
                         if (layerMat == null)
                         {
-                            param.Set($"{byCategory.PadRight(strMaxLen) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS)}");
+                            param.Set($"{byCategory.PadRight(strMaxLen) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)}");
                         }
                         else
                         {
-                            param.Set($"{ layerMat.Name.PadRight(strMaxLen) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS) }");
+                            param.Set($"{ layerMat.Name.PadRight(strMaxLen) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS) }");
                         }
                     }
                     i--;
@@ -245,11 +245,11 @@ namespace TalriTor.LayersTag
                         Element layerMat = document.GetElement(layers[j].MaterialId);
                         if (layerMat == null)
                         {
-                            param.Set($"{byCategory.PadRight(layersMaxNameLength) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS)}");
+                            param.Set($"{byCategory.PadRight(layersMaxNameLength) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)}");
                         }
                         else
                         {
-                            param.Set($"{ layerMat.Name.PadRight(layersMaxNameLength) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS) }");
+                            param.Set($"{ layerMat.Name.PadRight(layersMaxNameLength) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS) }");
                         }                        
                     }
                     i--;

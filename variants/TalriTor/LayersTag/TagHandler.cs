@@ -20,7 +20,7 @@ namespace TalriTor.LayersTag
         /// <summary>
         /// Retezec reprezentuji za cislem je jednote (mm).
         /// </summary>
-        private const string UNITS_SUFIX = " mm";
+        private const string UNITS_SUFFIX = " mm";
 
         /// <summary>
         /// Prefix parametru.
@@ -118,11 +118,11 @@ namespace TalriTor.LayersTag
                         var element1 = document.GetElement(layers[i].MaterialId);
                         if (element1 == null)
                         {
-                            param.Set((byCategory.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS)));
+                            param.Set((byCategory.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
                         }
                         else
                         {
-                            param.Set((element1.Name.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS)));
+                            param.Set((element1.Name.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
                         }
                         
                     }
@@ -300,11 +300,11 @@ namespace TalriTor.LayersTag
                         var element1 = document.GetElement(layers[i].MaterialId);
                         if (element1 == null)
                         {
-                            param.Set((byCategory.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS)));
+                            param.Set((byCategory.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
                         }
                         else
                         {
-                            param.Set((element1.Name.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS)));
+                            param.Set((element1.Name.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
                         }
                     }
                     numberOfParameters--;
