@@ -104,11 +104,11 @@ namespace TalriTor.LayersTag
                 FamilySymbol type = null;
                 FilteredElementCollector col = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_MultiCategoryTags);
                 string layerCount = layers.Count < MAX_TAG_LAYERS ? "0" + layers.Count.ToString() : layers.Count.ToString();
-                foreach (Element element1 in col)
+                foreach (Element candidate in col)
                 {
-                    if (element1.Name.StartsWith(layerCount))
+                    if (candidate.Name.StartsWith(layerCount))
                     {
-                        type = element1 as FamilySymbol;
+                        type = candidate as FamilySymbol;
                         if (type != null)
                         {
                             break;
@@ -151,11 +151,11 @@ namespace TalriTor.LayersTag
 
             FilteredElementCollector filteredTypeCol = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_MultiCategoryTags).OfClass(typeof(FamilySymbol));
             FamilySymbol type = null;
-            foreach (Element element1 in filteredTypeCol)
+            foreach (Element candidate in filteredTypeCol)
             {
-                if (element1.Name.Contains(layerCountDesc))
+                if (candidate.Name.Contains(layerCountDesc))
                 {
-                    type = element1 as FamilySymbol;
+                    type = candidate as FamilySymbol;
                     if (type != null)
                     {
                         break;
@@ -166,9 +166,9 @@ namespace TalriTor.LayersTag
             if (type != null)
             {
                 FilteredElementCollector filteredCol = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_MultiCategoryTags).OfClass(typeof(IndependentTag));
-                foreach (Element element1 in filteredCol)
+                foreach (Element tagElement in filteredCol)
                 {
-                    if (element1 is IndependentTag tag)
+                    if (tagElement is IndependentTag tag)
                     {
                         if (tag.GetTaggedLocalElementIds().Contains(element.Id))
                         {

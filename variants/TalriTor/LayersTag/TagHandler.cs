@@ -100,8 +100,8 @@ namespace TalriTor.LayersTag
                 int maxLength = 0;
                 foreach (CompoundStructureLayer layer in layers)
                 {
-                    var element1 = document.GetElement(layer.MaterialId);
-                    var n = element1 == null ? byCategory.Length : element1.Name.Length;
+                    var material = document.GetElement(layer.MaterialId);
+                    var n = material == null ? byCategory.Length : material.Name.Length;
                     if (maxLength < n)
                     {
                         maxLength = n;
@@ -115,14 +115,14 @@ namespace TalriTor.LayersTag
                     Parameter param = type.LookupParameter(PARAM_NAME_PREFIX + (numberOfParameters - 1).ToString());
                     if (param != null)
                     {
-                        var element1 = document.GetElement(layers[i].MaterialId);
-                        if (element1 == null)
+                        var material = document.GetElement(layers[i].MaterialId);
+                        if (material == null)
                         {
                             param.Set((byCategory.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
                         }
                         else
                         {
-                            param.Set((element1.Name.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
+                            param.Set((material.Name.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
                         }
                         
                     }
@@ -135,11 +135,11 @@ namespace TalriTor.LayersTag
                 var el = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_WallTags);
                 var padLeftLayers = layers.Count < MAX_TAG_LAYERS ? "0" + layers.Count .ToString() : layers.Count.ToString();
                 // Vyber tag podle poctu vrstev
-                foreach (var element1 in el)
+                foreach (var candidate in el)
                 {
-                    if (element1.Name.StartsWith(padLeftLayers))
+                    if (candidate.Name.StartsWith(padLeftLayers))
                     {
-                        familySymbol = element1 as FamilySymbol;
+                        familySymbol = candidate as FamilySymbol;
                         if (familySymbol != null)
                         {
                             break;
@@ -282,8 +282,8 @@ namespace TalriTor.LayersTag
                 int maxLength = 0;
                 foreach (CompoundStructureLayer layer in layers)
                 {
-                    var element1 = document.GetElement(layer.MaterialId);
-                    var n = element1 == null ? byCategory.Length : element1.Name.Length;
+                    var material = document.GetElement(layer.MaterialId);
+                    var n = material == null ? byCategory.Length : material.Name.Length;
                     if (maxLength < n)
                     {
                         maxLength = n;
@@ -297,14 +297,14 @@ namespace TalriTor.LayersTag
                     Parameter param = type.LookupParameter(PARAM_NAME_PREFIX + (numberOfParameters - 1).ToString());
                     if (param != null)
                     {
-                        var element1 = document.GetElement(layers[i].MaterialId);
-                        if (element1 == null)
+                        var material = document.GetElement(layers[i].MaterialId);
+                        if (material == null)
                         {
                             param.Set((byCategory.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
                         }
                         else
                         {
-                            param.Set((element1.Name.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
+                            param.Set((material.Name.PadRight(maxLength) + (Solveria.Common.Utils.ConvertToMillimeters(layers[i].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)));
                         }
                     }
                     numberOfParameters--;
