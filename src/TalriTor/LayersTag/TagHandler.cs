@@ -58,7 +58,7 @@ namespace TalriTor.LayersTag
             {
                 tx.Start("SolveRia - Creating layers tag");
 
-                // Initial update SET tag paramateres
+                // Initial update: set the tag parameters
                 CompoundStructure structure = hostObj.GetCompoundStructure();
                 if (structure == null)
                 {
