@@ -413,19 +413,19 @@ namespace TalriTor.Cadastre
                 t.Start();
                 TextNoteType newTextNoteType = (TextNoteType)(e as ElementType).Duplicate(name);
 
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006304)).Set(GetRvtColor(color));//COLOR
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006327)).Set(1.0);//LINE WEIHG
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006300)).Set(fontName); // font
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006312)).Set(Convert.ToInt16(italic)); //ISTALIC
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006501)).Set(Solveria.Common.Utils.CovertToInches(2)); // MIN_LINE_LENGTH_IN_TEXT
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006313)).Set(0); //BACK GROUND;  ANDSOLID 1
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006314)).Set(0); //SHOW BORDER
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006315)).Set(ElementId.InvalidElementId); //LEADER_ARROWHEAD
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006303)).Set(1); //TEXT_FONT_WEIGHT
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006311)).Set(Convert.ToInt16(bold)); //ISBOLD
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006326)).Set(Solveria.Common.Utils.CovertToInches(12)/100.0); //TEXT_SIZE
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006301)).Set(Solveria.Common.Utils.CovertToInches(height)); //TEXT_HEIGHT
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1150213)).Set(0); //SWITCH_BACKGROUND
+                newTextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).Set(GetRvtColor(color));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(1.0);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(fontName);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_ITALIC).Set(Convert.ToInt16(italic));
+                newTextNoteType.get_Parameter(BuiltInParameter.LEADER_OFFSET_SHEET).Set(Solveria.Common.Utils.CovertToInches(2));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_UNDERLINE).Set(0);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BACKGROUND).Set(0);
+                newTextNoteType.get_Parameter(BuiltInParameter.LEADER_ARROWHEAD).Set(ElementId.InvalidElementId);
+                newTextNoteType.get_Parameter(BuiltInParameter.LINE_PEN).Set(1);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).Set(Convert.ToInt16(bold));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_TAB_SIZE).Set(Solveria.Common.Utils.CovertToInches(12)/100.0);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(Solveria.Common.Utils.CovertToInches(height));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BOX_VISIBILITY).Set(0);
 
 
                 t.Commit();
