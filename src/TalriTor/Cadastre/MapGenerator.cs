@@ -520,7 +520,7 @@ namespace TalriTor.Cadastre
             viewPlan.Name = name;
             viewPlan.Scale = scale;
             viewPlan.ViewTemplateId = ElementId.InvalidElementId;
-            viewPlan.SetCategoryHidden(doc.Settings.Categories.get_Item((BuiltInCategory)(-2000535)).Id, false);
+            viewPlan.SetCategoryHidden(doc.Settings.Categories.get_Item(BuiltInCategory.OST_Elev).Id, false);
             return viewPlan;
         }
 
