@@ -130,12 +130,12 @@ namespace TalriTor.Cadastre
         }
 
         // crtanje linija
-        private void GeneratePaths(Transform tranformation, Objects.Point svgOrigin, View view,double elevation, ICollection<ElementId> elements, Group group, ElementId lineStyle)
+        private void GeneratePaths(Transform transformation, Objects.Point svgOrigin, View view,double elevation, ICollection<ElementId> elements, Group group, ElementId lineStyle)
         {
             foreach (Path path in group.Paths)
             {
                 IEnumerable<Objects.Point> points = path.GetPoints();
-                CreatePolyline(path, svgOrigin, tranformation, lineStyle, view, elements, elevation);
+                CreatePolyline(path, svgOrigin, transformation, lineStyle, view, elements, elevation);
                 
                 List<Path> subpaths = path.GetSubPaths().ToList();
                 if (subpaths.Count > 0)
@@ -145,7 +145,7 @@ namespace TalriTor.Cadastre
                         IEnumerable<Objects.Point> pointsSubpath = subpath.GetPoints();
                         if (!AreSame(pointsSubpath, points))
                         {
-                            CreatePolyline(subpath, svgOrigin, tranformation, lineStyle, view, elements, elevation);
+                            CreatePolyline(subpath, svgOrigin, transformation, lineStyle, view, elements, elevation);
                         }                        
                     }
                 }
@@ -319,7 +319,7 @@ namespace TalriTor.Cadastre
                 return false;
         }
 
-        private void CreatePolyline(Path path, Objects.Point svgOrigin, Transform tranformation, ElementId lineStyle, View view, ICollection<ElementId> elements,
+        private void CreatePolyline(Path path, Objects.Point svgOrigin, Transform transformation, ElementId lineStyle, View view, ICollection<ElementId> elements,
             double elevation = 0)
         {
             XYZ f = XYZ.Zero;
@@ -341,8 +341,8 @@ namespace TalriTor.Cadastre
                 {
                     ModelLine line = ModelDetailLine(
                         doc,
-                        tranformation.OfPoint(p),
-                        tranformation.OfPoint(s),
+                        transformation.OfPoint(p),
+                        transformation.OfPoint(s),
                         lineStyle,
                         view);
                     
@@ -357,8 +357,8 @@ namespace TalriTor.Cadastre
             {
                 ModelLine line = ModelDetailLine(
                     doc,
-                    tranformation.OfPoint(s),
-                    tranformation.OfPoint(f),
+                    transformation.OfPoint(s),
+                    transformation.OfPoint(f),
                     lineStyle,
                     view);
 

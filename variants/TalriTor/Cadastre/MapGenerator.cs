@@ -165,19 +165,19 @@ namespace TalriTor.Cadastre
         /// <summary>
         /// Genereate paths with resulting ElementIds.
         /// </summary>
-        /// <param name="tranformation"></param>
+        /// <param name="transformation"></param>
         /// <param name="svgOrigin"></param>
         /// <param name="view"></param>
         /// <param name="elevation"></param>
         /// <param name="elements"></param>
         /// <param name="group"></param>
         /// <param name="lineStyle"></param>
-        private void GeneratePaths(Transform tranformation, Point svgOrigin, View view, double elevation, ICollection<ElementId> elements, Group group, ElementId lineStyle)
+        private void GeneratePaths(Transform transformation, Point svgOrigin, View view, double elevation, ICollection<ElementId> elements, Group group, ElementId lineStyle)
         {
             foreach (var path in group.Paths)
             {
                 var points = path.GetPoints();
-                CreatePolyline(path, svgOrigin, tranformation, lineStyle, view, elements, elevation);
+                CreatePolyline(path, svgOrigin, transformation, lineStyle, view, elements, elevation);
 
                 List<Path> subPathList = path.GetSubPaths().ToList();
                 if (subPathList.Count > 0)
@@ -187,7 +187,7 @@ namespace TalriTor.Cadastre
                         var pointsSubpath = subpath.GetPoints();
 
                         if (!AreSame(pointsSubpath, points))
-                            CreatePolyline(subpath, svgOrigin, tranformation, lineStyle, view, elements, elevation);
+                            CreatePolyline(subpath, svgOrigin, transformation, lineStyle, view, elements, elevation);
                     }
                 }
 
@@ -396,7 +396,7 @@ namespace TalriTor.Cadastre
         /// <param name="elevation"></param>
         /// <returns></returns>
         private void CreatePolyline(Path path, Point svgOrigin,
-            Transform tranformation, ElementId lineStyle, View view, ICollection<ElementId> elements, double elevation = 0)
+            Transform transformation, ElementId lineStyle, View view, ICollection<ElementId> elements, double elevation = 0)
         {
             XYZ firstP = XYZ.Zero;
             XYZ prevP = XYZ.Zero;
@@ -413,7 +413,7 @@ namespace TalriTor.Cadastre
                 }
                 else
                 {
-                    ModelLine modelLine = ModelDetailLine(doc, tranformation.OfPoint(V), tranformation.OfPoint(prevP), lineStyle, view);
+                    ModelLine modelLine = ModelDetailLine(doc, transformation.OfPoint(V), transformation.OfPoint(prevP), lineStyle, view);
                     if (modelLine != null)
                         elements.Add(modelLine.Id);
                 }
@@ -423,7 +423,7 @@ namespace TalriTor.Cadastre
 
             if (path.Closed)
             {
-                ModelLine modelLine = ModelDetailLine(doc, tranformation.OfPoint(prevP), tranformation.OfPoint(firstP), lineStyle, view);
+                ModelLine modelLine = ModelDetailLine(doc, transformation.OfPoint(prevP), transformation.OfPoint(firstP), lineStyle, view);
                 if (modelLine != null)
                     elements.Add(modelLine.Id);
             }
