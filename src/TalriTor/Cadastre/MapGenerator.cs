@@ -290,12 +290,12 @@ namespace TalriTor.Cadastre
             }
         }
 
-        private FamilySymbol GetRvtFamilySymbol(string v, Document document)
+        private FamilySymbol GetRvtFamilySymbol(string symbolName, Document document)
         {
             FamilySymbol fs = new FilteredElementCollector(doc)
                 .OfClass(typeof(FamilySymbol))
                 .OfCategory(BuiltInCategory.OST_DetailComponents)
-                .Where(x => x.Name == v)
+                .Where(x => x.Name == symbolName)
                 .FirstOrDefault() as FamilySymbol;
             return fs;
         }

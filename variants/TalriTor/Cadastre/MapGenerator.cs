@@ -349,14 +349,14 @@ namespace TalriTor.Cadastre
         /// <summary>
         /// Return revit family symbol from document.
         /// </summary>
-        /// <param name="v"></param>
+        /// <param name="symbolName"></param>
         /// <param name="document"></param>
         /// <returns></returns>
-        private FamilySymbol GetRvtFamilySymbol(string v, Document document)
+        private FamilySymbol GetRvtFamilySymbol(string symbolName, Document document)
         {
             var rvtFamilySymbols = new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol))
                 .OfCategory(BuiltInCategory.OST_DetailComponents).Where(x =>
-                x.Name == v);
+                x.Name == symbolName);
 
             return rvtFamilySymbols.FirstOrDefault() as FamilySymbol;
         }
