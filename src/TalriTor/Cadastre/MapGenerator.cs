@@ -292,12 +292,11 @@ namespace TalriTor.Cadastre
 
         private FamilySymbol GetRvtFamilySymbol(string symbolName, Document document)
         {
-            FamilySymbol fs = new FilteredElementCollector(doc)
+            return new FilteredElementCollector(doc)
                 .OfClass(typeof(FamilySymbol))
                 .OfCategory(BuiltInCategory.OST_DetailComponents)
                 .Where(x => x.Name == symbolName)
                 .FirstOrDefault() as FamilySymbol;
-            return fs;
         }
 
         private bool AreSame(IEnumerable<Objects.Point> pointsSubpath, IEnumerable<Objects.Point> points)
