@@ -46,7 +46,7 @@ namespace TalriTor.Cadastre
             if (parsed == null)
                 return false;
 
-            int configForSum = 0;
+            int itemCount = 0;
             //Get true north angle
             ProjectPosition pp = doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero);
 
@@ -80,7 +80,7 @@ namespace TalriTor.Cadastre
                         textTypes.Add(group.LineStyle, lineStyleId);
                     }
                     
-                    configForSum += group.Paths.Count + group.Labels.Count;
+                    itemCount += group.Paths.Count + group.Labels.Count;
                 }
 
                 Objects.Point origin = parsed.GetOrigin();
@@ -90,7 +90,7 @@ namespace TalriTor.Cadastre
                     origin.Y -= transformPoint.Y;
                 }
 
-                progressForm = App.mainApp.GetProgress(LocalizedStrings.MsgMapZoneCreating + "...", configForSum);
+                progressForm = App.mainApp.GetProgress(LocalizedStrings.MsgMapZoneCreating + "...", itemCount);
                 view = CreateViewLevel("BT_" + LocalizedStrings.Layout, 0, ViewFamily.FloorPlan, 200);
                 double elevation = view.GenLevel.ProjectElevation;
 
