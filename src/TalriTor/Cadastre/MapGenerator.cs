@@ -176,8 +176,7 @@ namespace TalriTor.Cadastre
             {
                 XYZ translation = ConvertToXyz(label.X, label.Y, svgOrigin, elevation);
 
-                string transformLable = label.Transform;
-                double angle = GetRotation(transformLable) / 360.0 * 2.0 * 3.1415926;
+                double angle = GetRotation(label.Transform) / 360.0 * 2.0 * 3.1415926;
                 translation = transformation.OfPoint(translation);
 
                 ElementId textStyleId = textStyleEl != null ? textStyleEl.Id : null;
