@@ -564,30 +564,30 @@ namespace TalriTor.Cadastre
             // apply true north transformation
             ProjectPosition pp = doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero);
             double trueNorthAngle = pp.Angle;
-            Transform trans0 = Transform.CreateRotation(XYZ.BasisZ, -trueNorthAngle);
+            Transform northRotation = Transform.CreateRotation(XYZ.BasisZ, -trueNorthAngle);
 
             XYZ placement = ConvertToXyz(trans.X, trans.Y, origin, elevation);
 
-            var transleteXYZ = trans0.OfPoint(placement);
+            var location = northRotation.OfPoint(placement);
 
             ImageTypeOptions options = new ImageTypeOptions(imagePath, false, ImageTypeSource.Link);
             ImageType type = ImageType.Create(doc, options);
-            ImagePlacementOptions placementOptions = new ImagePlacementOptions() { Location = transleteXYZ};
+            ImagePlacementOptions placementOptions = new ImagePlacementOptions() { Location = location};
 
-            ImageInstance image1 = ImageInstance.Create(doc, view, type.Id, placementOptions);
+            ImageInstance imageInstance = ImageInstance.Create(doc, view, type.Id, placementOptions);
 
-            if (image1 != null)
+            if (imageInstance != null)
             {
-                image1.get_Parameter(BuiltInParameter.RASTER_SHEETWIDTH).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Width*sx)));
-                image1.get_Parameter(BuiltInParameter.RASTER_SHEETHEIGHT).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Height*sy)));
+                imageInstance.get_Parameter(BuiltInParameter.RASTER_SHEETWIDTH).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Width*sx)));
+                imageInstance.get_Parameter(BuiltInParameter.RASTER_SHEETHEIGHT).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Height*sy)));
 
 
                 if (Math.Abs(rotation) > 0)
                 {
-                    var point1 = transleteXYZ;
+                    var point1 = location;
                     var point2 = new XYZ(point1.X, point1.Y, point1.Z + 10);
                     Line axis = Line.CreateBound(point1, point2);
-                    image1.Location.Rotate(axis, -rotation);
+                    imageInstance.Location.Rotate(axis, -rotation);
                 }
 
             }
