@@ -368,11 +368,11 @@ namespace TalriTor.Cadastre
 
         private int GetRvtColor(string rgb)
         {
-            string[] rgbSplited = rgb.Split(new char[] { ',' });
-            if(rgbSplited.Count()!=3)
+            string[] rgbParts = rgb.Split(new char[] { ',' });
+            if(rgbParts.Count()!=3)
                 return 0;
 
-            return System.Drawing.ColorTranslator.ToWin32(System.Drawing.Color.FromArgb(Convert.ToByte(rgbSplited[0]), Convert.ToByte(rgbSplited[1]), Convert.ToByte(rgbSplited[2])));
+            return System.Drawing.ColorTranslator.ToWin32(System.Drawing.Color.FromArgb(Convert.ToByte(rgbParts[0]), Convert.ToByte(rgbParts[1]), Convert.ToByte(rgbParts[2])));
         }
 
         private ElementId CreateLineStyle(Document doc, string name, string color="0,0,0" ,int pen=1)
