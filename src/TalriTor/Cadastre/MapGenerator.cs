@@ -64,20 +64,20 @@ namespace TalriTor.Cadastre
 
                 
 
-                Dictionary<string, ElementId> textTypes = new Dictionary<string, ElementId>(); 
+                Dictionary<string, ElementId> styleIds = new Dictionary<string, ElementId>(); 
                 foreach (var group in parsed.Groups)
                 {
                     string key = GetTextStyleKey(group);
-                    if(!string.IsNullOrEmpty(key) && !textTypes.ContainsKey(key))
+                    if(!string.IsNullOrEmpty(key) && !styleIds.ContainsKey(key))
                     {
                         var styleElementId = CreateTextStyle(doc, key, group.FontSize, group.FontName, group.Color, group.IsBold, group.IsItalic);
-                        textTypes.Add(key, styleElementId);
+                        styleIds.Add(key, styleElementId);
                     }
                     
-                    if (!String.IsNullOrEmpty(group.LineStyle)&&!textTypes.ContainsKey(group.LineStyle))
+                    if (!String.IsNullOrEmpty(group.LineStyle)&&!styleIds.ContainsKey(group.LineStyle))
                     {
                         var lineStyleId = CreateLineStyle(doc,group.LineStyle,group.Color,group.Pen);
-                        textTypes.Add(group.LineStyle, lineStyleId);
+                        styleIds.Add(group.LineStyle, lineStyleId);
                     }
                     
                     itemCount += group.Paths.Count + group.Labels.Count;
@@ -101,12 +101,12 @@ namespace TalriTor.Cadastre
 
                     Element textTypeElement = null;
                     string textStyleKey = GetTextStyleKey(group);
-                    if (textStyleKey != "" && textTypes.ContainsKey(textStyleKey))
-                        textTypeElement = doc.GetElement(textTypes[textStyleKey]);
+                    if (textStyleKey != "" && styleIds.ContainsKey(textStyleKey))
+                        textTypeElement = doc.GetElement(styleIds[textStyleKey]);
 
                     ElementId lineStyle = null;
-                    if (group.LineStyle != null && textTypes.ContainsKey(group.LineStyle))
-                        lineStyle = textTypes[group.LineStyle];
+                    if (group.LineStyle != null && styleIds.ContainsKey(group.LineStyle))
+                        lineStyle = styleIds[group.LineStyle];
 
                     GeneratePaths(trans, origin, view, elevation, createdList, group, lineStyle);
 
