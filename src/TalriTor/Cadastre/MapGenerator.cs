@@ -240,15 +240,15 @@ namespace TalriTor.Cadastre
 
                 if (fs == null)
                 {                                        
-                    string exeAssemblyLocation = System.IO.Path.GetFullPath(System.IO.Path.Combine(Assembly.GetExecutingAssembly().Location, @"..\..\Resources\MapSymbols"));
-                    string symbolsFolder = exeAssemblyLocation;
-                    exeAssemblyLocation = System.IO.Path.Combine(exeAssemblyLocation, use.SymbolId.Trim(new char[] { '#' }))+".rfa";
+                    string symbolPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Assembly.GetExecutingAssembly().Location, @"..\..\Resources\MapSymbols"));
+                    string symbolsFolder = symbolPath;
+                    symbolPath = System.IO.Path.Combine(symbolPath, use.SymbolId.Trim(new char[] { '#' }))+".rfa";
 
-                    if (IsInsideFolder(exeAssemblyLocation, symbolsFolder) && System.IO.File.Exists(exeAssemblyLocation))
+                    if (IsInsideFolder(symbolPath, symbolsFolder) && System.IO.File.Exists(symbolPath))
                     {
                         Document doc = app.ActiveUIDocument.Document;
                         var fload = new TalriTor.Common.FamilyLoadOption();
-                        doc.LoadFamilySymbol(exeAssemblyLocation, use.SymbolId.Trim(new char[] { '#' }), out fs);
+                        doc.LoadFamilySymbol(symbolPath, use.SymbolId.Trim(new char[] { '#' }), out fs);
                     }
                     if (fs == null)
                     {
