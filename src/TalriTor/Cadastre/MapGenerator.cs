@@ -247,7 +247,6 @@ namespace TalriTor.Cadastre
                     if (IsInsideFolder(symbolPath, symbolsFolder) && System.IO.File.Exists(symbolPath))
                     {
                         Document doc = app.ActiveUIDocument.Document;
-                        var fload = new TalriTor.Common.FamilyLoadOption();
                         doc.LoadFamilySymbol(symbolPath, use.SymbolId.Trim(new char[] { '#' }), out fs);
                     }
                     if (fs == null)
@@ -264,7 +263,6 @@ namespace TalriTor.Cadastre
                 using (SubTransaction t = new SubTransaction(doc))
                 {
                     t.Start();
-                    Autodesk.Revit.Creation.Application App = app.Application.Create;
                     var res = doc.Create.NewFamilyInstance(position, fs, view);
 
                     if(res!=null)
