@@ -701,13 +701,13 @@ namespace TalriTor.Common
                     cutFillId = GetFillPattern(targetDoc, ref cutFillDoc, material.CutPattern);
             }
 
-            ElementId surfaceFillIt = ElementId.InvalidElementId;
+            ElementId surfaceFillId = ElementId.InvalidElementId;
             if (material.SurfacePattern != null)
             {
                 if (material.SurfacePattern.Id > 0)
-                    surfaceFillIt = new ElementId(material.SurfacePattern.Id);
+                    surfaceFillId = new ElementId(material.SurfacePattern.Id);
                 else
-                    surfaceFillIt = GetFillPattern(targetDoc, ref surfaceFillDoc, material.SurfacePattern);
+                    surfaceFillId = GetFillPattern(targetDoc, ref surfaceFillDoc, material.SurfacePattern);
             }
 
             PropertySetElement thermalProperties = material.ThermalProperties != null ? GetThermalProperties(targetDoc, material.ThermalProperties, material) : null;
@@ -739,8 +739,8 @@ namespace TalriTor.Common
                     importedMaterial.AppearanceAssetId = appearanceAssetId;
                 if (cutFillId != ElementId.InvalidElementId)
                     importedMaterial.CutForegroundPatternId = cutFillId;
-                if (surfaceFillIt != ElementId.InvalidElementId)
-                    importedMaterial.SurfaceForegroundPatternId = surfaceFillIt;
+                if (surfaceFillId != ElementId.InvalidElementId)
+                    importedMaterial.SurfaceForegroundPatternId = surfaceFillId;
                 if (thermalProperties != null)
                     importedMaterial.SetMaterialAspectByPropertySet(MaterialAspect.Thermal, thermalProperties.Id);
                 if (structuralProperties != null)
