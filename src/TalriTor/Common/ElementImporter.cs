@@ -353,7 +353,7 @@ namespace TalriTor.Common
         #region Detail
         public void GenerateDetail(UIApplication uiApp, Solveria.Catalogues.Objects.Detail detail)
         {
-            var newFamiliyInFile = Instance.Instance.RvtDir + detail.GetName() + ".rfa";
+            var newFamilyFile = Instance.Instance.RvtDir + detail.GetName() + ".rfa";
 
             Document uiDoc = uiApp.ActiveUIDocument.Document;
             Document detailDoc = null;
@@ -384,7 +384,7 @@ namespace TalriTor.Common
                     detailDoc.Import(detail.GetFile(), dwg, floorView, out elId);
                     tr.Commit();
                 }
-                detailDoc.SaveAs(newFamiliyInFile);
+                detailDoc.SaveAs(newFamilyFile);
                 progress.Increment(1);
                 detailDoc.Close(false);
                 detailDoc = null;
@@ -396,7 +396,7 @@ namespace TalriTor.Common
                     tx.Start("SolveRia - Load Family");
                     Autodesk.Revit.DB.Family fam;
                     var family_load_options = new DetailLoadOption(progress);
-                    var loaded = uiDoc.LoadFamily(newFamiliyInFile, family_load_options, out fam);
+                    var loaded = uiDoc.LoadFamily(newFamilyFile, family_load_options, out fam);
                     if (!loaded)
                     {
                         fam = FindFamilyByName(uiDoc, detail.GetName(), BuiltInCategory.OST_DetailComponents);
@@ -468,7 +468,7 @@ namespace TalriTor.Common
                 }
                 try
                 {
-                    System.IO.File.Delete(newFamiliyInFile);
+                    System.IO.File.Delete(newFamilyFile);
                 }
                 catch
                 { }
