@@ -1356,8 +1356,8 @@ namespace TalriTor.Common
 
         private bool HasNoInstances(FamilySymbol symbol, Document doc)
         {
-            var istances = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(x => x.Symbol.Family.Name == symbol.Family.Name && x.Symbol.Name == symbol.Name);
-            return istances == null || istances.Count() == 0;
+            var instances = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(x => x.Symbol.Family.Name == symbol.Family.Name && x.Symbol.Name == symbol.Name);
+            return instances == null || instances.Count() == 0;
         }
 
         private void CleanTypeCatalogMess()
