@@ -1220,7 +1220,7 @@ namespace TalriTor.Common
                             throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrProjectNotFound, family.Material.GetFile()));
                         materialDoc = uiApp.Application.OpenDocumentFile(family.Material.GetFile());
                         Autodesk.Revit.DB.Material mat;
-                        mat = mat = FindElementByName<Autodesk.Revit.DB.Material>(materialDoc, family.Material.Name);
+                        mat = FindElementByName<Autodesk.Revit.DB.Material>(materialDoc, family.Material.Name);
                         if (mat != null)
                         {
                             CopyPasteOptions copyPasteOptions = new CopyPasteOptions();
