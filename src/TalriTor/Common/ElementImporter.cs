@@ -64,7 +64,7 @@ namespace TalriTor.Common
                         element.Id = rvtMat.Id.IntegerValue;
                     else
                     {
-                        var elementToTransfer = FindElementByName<T>(sourceDoc, element.Placeholder ?? element.Name) as Element;
+                        var elementToTransfer = FindElementByName<T>(sourceDoc, element.Placeholder ?? element.Name);
                         if (elementToTransfer != null)
                         {
                             var newElementId = CopyElement(sourceDoc, targetDoc, elementToTransfer.Id);
