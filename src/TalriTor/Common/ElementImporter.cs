@@ -59,9 +59,9 @@ namespace TalriTor.Common
             {
                 if (element.RvtFile == fileId)
                 {
-                    var rvtMat = FindElementByName<T>(targetDoc, element.Name);
-                    if (rvtMat != null)
-                        element.Id = rvtMat.Id.IntegerValue;
+                    var existingElement = FindElementByName<T>(targetDoc, element.Name);
+                    if (existingElement != null)
+                        element.Id = existingElement.Id.IntegerValue;
                     else
                     {
                         var elementToTransfer = FindElementByName<T>(sourceDoc, element.Placeholder ?? element.Name);
