@@ -497,7 +497,7 @@ namespace TalriTor.Common
                         throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrMaterialNotFound, material.Name));
 
                     progress.Increment(1);
-                    ElementId renderAppearanceElementId;
+                    ElementId copiedMaterialId;
                     if (material.Placeholder != null)
                     {
                         using (Transaction tr = new Transaction(materialDoc))
@@ -511,12 +511,12 @@ namespace TalriTor.Common
                             tr.Commit();
                         }
                     }
-                    renderAppearanceElementId = CopyElement(materialDoc, uiDoc, newMaterial.Id);                    
+                    copiedMaterialId = CopyElement(materialDoc, uiDoc, newMaterial.Id);                    
 
                     if (progress != null)
                         progress.CloseForm();
                     
-                    if (renderAppearanceElementId != ElementId.InvalidElementId)
+                    if (copiedMaterialId != ElementId.InvalidElementId)
                         ShowInfoDialog(LocalizedStrings.MsgCreatedMaterial, material.Name);
                 }
                 else
@@ -599,16 +599,16 @@ namespace TalriTor.Common
             {
                 if (rvtMat == null)
                 {
-                    ElementId renderAppearanceElementId = ElementId.InvalidElementId;
+                    ElementId newMaterialId = ElementId.InvalidElementId;
                     using (Transaction tr = new Transaction(targetDoc))
                     {
                         tr.Start("SolveRia - create material");
-                        renderAppearanceElementId = Autodesk.Revit.DB.Material.Create(targetDoc, material.Name);
+                        newMaterialId = Autodesk.Revit.DB.Material.Create(targetDoc, material.Name);
                         tr.Commit();
                     }
                     if (progress != null)
                         progress.Increment(1);
-                    rvtMat = targetDoc.GetElement(renderAppearanceElementId) as Autodesk.Revit.DB.Material;
+                    rvtMat = targetDoc.GetElement(newMaterialId) as Autodesk.Revit.DB.Material;
 
                     SetMaterialProperties(material, rvtMat, targetDoc, ref appearanceDoc, ref cutFillDoc, ref surfaceFillDoc, sandwichDoc);
                     if (progress != null)
