@@ -895,18 +895,18 @@ namespace TalriTor.Common
 
         private ElementId GetFillPattern(Document targetDoc, ref Document fillDoc, BaseRevitNameable pattern)
         {
-            var cutPattern = FindElementByName<FillPatternElement>(targetDoc, pattern.Name);
-            if (cutPattern == null)
+            var fillPattern = FindElementByName<FillPatternElement>(targetDoc, pattern.Name);
+            if (fillPattern == null)
             {
-                string matFile = pattern.GetFile();
-                if (!File.Exists(matFile))
-                    throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrProjectNotFound, matFile));
-                fillDoc = uiApp.Application.OpenDocumentFile(matFile);
-                cutPattern = FindElementByName<FillPatternElement>(fillDoc, pattern.Placeholder ?? pattern.Name);
-                if (cutPattern == null)
+                string patternFile = pattern.GetFile();
+                if (!File.Exists(patternFile))
+                    throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrProjectNotFound, patternFile));
+                fillDoc = uiApp.Application.OpenDocumentFile(patternFile);
+                fillPattern = FindElementByName<FillPatternElement>(fillDoc, pattern.Placeholder ?? pattern.Name);
+                if (fillPattern == null)
                     throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrFillNotFound, pattern.Name));
 
-                ICollection<ElementId> elements = new List<ElementId> { cutPattern.Id };
+                ICollection<ElementId> elements = new List<ElementId> { fillPattern.Id };
                 ICollection<ElementId> newElements = CopyElements(fillDoc, targetDoc, elements);
                 var newId = newElements.FirstOrDefault();
                 if (newId != ElementId.InvalidElementId && pattern.Placeholder != null && pattern.Placeholder != pattern.Name)
@@ -922,7 +922,7 @@ namespace TalriTor.Common
             }
             else
             {
-                return cutPattern.Id;
+                return fillPattern.Id;
             }
         }
 
