@@ -852,7 +852,7 @@ namespace TalriTor.Common
                 uses = uses.TrimEnd(',');
 
                 string urlProduct = $"{url}/Products/GetProduct/{id}";
-                dynamic res = Newtonsoft.Json.JsonConvert.DeserializeObject(GetResponse($"{url}/Products/GetProduct/{id}", token));
+                dynamic res = Newtonsoft.Json.JsonConvert.DeserializeObject(GetResponse(urlProduct, token));
 
                 var val = res.Categories;
 
