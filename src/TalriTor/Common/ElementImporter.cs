@@ -854,9 +854,7 @@ namespace TalriTor.Common
                 string urlProduct = $"{url}/Products/GetProduct/{id}";
                 dynamic res = Newtonsoft.Json.JsonConvert.DeserializeObject(GetResponse(urlProduct, token));
 
-                var val = res.Categories;
-
-                foreach (var category in val)
+                foreach (var category in res.Categories)
                 {
                     foreach (var param in category.Properties)
                     {
@@ -878,9 +876,7 @@ namespace TalriTor.Common
                 }
                 
             }
-            var filtered = kbsParams.GroupBy(x => x.Name).Select(g => g.First()).ToList();
-
-            return filtered;
+            return kbsParams.GroupBy(x => x.Name).Select(g => g.First()).ToList();
         }
 
         private string GetResponse(string url, string token)
