@@ -110,7 +110,7 @@ namespace TalriTor.Common
             }
         }
 
-        private void IsSandwichValid(Document tempDoc, CompoundStructure structure)
+        private void ValidateSandwich(Document tempDoc, CompoundStructure structure)
         {
             IDictionary<int, CompoundStructureError> errors;
             IDictionary<int, int> layerIdentifiers;
@@ -1119,7 +1119,7 @@ namespace TalriTor.Common
                 }
                 for (int i = 0; i < layers.Count; i++)
                     structure.SetParticipatesInWrapping(i, layers[i].IsWrapping);
-                IsSandwichValid(sandwichDoc, structure);
+                ValidateSandwich(sandwichDoc, structure);
 
                 ElementId newId;
                 switch (sandwich.SandwichType)

@@ -115,7 +115,7 @@ namespace TalriTor.Common
             }
         }
 
-        private void IsSandwichValid(Document tempDoc, CompoundStructure structure)
+        private void ValidateSandwich(Document tempDoc, CompoundStructure structure)
         {
             IDictionary<int, CompoundStructureError> structureErrors;
             IDictionary<int, int> subelementErrors;
