@@ -15,7 +15,6 @@ using TalriTor.Common.Failures;
 using Solveria.Common.Objects;
 using TalriTor.FamilyCatalog;
 using Layer = Solveria.Common.Objects.Layer;
-using Instance = Solveria.Addon.RevitAddon;
 using Material = Solveria.Common.Objects.Material;
 using Parameter = Autodesk.Revit.DB.Parameter;
 
@@ -353,7 +352,7 @@ namespace TalriTor.Common
         #region Detail
         public void GenerateDetail(UIApplication uiApp, Solveria.Catalogues.Objects.Detail detail)
         {
-            var newFamilyFile = Instance.Instance.RvtDir + detail.GetName() + ".rfa";
+            var newFamilyFile = RevitAddon.Instance.RvtDir + detail.GetName() + ".rfa";
 
             Document uiDoc = uiApp.ActiveUIDocument.Document;
             Document detailDoc = null;
@@ -1358,7 +1357,7 @@ namespace TalriTor.Common
 
         private void CleanTypeCatalogMess()
         {
-            var messy = Directory.EnumerateFiles(Instance.Instance.RfaDir).Where(x => !x.EndsWith(".rfa") && !x.EndsWith(".txt"));
+            var messy = Directory.EnumerateFiles(RevitAddon.Instance.RfaDir).Where(x => !x.EndsWith(".rfa") && !x.EndsWith(".txt"));
             foreach (var mess in messy)
             {
                 try
