@@ -394,8 +394,8 @@ namespace TalriTor.Common
                 {
                     tx.Start("SolveRia - Load Family");
                     Autodesk.Revit.DB.Family fam;
-                    var family_load_options = new DetailLoadOption(progress);
-                    var loaded = uiDoc.LoadFamily(newFamilyFile, family_load_options, out fam);
+                    var loadOptions = new DetailLoadOption(progress);
+                    var loaded = uiDoc.LoadFamily(newFamilyFile, loadOptions, out fam);
                     if (!loaded)
                     {
                         fam = FindFamilyByName(uiDoc, detail.GetName(), BuiltInCategory.OST_DetailComponents);
