@@ -76,8 +76,7 @@ namespace TalriTor.FamilyCatalog
             if (!System.IO.File.Exists(fileName))
                 throw new FileNotFoundException(LocalizedStrings.Get("ErrFileNotFound", fileName));
 
-            IEnumerable<string> dataLines = System.IO.File.ReadLines(fileName, Encoding.Default);
-            return dataLines;
+            return System.IO.File.ReadLines(fileName, Encoding.Default);
         }
 
 
