@@ -35,11 +35,11 @@ namespace TalriTor.Tools.Project.WindowSill
 
         public static void Toogle(Document doc)
         {
-            bool dimm = !Properties.Settings.Default.WindowSill;
-            Properties.Settings.Default.WindowSill = dimm;
+            bool state = !Properties.Settings.Default.WindowSill;
+            Properties.Settings.Default.WindowSill = state;
             Properties.Settings.Default.Save();
 
-            if(dimm)
+            if(state)
             {
                 toogleBtn.LargeImage =  Utils.ConvertFromImage(Properties.Resources.win_sill_on);
                 if (!doc.IsFamilyDocument && doc.ActiveView.ViewType == ViewType.FloorPlan)
