@@ -49,9 +49,9 @@ namespace TalriTor.LayersTag {
                     UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), floors, Element.GetChangeTypeElementAddition());
                     UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), floors, Element.GetChangeTypeGeometry());
 
-                    ElementCategoryFilter cellings = new ElementCategoryFilter(BuiltInCategory.OST_Ceilings);
-                    UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), cellings, Element.GetChangeTypeElementAddition());
-                    UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), cellings, Element.GetChangeTypeGeometry());
+                    ElementCategoryFilter ceilings = new ElementCategoryFilter(BuiltInCategory.OST_Ceilings);
+                    UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), ceilings, Element.GetChangeTypeElementAddition());
+                    UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), ceilings, Element.GetChangeTypeGeometry());
 
                     ElementCategoryFilter roofTypes = new ElementCategoryFilter(BuiltInCategory.OST_Roofs);
                     UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), roofTypes, Element.GetChangeTypeElementAddition());
