@@ -53,9 +53,9 @@ namespace TalriTor.LayersTag {
                     UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), ceilings, Element.GetChangeTypeElementAddition());
                     UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), ceilings, Element.GetChangeTypeGeometry());
 
-                    ElementCategoryFilter roofTypes = new ElementCategoryFilter(BuiltInCategory.OST_Roofs);
-                    UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), roofTypes, Element.GetChangeTypeElementAddition());
-                    UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), roofTypes, Element.GetChangeTypeGeometry());
+                    ElementCategoryFilter roofs = new ElementCategoryFilter(BuiltInCategory.OST_Roofs);
+                    UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), roofs, Element.GetChangeTypeElementAddition());
+                    UpdaterRegistry.AddTrigger(structUpdater.GetUpdaterId(), roofs, Element.GetChangeTypeGeometry());
                 }
                 else {
                     UpdaterRegistry.SetIsUpdaterOptional(structUpdater.GetUpdaterId(), true);
