@@ -98,14 +98,14 @@ namespace TalriTor.LayersTag {
 
                     var catWall = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
                     var catFloors = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
-                    var catFloorAndCeiling = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Ceilings);
-                    var catRoofType = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Roofs);
+                    var catCeilings = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Ceilings);
+                    var catRoofs = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Roofs);
 
                     CategorySet catSet = app.Create.NewCategorySet();
                     catSet.Insert(catWall);
                     catSet.Insert(catFloors);
-                    catSet.Insert(catFloorAndCeiling);
-                    catSet.Insert(catRoofType);
+                    catSet.Insert(catCeilings);
+                    catSet.Insert(catRoofs);
 
                     Binding binding = app.Create.NewTypeBinding(catSet);
 
