@@ -46,7 +46,7 @@ namespace TalriTor.Cadastre
             if (parsed == null)
                 return false;
 
-            int configForSum = 0;
+            int itemCount = 0;
             //Get true north angle
             ProjectPosition pp = doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero);
 
@@ -64,23 +64,23 @@ namespace TalriTor.Cadastre
 
                 
 
-                Dictionary<string, ElementId> textTypes = new Dictionary<string, ElementId>(); 
+                Dictionary<string, ElementId> styleIds = new Dictionary<string, ElementId>(); 
                 foreach (var group in parsed.Groups)
                 {
                     string key = GetTextStyleKey(group);
-                    if(!string.IsNullOrEmpty(key) && !textTypes.ContainsKey(key))
+                    if(!string.IsNullOrEmpty(key) && !styleIds.ContainsKey(key))
                     {
                         var styleElementId = CreateTextStyle(doc, key, group.FontSize, group.FontName, group.Color, group.IsBold, group.IsItalic);
-                        textTypes.Add(key, styleElementId);
+                        styleIds.Add(key, styleElementId);
                     }
                     
-                    if (!String.IsNullOrEmpty(group.LineStyle)&&!textTypes.ContainsKey(group.LineStyle))
+                    if (!String.IsNullOrEmpty(group.LineStyle)&&!styleIds.ContainsKey(group.LineStyle))
                     {
                         var lineStyleId = CreateLineStyle(doc,group.LineStyle,group.Color,group.Pen);
-                        textTypes.Add(group.LineStyle, lineStyleId);
+                        styleIds.Add(group.LineStyle, lineStyleId);
                     }
                     
-                    configForSum += group.Paths.Count + group.Labels.Count;
+                    itemCount += group.Paths.Count + group.Labels.Count;
                 }
 
                 Objects.Point origin = parsed.GetOrigin();
@@ -90,7 +90,7 @@ namespace TalriTor.Cadastre
                     origin.Y -= transformPoint.Y;
                 }
 
-                progressForm = App.mainApp.GetProgress(LocalizedStrings.MsgMapZoneCreating + "...", configForSum);
+                progressForm = App.mainApp.GetProgress(LocalizedStrings.MsgMapZoneCreating + "...", itemCount);
                 view = CreateViewLevel("BT_" + LocalizedStrings.Layout, 0, ViewFamily.FloorPlan, 200);
                 double elevation = view.GenLevel.ProjectElevation;
 
@@ -101,12 +101,12 @@ namespace TalriTor.Cadastre
 
                     Element textTypeElement = null;
                     string textStyleKey = GetTextStyleKey(group);
-                    if (textStyleKey != "" && textTypes.ContainsKey(textStyleKey))
-                        textTypeElement = doc.GetElement(textTypes[textStyleKey]);
+                    if (textStyleKey != "" && styleIds.ContainsKey(textStyleKey))
+                        textTypeElement = doc.GetElement(styleIds[textStyleKey]);
 
                     ElementId lineStyle = null;
-                    if (group.LineStyle != null && textTypes.ContainsKey(group.LineStyle))
-                        lineStyle = textTypes[group.LineStyle];
+                    if (group.LineStyle != null && styleIds.ContainsKey(group.LineStyle))
+                        lineStyle = styleIds[group.LineStyle];
 
                     GeneratePaths(trans, origin, view, elevation, createdList, group, lineStyle);
 
@@ -130,12 +130,12 @@ namespace TalriTor.Cadastre
         }
 
         // crtanje linija
-        private void GeneratePaths(Transform tranformation, Objects.Point svgOrigin, View view,double elevation, ICollection<ElementId> elements, Group group, ElementId lineStyle)
+        private void GeneratePaths(Transform transformation, Objects.Point svgOrigin, View view,double elevation, ICollection<ElementId> elements, Group group, ElementId lineStyle)
         {
             foreach (Path path in group.Paths)
             {
                 IEnumerable<Objects.Point> points = path.GetPoints();
-                CreatePolyline(path, svgOrigin, tranformation, lineStyle, view, elements, elevation);
+                CreatePolyline(path, svgOrigin, transformation, lineStyle, view, elements, elevation);
                 
                 List<Path> subpaths = path.GetSubPaths().ToList();
                 if (subpaths.Count > 0)
@@ -145,7 +145,7 @@ namespace TalriTor.Cadastre
                         IEnumerable<Objects.Point> pointsSubpath = subpath.GetPoints();
                         if (!AreSame(pointsSubpath, points))
                         {
-                            CreatePolyline(subpath, svgOrigin, tranformation, lineStyle, view, elements, elevation);
+                            CreatePolyline(subpath, svgOrigin, transformation, lineStyle, view, elements, elevation);
                         }                        
                     }
                 }
@@ -176,8 +176,7 @@ namespace TalriTor.Cadastre
             {
                 XYZ translation = ConvertToXyz(label.X, label.Y, svgOrigin, elevation);
 
-                string transformLable = label.Transform;
-                double angle = GetRotation(transformLable) / 360.0 * 2.0 * 3.1415926;
+                double angle = GetRotation(label.Transform) / 360.0 * 2.0 * 3.1415926;
                 translation = transformation.OfPoint(translation);
 
                 ElementId textStyleId = textStyleEl != null ? textStyleEl.Id : null;
@@ -241,15 +240,14 @@ namespace TalriTor.Cadastre
 
                 if (fs == null)
                 {                                        
-                    string exeAssemblyLocation = System.IO.Path.GetFullPath(System.IO.Path.Combine(Assembly.GetExecutingAssembly().Location, @"..\..\Resources\MapSymbols"));
-                    string symbolsFolder = exeAssemblyLocation;
-                    exeAssemblyLocation = System.IO.Path.Combine(exeAssemblyLocation, use.SymbolId.Trim(new char[] { '#' }))+".rfa";
+                    string symbolPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Assembly.GetExecutingAssembly().Location, @"..\..\Resources\MapSymbols"));
+                    string symbolsFolder = symbolPath;
+                    symbolPath = System.IO.Path.Combine(symbolPath, use.SymbolId.Trim(new char[] { '#' }))+".rfa";
 
-                    if (IsInsideFolder(exeAssemblyLocation, symbolsFolder) && System.IO.File.Exists(exeAssemblyLocation))
+                    if (IsInsideFolder(symbolPath, symbolsFolder) && System.IO.File.Exists(symbolPath))
                     {
                         Document doc = app.ActiveUIDocument.Document;
-                        var fload = new TalriTor.Common.FamilyLoadOption();
-                        doc.LoadFamilySymbol(exeAssemblyLocation, use.SymbolId.Trim(new char[] { '#' }), out fs);
+                        doc.LoadFamilySymbol(symbolPath, use.SymbolId.Trim(new char[] { '#' }), out fs);
                     }
                     if (fs == null)
                     {
@@ -265,7 +263,6 @@ namespace TalriTor.Cadastre
                 using (SubTransaction t = new SubTransaction(doc))
                 {
                     t.Start();
-                    Autodesk.Revit.Creation.Application App = app.Application.Create;
                     var res = doc.Create.NewFamilyInstance(position, fs, view);
 
                     if(res!=null)
@@ -290,14 +287,13 @@ namespace TalriTor.Cadastre
             }
         }
 
-        private FamilySymbol GetRvtFamilySymbol(string v, Document document)
+        private FamilySymbol GetRvtFamilySymbol(string symbolName, Document document)
         {
-            FamilySymbol fs = new FilteredElementCollector(doc)
+            return new FilteredElementCollector(doc)
                 .OfClass(typeof(FamilySymbol))
                 .OfCategory(BuiltInCategory.OST_DetailComponents)
-                .Where(x => x.Name == v)
+                .Where(x => x.Name == symbolName)
                 .FirstOrDefault() as FamilySymbol;
-            return fs;
         }
 
         private bool AreSame(IEnumerable<Objects.Point> pointsSubpath, IEnumerable<Objects.Point> points)
@@ -319,7 +315,7 @@ namespace TalriTor.Cadastre
                 return false;
         }
 
-        private void CreatePolyline(Path path, Objects.Point svgOrigin, Transform tranformation, ElementId lineStyle, View view, ICollection<ElementId> elements,
+        private void CreatePolyline(Path path, Objects.Point svgOrigin, Transform transformation, ElementId lineStyle, View view, ICollection<ElementId> elements,
             double elevation = 0)
         {
             XYZ f = XYZ.Zero;
@@ -341,8 +337,8 @@ namespace TalriTor.Cadastre
                 {
                     ModelLine line = ModelDetailLine(
                         doc,
-                        tranformation.OfPoint(p),
-                        tranformation.OfPoint(s),
+                        transformation.OfPoint(p),
+                        transformation.OfPoint(s),
                         lineStyle,
                         view);
                     
@@ -357,8 +353,8 @@ namespace TalriTor.Cadastre
             {
                 ModelLine line = ModelDetailLine(
                     doc,
-                    tranformation.OfPoint(s),
-                    tranformation.OfPoint(f),
+                    transformation.OfPoint(s),
+                    transformation.OfPoint(f),
                     lineStyle,
                     view);
 
@@ -370,11 +366,11 @@ namespace TalriTor.Cadastre
 
         private int GetRvtColor(string rgb)
         {
-            string[] rgbSplited = rgb.Split(new char[] { ',' });
-            if(rgbSplited.Count()!=3)
+            string[] rgbParts = rgb.Split(new char[] { ',' });
+            if(rgbParts.Count()!=3)
                 return 0;
 
-            return System.Drawing.ColorTranslator.ToWin32(System.Drawing.Color.FromArgb(Convert.ToByte(rgbSplited[0]), Convert.ToByte(rgbSplited[1]), Convert.ToByte(rgbSplited[2])));
+            return System.Drawing.ColorTranslator.ToWin32(System.Drawing.Color.FromArgb(Convert.ToByte(rgbParts[0]), Convert.ToByte(rgbParts[1]), Convert.ToByte(rgbParts[2])));
         }
 
         private ElementId CreateLineStyle(Document doc, string name, string color="0,0,0" ,int pen=1)
@@ -413,19 +409,19 @@ namespace TalriTor.Cadastre
                 t.Start();
                 TextNoteType newTextNoteType = (TextNoteType)(e as ElementType).Duplicate(name);
 
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006304)).Set(GetRvtColor(color));//COLOR
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006327)).Set(1.0);//LINE WEIHG
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006300)).Set(fontName); // font
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006312)).Set(Convert.ToInt16(italic)); //ISTALIC
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006501)).Set(Solveria.Common.Utils.CovertToInches(2)); // MIN_LINE_LENGTH_IN_TEXT
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006313)).Set(0); //BACK GROUND;  ANDSOLID 1
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006314)).Set(0); //SHOW BORDER
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006315)).Set(ElementId.InvalidElementId); //LEADER_ARROWHEAD
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006303)).Set(1); //TEXT_FONT_WEIGHT
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006311)).Set(Convert.ToInt16(bold)); //ISBOLD
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006326)).Set(Solveria.Common.Utils.CovertToInches(12)/100.0); //TEXT_SIZE
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1006301)).Set(Solveria.Common.Utils.CovertToInches(height)); //TEXT_HEIGHT
-                newTextNoteType.get_Parameter((BuiltInParameter)(-1150213)).Set(0); //SWITCH_BACKGROUND
+                newTextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).Set(GetRvtColor(color));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(1.0);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(fontName);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_ITALIC).Set(Convert.ToInt16(italic));
+                newTextNoteType.get_Parameter(BuiltInParameter.LEADER_OFFSET_SHEET).Set(Solveria.Common.Utils.CovertToInches(2));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_UNDERLINE).Set(0);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BACKGROUND).Set(0);
+                newTextNoteType.get_Parameter(BuiltInParameter.LEADER_ARROWHEAD).Set(ElementId.InvalidElementId);
+                newTextNoteType.get_Parameter(BuiltInParameter.LINE_PEN).Set(1);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).Set(Convert.ToInt16(bold));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_TAB_SIZE).Set(Solveria.Common.Utils.CovertToInches(12)/100.0);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(Solveria.Common.Utils.CovertToInches(height));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BOX_VISIBILITY).Set(0);
 
 
                 t.Commit();
@@ -520,7 +516,7 @@ namespace TalriTor.Cadastre
             viewPlan.Name = name;
             viewPlan.Scale = scale;
             viewPlan.ViewTemplateId = ElementId.InvalidElementId;
-            viewPlan.SetCategoryHidden(doc.Settings.Categories.get_Item((BuiltInCategory)(-2000535)).Id, false);
+            viewPlan.SetCategoryHidden(doc.Settings.Categories.get_Item(BuiltInCategory.OST_Elev).Id, false);
             return viewPlan;
         }
 
@@ -566,30 +562,30 @@ namespace TalriTor.Cadastre
             // apply true north transformation
             ProjectPosition pp = doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero);
             double trueNorthAngle = pp.Angle;
-            Transform trans0 = Transform.CreateRotation(XYZ.BasisZ, -trueNorthAngle);
+            Transform northRotation = Transform.CreateRotation(XYZ.BasisZ, -trueNorthAngle);
 
             XYZ placement = ConvertToXyz(trans.X, trans.Y, origin, elevation);
 
-            var transleteXYZ = trans0.OfPoint(placement);
+            var location = northRotation.OfPoint(placement);
 
             ImageTypeOptions options = new ImageTypeOptions(imagePath, false, ImageTypeSource.Link);
             ImageType type = ImageType.Create(doc, options);
-            ImagePlacementOptions placementOptions = new ImagePlacementOptions() { Location = transleteXYZ};
+            ImagePlacementOptions placementOptions = new ImagePlacementOptions() { Location = location};
 
-            ImageInstance image1 = ImageInstance.Create(doc, view, type.Id, placementOptions);
+            ImageInstance imageInstance = ImageInstance.Create(doc, view, type.Id, placementOptions);
 
-            if (image1 != null)
+            if (imageInstance != null)
             {
-                image1.get_Parameter(BuiltInParameter.RASTER_SHEETWIDTH).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Width*sx)));
-                image1.get_Parameter(BuiltInParameter.RASTER_SHEETHEIGHT).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Height*sy)));
+                imageInstance.get_Parameter(BuiltInParameter.RASTER_SHEETWIDTH).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Width*sx)));
+                imageInstance.get_Parameter(BuiltInParameter.RASTER_SHEETHEIGHT).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Height*sy)));
 
 
                 if (Math.Abs(rotation) > 0)
                 {
-                    var point1 = transleteXYZ;
+                    var point1 = location;
                     var point2 = new XYZ(point1.X, point1.Y, point1.Z + 10);
                     Line axis = Line.CreateBound(point1, point2);
-                    image1.Location.Rotate(axis, -rotation);
+                    imageInstance.Location.Rotate(axis, -rotation);
                 }
 
             }

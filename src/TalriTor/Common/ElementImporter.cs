@@ -15,7 +15,6 @@ using TalriTor.Common.Failures;
 using Solveria.Common.Objects;
 using TalriTor.FamilyCatalog;
 using Layer = Solveria.Common.Objects.Layer;
-using Instance = Solveria.Addon.RevitAddon;
 using Material = Solveria.Common.Objects.Material;
 using Parameter = Autodesk.Revit.DB.Parameter;
 
@@ -59,12 +58,12 @@ namespace TalriTor.Common
             {
                 if (element.RvtFile == fileId)
                 {
-                    var rvtMat = FindElementByName<T>(targetDoc, element.Name);
-                    if (rvtMat != null)
-                        element.Id = rvtMat.Id.IntegerValue;
+                    var existingElement = FindElementByName<T>(targetDoc, element.Name);
+                    if (existingElement != null)
+                        element.Id = existingElement.Id.IntegerValue;
                     else
                     {
-                        var elementToTransfer = FindElementByName<T>(sourceDoc, element.Placeholder ?? element.Name) as Element;
+                        var elementToTransfer = FindElementByName<T>(sourceDoc, element.Placeholder ?? element.Name);
                         if (elementToTransfer != null)
                         {
                             var newElementId = CopyElement(sourceDoc, targetDoc, elementToTransfer.Id);
@@ -110,7 +109,7 @@ namespace TalriTor.Common
             }
         }
 
-        private void IsSandwichValid(Document tempDoc, CompoundStructure structure)
+        private void ValidateSandwich(Document tempDoc, CompoundStructure structure)
         {
             IDictionary<int, CompoundStructureError> errors;
             IDictionary<int, int> layerIdentifiers;
@@ -353,7 +352,7 @@ namespace TalriTor.Common
         #region Detail
         public void GenerateDetail(UIApplication uiApp, Solveria.Catalogues.Objects.Detail detail)
         {
-            var newFamiliyInFile = Instance.Instance.RvtDir + detail.GetName() + ".rfa";
+            var newFamilyFile = RevitAddon.Instance.RvtDir + detail.GetName() + ".rfa";
 
             Document uiDoc = uiApp.ActiveUIDocument.Document;
             Document detailDoc = null;
@@ -384,7 +383,7 @@ namespace TalriTor.Common
                     detailDoc.Import(detail.GetFile(), dwg, floorView, out elId);
                     tr.Commit();
                 }
-                detailDoc.SaveAs(newFamiliyInFile);
+                detailDoc.SaveAs(newFamilyFile);
                 progress.Increment(1);
                 detailDoc.Close(false);
                 detailDoc = null;
@@ -395,8 +394,8 @@ namespace TalriTor.Common
                 {
                     tx.Start("SolveRia - Load Family");
                     Autodesk.Revit.DB.Family fam;
-                    var family_load_options = new DetailLoadOption(progress);
-                    var loaded = uiDoc.LoadFamily(newFamiliyInFile, family_load_options, out fam);
+                    var loadOptions = new DetailLoadOption(progress);
+                    var loaded = uiDoc.LoadFamily(newFamilyFile, loadOptions, out fam);
                     if (!loaded)
                     {
                         fam = FindFamilyByName(uiDoc, detail.GetName(), BuiltInCategory.OST_DetailComponents);
@@ -468,7 +467,7 @@ namespace TalriTor.Common
                 }
                 try
                 {
-                    System.IO.File.Delete(newFamiliyInFile);
+                    System.IO.File.Delete(newFamilyFile);
                 }
                 catch
                 { }
@@ -497,7 +496,7 @@ namespace TalriTor.Common
                         throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrMaterialNotFound, material.Name));
 
                     progress.Increment(1);
-                    ElementId renderAppearanceElementId;
+                    ElementId copiedMaterialId;
                     if (material.Placeholder != null)
                     {
                         using (Transaction tr = new Transaction(materialDoc))
@@ -511,12 +510,12 @@ namespace TalriTor.Common
                             tr.Commit();
                         }
                     }
-                    renderAppearanceElementId = CopyElement(materialDoc, uiDoc, newMaterial.Id);                    
+                    copiedMaterialId = CopyElement(materialDoc, uiDoc, newMaterial.Id);                    
 
                     if (progress != null)
                         progress.CloseForm();
                     
-                    if (renderAppearanceElementId != ElementId.InvalidElementId)
+                    if (copiedMaterialId != ElementId.InvalidElementId)
                         ShowInfoDialog(LocalizedStrings.MsgCreatedMaterial, material.Name);
                 }
                 else
@@ -599,16 +598,16 @@ namespace TalriTor.Common
             {
                 if (rvtMat == null)
                 {
-                    ElementId renderAppearanceElementId = ElementId.InvalidElementId;
+                    ElementId newMaterialId = ElementId.InvalidElementId;
                     using (Transaction tr = new Transaction(targetDoc))
                     {
                         tr.Start("SolveRia - create material");
-                        renderAppearanceElementId = Autodesk.Revit.DB.Material.Create(targetDoc, material.Name);
+                        newMaterialId = Autodesk.Revit.DB.Material.Create(targetDoc, material.Name);
                         tr.Commit();
                     }
                     if (progress != null)
                         progress.Increment(1);
-                    rvtMat = targetDoc.GetElement(renderAppearanceElementId) as Autodesk.Revit.DB.Material;
+                    rvtMat = targetDoc.GetElement(newMaterialId) as Autodesk.Revit.DB.Material;
 
                     SetMaterialProperties(material, rvtMat, targetDoc, ref appearanceDoc, ref cutFillDoc, ref surfaceFillDoc, sandwichDoc);
                     if (progress != null)
@@ -701,13 +700,13 @@ namespace TalriTor.Common
                     cutFillId = GetFillPattern(targetDoc, ref cutFillDoc, material.CutPattern);
             }
 
-            ElementId surfaceFillIt = ElementId.InvalidElementId;
+            ElementId surfaceFillId = ElementId.InvalidElementId;
             if (material.SurfacePattern != null)
             {
                 if (material.SurfacePattern.Id > 0)
-                    surfaceFillIt = new ElementId(material.SurfacePattern.Id);
+                    surfaceFillId = new ElementId(material.SurfacePattern.Id);
                 else
-                    surfaceFillIt = GetFillPattern(targetDoc, ref surfaceFillDoc, material.SurfacePattern);
+                    surfaceFillId = GetFillPattern(targetDoc, ref surfaceFillDoc, material.SurfacePattern);
             }
 
             PropertySetElement thermalProperties = material.ThermalProperties != null ? GetThermalProperties(targetDoc, material.ThermalProperties, material) : null;
@@ -739,8 +738,8 @@ namespace TalriTor.Common
                     importedMaterial.AppearanceAssetId = appearanceAssetId;
                 if (cutFillId != ElementId.InvalidElementId)
                     importedMaterial.CutForegroundPatternId = cutFillId;
-                if (surfaceFillIt != ElementId.InvalidElementId)
-                    importedMaterial.SurfaceForegroundPatternId = surfaceFillIt;
+                if (surfaceFillId != ElementId.InvalidElementId)
+                    importedMaterial.SurfaceForegroundPatternId = surfaceFillId;
                 if (thermalProperties != null)
                     importedMaterial.SetMaterialAspectByPropertySet(MaterialAspect.Thermal, thermalProperties.Id);
                 if (structuralProperties != null)
@@ -852,11 +851,9 @@ namespace TalriTor.Common
                 uses = uses.TrimEnd(',');
 
                 string urlProduct = $"{url}/Products/GetProduct/{id}";
-                dynamic res = Newtonsoft.Json.JsonConvert.DeserializeObject(GetResponse($"{url}/Products/GetProduct/{id}", token));
+                dynamic res = Newtonsoft.Json.JsonConvert.DeserializeObject(GetResponse(urlProduct, token));
 
-                var val = res.Categories;
-
-                foreach (var category in val)
+                foreach (var category in res.Categories)
                 {
                     foreach (var param in category.Properties)
                     {
@@ -878,9 +875,7 @@ namespace TalriTor.Common
                 }
                 
             }
-            var filtered = kbsParams.GroupBy(x => x.Name).Select(g => g.First()).ToList();
-
-            return filtered;
+            return kbsParams.GroupBy(x => x.Name).Select(g => g.First()).ToList();
         }
 
         private string GetResponse(string url, string token)
@@ -895,18 +890,18 @@ namespace TalriTor.Common
 
         private ElementId GetFillPattern(Document targetDoc, ref Document fillDoc, BaseRevitNameable pattern)
         {
-            var cutPattern = FindElementByName<FillPatternElement>(targetDoc, pattern.Name);
-            if (cutPattern == null)
+            var fillPattern = FindElementByName<FillPatternElement>(targetDoc, pattern.Name);
+            if (fillPattern == null)
             {
-                string matFile = pattern.GetFile();
-                if (!File.Exists(matFile))
-                    throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrProjectNotFound, matFile));
-                fillDoc = uiApp.Application.OpenDocumentFile(matFile);
-                cutPattern = FindElementByName<FillPatternElement>(fillDoc, pattern.Placeholder ?? pattern.Name);
-                if (cutPattern == null)
+                string patternFile = pattern.GetFile();
+                if (!File.Exists(patternFile))
+                    throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrProjectNotFound, patternFile));
+                fillDoc = uiApp.Application.OpenDocumentFile(patternFile);
+                fillPattern = FindElementByName<FillPatternElement>(fillDoc, pattern.Placeholder ?? pattern.Name);
+                if (fillPattern == null)
                     throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrFillNotFound, pattern.Name));
 
-                ICollection<ElementId> elements = new List<ElementId> { cutPattern.Id };
+                ICollection<ElementId> elements = new List<ElementId> { fillPattern.Id };
                 ICollection<ElementId> newElements = CopyElements(fillDoc, targetDoc, elements);
                 var newId = newElements.FirstOrDefault();
                 if (newId != ElementId.InvalidElementId && pattern.Placeholder != null && pattern.Placeholder != pattern.Name)
@@ -922,7 +917,7 @@ namespace TalriTor.Common
             }
             else
             {
-                return cutPattern.Id;
+                return fillPattern.Id;
             }
         }
 
@@ -1123,7 +1118,7 @@ namespace TalriTor.Common
                 }
                 for (int i = 0; i < layers.Count; i++)
                     structure.SetParticipatesInWrapping(i, layers[i].IsWrapping);
-                IsSandwichValid(sandwichDoc, structure);
+                ValidateSandwich(sandwichDoc, structure);
 
                 ElementId newId;
                 switch (sandwich.SandwichType)
@@ -1220,7 +1215,7 @@ namespace TalriTor.Common
                             throw new Exception(string.Format("{0}:\n {1}", LocalizedStrings.ErrProjectNotFound, family.Material.GetFile()));
                         materialDoc = uiApp.Application.OpenDocumentFile(family.Material.GetFile());
                         Autodesk.Revit.DB.Material mat;
-                        mat = mat = FindElementByName<Autodesk.Revit.DB.Material>(materialDoc, family.Material.Name);
+                        mat = FindElementByName<Autodesk.Revit.DB.Material>(materialDoc, family.Material.Name);
                         if (mat != null)
                         {
                             CopyPasteOptions copyPasteOptions = new CopyPasteOptions();
@@ -1356,13 +1351,13 @@ namespace TalriTor.Common
 
         private bool HasNoInstances(FamilySymbol symbol, Document doc)
         {
-            var istances = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(x => x.Symbol.Family.Name == symbol.Family.Name && x.Symbol.Name == symbol.Name);
-            return istances == null || istances.Count() == 0;
+            var instances = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(x => x.Symbol.Family.Name == symbol.Family.Name && x.Symbol.Name == symbol.Name);
+            return instances == null || instances.Count() == 0;
         }
 
         private void CleanTypeCatalogMess()
         {
-            var messy = Directory.EnumerateFiles(Instance.Instance.RfaDir).Where(x => !x.EndsWith(".rfa") && !x.EndsWith(".txt"));
+            var messy = Directory.EnumerateFiles(RevitAddon.Instance.RfaDir).Where(x => !x.EndsWith(".rfa") && !x.EndsWith(".txt"));
             foreach (var mess in messy)
             {
                 try

@@ -9,7 +9,7 @@ namespace TalriTor.LayersTag
 {
     class TagHandler
     {
-        private const string UNITS_SUFIX = " mm";
+        private const string UNITS_SUFFIX = " mm";
         private const string PARAM_NAME_PREFIX = "layer_";
         private const int MAX_TAG_LAYERS = 10;
 
@@ -58,7 +58,7 @@ namespace TalriTor.LayersTag
             {
                 tx.Start("SolveRia - Creating layers tag");
 
-                // Initial update SET tag paramateres
+                // Initial update: set the tag parameters
                 CompoundStructure structure = hostObj.GetCompoundStructure();
                 if (structure == null)
                 {
@@ -70,15 +70,15 @@ namespace TalriTor.LayersTag
                 int strMaxLen = 0;
                 foreach (CompoundStructureLayer layer in layers)
                 {
-                    int layerLenght;
+                    int layerLength;
                     Element material = document.GetElement(layer.MaterialId);
                     if(material == null)
-                        layerLenght = byCategory.Length;
+                        layerLength = byCategory.Length;
                     else
-                        layerLenght = material.Name.Length;
-                    if (strMaxLen < layerLenght)
+                        layerLength = material.Name.Length;
+                    if (strMaxLen < layerLength)
                     {
-                        strMaxLen = layerLenght;
+                        strMaxLen = layerLength;
                     }
                 }
 
@@ -91,11 +91,11 @@ namespace TalriTor.LayersTag
                         Element layerMat = document.GetElement(layers[j].MaterialId);
                         if (layerMat == null)
                         {
-                            param.Set($"{byCategory.PadRight(strMaxLen) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS)}");
+                            param.Set($"{byCategory.PadRight(strMaxLen) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)}");
                         }
                         else
                         {
-                            param.Set($"{ layerMat.Name.PadRight(strMaxLen) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS) }");
+                            param.Set($"{ layerMat.Name.PadRight(strMaxLen) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS) }");
                         }
                     }
                     i--;
@@ -104,11 +104,11 @@ namespace TalriTor.LayersTag
                 FamilySymbol type = null;
                 FilteredElementCollector col = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_MultiCategoryTags);
                 string layerCount = layers.Count < MAX_TAG_LAYERS ? "0" + layers.Count.ToString() : layers.Count.ToString();
-                foreach (Element element1 in col)
+                foreach (Element candidate in col)
                 {
-                    if (element1.Name.StartsWith(layerCount))
+                    if (candidate.Name.StartsWith(layerCount))
                     {
-                        type = element1 as FamilySymbol;
+                        type = candidate as FamilySymbol;
                         if (type != null)
                         {
                             break;
@@ -151,11 +151,11 @@ namespace TalriTor.LayersTag
 
             FilteredElementCollector filteredTypeCol = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_MultiCategoryTags).OfClass(typeof(FamilySymbol));
             FamilySymbol type = null;
-            foreach (Element element1 in filteredTypeCol)
+            foreach (Element candidate in filteredTypeCol)
             {
-                if (element1.Name.Contains(layerCountDesc))
+                if (candidate.Name.Contains(layerCountDesc))
                 {
-                    type = element1 as FamilySymbol;
+                    type = candidate as FamilySymbol;
                     if (type != null)
                     {
                         break;
@@ -166,9 +166,9 @@ namespace TalriTor.LayersTag
             if (type != null)
             {
                 FilteredElementCollector filteredCol = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_MultiCategoryTags).OfClass(typeof(IndependentTag));
-                foreach (Element element1 in filteredCol)
+                foreach (Element tagElement in filteredCol)
                 {
-                    if (element1 is IndependentTag tag)
+                    if (tagElement is IndependentTag tag)
                     {
                         if (tag.GetTaggedLocalElementIds().Contains(element.Id))
                         {
@@ -223,15 +223,15 @@ namespace TalriTor.LayersTag
                 int layersMaxNameLength = 0;
                 foreach (CompoundStructureLayer layer in layers)
                 {
-                    int layerLenght;
+                    int layerLength;
                     Element material = document.GetElement(layer.MaterialId);
                     if (material == null)
-                        layerLenght = byCategory.Length;
+                        layerLength = byCategory.Length;
                     else
-                        layerLenght = material.Name.Length;
-                    if (layersMaxNameLength < layerLenght)
+                        layerLength = material.Name.Length;
+                    if (layersMaxNameLength < layerLength)
                     {
-                        layersMaxNameLength = layerLenght;
+                        layersMaxNameLength = layerLength;
                     }
                 }
 
@@ -245,11 +245,11 @@ namespace TalriTor.LayersTag
                         Element layerMat = document.GetElement(layers[j].MaterialId);
                         if (layerMat == null)
                         {
-                            param.Set($"{byCategory.PadRight(layersMaxNameLength) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS)}");
+                            param.Set($"{byCategory.PadRight(layersMaxNameLength) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS)}");
                         }
                         else
                         {
-                            param.Set($"{ layerMat.Name.PadRight(layersMaxNameLength) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFIX).PadLeft(MAX_TAG_LAYERS) }");
+                            param.Set($"{ layerMat.Name.PadRight(layersMaxNameLength) + (Utils.ConvertToMillimeters(layers[j].Width).ToString() + UNITS_SUFFIX).PadLeft(MAX_TAG_LAYERS) }");
                         }                        
                     }
                     i--;
