@@ -268,11 +268,11 @@ namespace MelroBex
 
         public void Dispose()
         {
-            this.DoDisponse();
+            this.DoDispose();
             GC.SuppressFinalize(this);
         }
 
-        protected virtual void DoDisponse()
+        protected virtual void DoDispose()
         {
             foreach (AddonHandlerBase h in this.handlers)
             {

@@ -504,9 +504,9 @@ namespace Solveria.Addon
       return this.progressWindow.ProgressForm;
     }
 
-    protected override void DoDisponse()
+    protected override void DoDispose()
     {
-      base.DoDisponse();
+      base.DoDispose();
 
       Solveria.Common.RevitEvent.Self.Shutdown();
     }
