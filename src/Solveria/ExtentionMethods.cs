@@ -62,7 +62,7 @@ namespace Solveria
 
         public static double BT_NetArea(this Element hostObject)
         {
-            return Utils.CovertToM2(hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble());
+            return Utils.ConvertToM2(hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble());
         }
 
 
@@ -75,7 +75,7 @@ namespace Solveria
             double area = 0;
             area = hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
             double vol = hostObject.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble();
-            double[] result = { Utils.CovertToM2(area), Utils.CovertToM3(vol) };
+            double[] result = { Utils.ConvertToM2(area), Utils.ConvertToM3(vol) };
 
             if (ids.Count > 0)
             {
@@ -102,7 +102,7 @@ namespace Solveria
                             }
                         }
                     }
-                    double gross_area = Utils.CovertToM2(outline);
+                    double gross_area = Utils.ConvertToM2(outline);
                     double thick = hostObject.BT_Thickness();
                     result = new double[] { gross_area, gross_area * thick };
                 }
@@ -134,7 +134,7 @@ namespace Solveria
 
         public static double BT_NetVolume(this Element hostObject)
         {
-            return Utils.CovertToM3(hostObject.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble());
+            return Utils.ConvertToM3(hostObject.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble());
         }
 
         public static Curve FlattenCurveToElevation(Curve curve, double elevation)
@@ -216,7 +216,7 @@ namespace Solveria
         {
             if (isArea(par))
             {
-                return Utils.CovertToM2(par.AsDouble());
+                return Utils.ConvertToM2(par.AsDouble());
             }
             else if (isLength(par))
             {
@@ -224,7 +224,7 @@ namespace Solveria
             }
             else if (isVolume(par))
             {
-                return Utils.CovertToM3(par.AsDouble());
+                return Utils.ConvertToM3(par.AsDouble());
             }
             return par.AsDouble();
         }

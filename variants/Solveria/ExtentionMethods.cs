@@ -74,7 +74,7 @@ namespace Solveria
         /// </summary>
         public static double BT_NetArea(this Autodesk.Revit.DB.Element hostObject)
         {
-            return Utils.CovertToM2(hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble());
+            return Utils.ConvertToM2(hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble());
         }
 
         /// <summary>
@@ -92,8 +92,8 @@ namespace Solveria
 
 
             double[] gav = {
-                Utils.CovertToM2(grossArea),
-                Utils.CovertToM3(grossVolume)
+                Utils.ConvertToM2(grossArea),
+                Utils.ConvertToM3(grossVolume)
             };
 
             if (inserts.Count > 0)
@@ -120,7 +120,7 @@ namespace Solveria
                             }
                         }
                     }
-                    var area = Utils.CovertToM2(outline);
+                    var area = Utils.ConvertToM2(outline);
                     var thickness = hostObject.BT_Thickness();
                     var volume = area * thickness;
                     gav = new double[] { area, volume };
@@ -162,7 +162,7 @@ namespace Solveria
         /// retrieves Net volume of an element
         public static double BT_NetVolume(this Autodesk.Revit.DB.Element hostObject)
         {
-            return Utils.CovertToM3(
+            return Utils.ConvertToM3(
                 hostObject.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble()
                 );
         }
@@ -236,11 +236,11 @@ namespace Solveria
         public static double BT_AsDouble(this Parameter par)
         {
             if (isArea(par))
-                return Utils.CovertToM2(par.AsDouble());
+                return Utils.ConvertToM2(par.AsDouble());
             else if (isLength(par))
                 return Utils.ConvertToMeters(par.AsDouble());
             else if (isVolume(par))
-                return Utils.CovertToM3(par.AsDouble());
+                return Utils.ConvertToM3(par.AsDouble());
 
             return par.AsDouble();
         }

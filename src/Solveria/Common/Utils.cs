@@ -20,12 +20,12 @@ namespace Solveria.Common
             return UnitUtils.ConvertFromInternalUnits(inches, UnitTypeId.Meters);
         }
 
-        public static double CovertToInches(double milimeters)
+        public static double ConvertToInches(double milimeters)
         {
             return UnitUtils.Convert(milimeters, UnitTypeId.Millimeters, UnitTypeId.FeetFractionalInches);
         }
 
-        public static double CovertMetersToInches(double meters)
+        public static double ConvertMetersToInches(double meters)
         {
             return UnitUtils.Convert(meters, UnitTypeId.Meters, UnitTypeId.FeetFractionalInches);
         }
@@ -35,12 +35,12 @@ namespace Solveria.Common
             return UnitUtils.ConvertToInternalUnits(kilogramSquareMeters, UnitTypeId.KilogramsPerSquareMeter);
         }
 
-        public static double CovertToM2(double value)
+        public static double ConvertToM2(double value)
         {
             return UnitUtils.ConvertFromInternalUnits(value, UnitTypeId.SquareMeters);
         }
 
-        public static double CovertToM3(double value)
+        public static double ConvertToM3(double value)
         {
             return UnitUtils.ConvertFromInternalUnits(value, UnitTypeId.CubicMeters);
         }

@@ -413,14 +413,14 @@ namespace TalriTor.Cadastre
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(1.0);
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_FONT).Set(fontName);
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_ITALIC).Set(Convert.ToInt16(italic));
-                newTextNoteType.get_Parameter(BuiltInParameter.LEADER_OFFSET_SHEET).Set(Solveria.Common.Utils.CovertToInches(2));
+                newTextNoteType.get_Parameter(BuiltInParameter.LEADER_OFFSET_SHEET).Set(Solveria.Common.Utils.ConvertToInches(2));
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_UNDERLINE).Set(0);
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BACKGROUND).Set(0);
                 newTextNoteType.get_Parameter(BuiltInParameter.LEADER_ARROWHEAD).Set(ElementId.InvalidElementId);
                 newTextNoteType.get_Parameter(BuiltInParameter.LINE_PEN).Set(1);
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).Set(Convert.ToInt16(bold));
-                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_TAB_SIZE).Set(Solveria.Common.Utils.CovertToInches(12)/100.0);
-                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(Solveria.Common.Utils.CovertToInches(height));
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_TAB_SIZE).Set(Solveria.Common.Utils.ConvertToInches(12)/100.0);
+                newTextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(Solveria.Common.Utils.ConvertToInches(height));
                 newTextNoteType.get_Parameter(BuiltInParameter.TEXT_BOX_VISIBILITY).Set(0);
 
 
@@ -433,8 +433,8 @@ namespace TalriTor.Cadastre
         private XYZ ConvertToXyz(Objects.Point point, Objects.Point origin, double elevation = 0,int multiply=1000)
         {
             return new XYZ(
-                Solveria.Common.Utils.CovertToInches((point.X - origin.X) * multiply),
-                Solveria.Common.Utils.CovertToInches((point.Y - origin.Y) * multiply),
+                Solveria.Common.Utils.ConvertToInches((point.X - origin.X) * multiply),
+                Solveria.Common.Utils.ConvertToInches((point.Y - origin.Y) * multiply),
                 elevation
             );
         }
@@ -442,8 +442,8 @@ namespace TalriTor.Cadastre
         private XYZ ConvertToXyz(double x, double y, Objects.Point origin, double elevation = 0, int multiply = 1000)
         {
             return new XYZ(
-                Solveria.Common.Utils.CovertToInches((x - origin.X) * multiply),
-                Solveria.Common.Utils.CovertToInches((y - origin.Y) * multiply),
+                Solveria.Common.Utils.ConvertToInches((x - origin.X) * multiply),
+                Solveria.Common.Utils.ConvertToInches((y - origin.Y) * multiply),
                 elevation
             );
         }
@@ -576,8 +576,8 @@ namespace TalriTor.Cadastre
 
             if (imageInstance != null)
             {
-                imageInstance.get_Parameter(BuiltInParameter.RASTER_SHEETWIDTH).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Width*sx)));
-                imageInstance.get_Parameter(BuiltInParameter.RASTER_SHEETHEIGHT).Set(Math.Abs(Solveria.Common.Utils.CovertMetersToInches(image.Height*sy)));
+                imageInstance.get_Parameter(BuiltInParameter.RASTER_SHEETWIDTH).Set(Math.Abs(Solveria.Common.Utils.ConvertMetersToInches(image.Width*sx)));
+                imageInstance.get_Parameter(BuiltInParameter.RASTER_SHEETHEIGHT).Set(Math.Abs(Solveria.Common.Utils.ConvertMetersToInches(image.Height*sy)));
 
 
                 if (Math.Abs(rotation) > 0)

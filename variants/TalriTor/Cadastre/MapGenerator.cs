@@ -521,14 +521,14 @@ namespace TalriTor.Cadastre
                 txt.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(1.0);
                 txt.get_Parameter(BuiltInParameter.TEXT_FONT).Set(fontName);
                 txt.get_Parameter(BuiltInParameter.TEXT_STYLE_ITALIC).Set(Convert.ToInt16(italic));
-                txt.get_Parameter(BuiltInParameter.LEADER_OFFSET_SHEET).Set(Utils.CovertToInches(2));
+                txt.get_Parameter(BuiltInParameter.LEADER_OFFSET_SHEET).Set(Utils.ConvertToInches(2));
                 txt.get_Parameter(BuiltInParameter.TEXT_STYLE_UNDERLINE).Set(0);
                 txt.get_Parameter(BuiltInParameter.TEXT_BACKGROUND).Set(0);
                 txt.get_Parameter(BuiltInParameter.LEADER_ARROWHEAD).Set(ElementId.InvalidElementId);
                 txt.get_Parameter(BuiltInParameter.LINE_PEN).Set(1);
                 txt.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).Set(Convert.ToInt16(bold));
-                txt.get_Parameter(BuiltInParameter.TEXT_TAB_SIZE).Set(Utils.CovertToInches(12) / 100);
-                txt.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(Utils.CovertToInches(height));
+                txt.get_Parameter(BuiltInParameter.TEXT_TAB_SIZE).Set(Utils.ConvertToInches(12) / 100);
+                txt.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(Utils.ConvertToInches(height));
                 txt.get_Parameter(BuiltInParameter.TEXT_BOX_VISIBILITY).Set(0);
                 subTransaction.Commit();
             }
@@ -545,8 +545,8 @@ namespace TalriTor.Cadastre
         private XYZ ConvertToXyz(Point point, Point origin, double elevation = 0, int multiply = 1000)
         {
             return new XYZ(
-                Utils.CovertToInches((point.X - origin.X) * multiply),
-                Utils.CovertToInches((point.Y - origin.Y) * multiply),
+                Utils.ConvertToInches((point.X - origin.X) * multiply),
+                Utils.ConvertToInches((point.Y - origin.Y) * multiply),
                 elevation);
         }
 
@@ -560,8 +560,8 @@ namespace TalriTor.Cadastre
         private XYZ ConvertToXyz(double x, double y, Point origin, double elevation = 0, int multiply = 1000)
         {
             return new XYZ(
-                Utils.CovertToInches((x - origin.X) * multiply),
-                Utils.CovertToInches((y - origin.Y) * multiply),
+                Utils.ConvertToInches((x - origin.X) * multiply),
+                Utils.ConvertToInches((y - origin.Y) * multiply),
                 elevation);
         }
 
@@ -721,7 +721,7 @@ namespace TalriTor.Cadastre
             Transform rotation = Transform.CreateRotation(XYZ.BasisZ, -angle);
 
             //import location in meters - svg points are also metric
-            var localOrigin = rotation.OfPoint(new XYZ(Utils.CovertMetersToInches(trans.X - origin.X), Utils.CovertMetersToInches(trans.Y - origin.Y), elevation));
+            var localOrigin = rotation.OfPoint(new XYZ(Utils.ConvertMetersToInches(trans.X - origin.X), Utils.ConvertMetersToInches(trans.Y - origin.Y), elevation));
 
             // Images are imported as image types. Prepare a set of options - RefPoint, 
             //as well as the file location - to create an image type from.
@@ -732,8 +732,8 @@ namespace TalriTor.Cadastre
 
             if (importImageActivity)
             {
-                element.get_Parameter(BuiltInParameter.RASTER_SHEETWIDTH).Set(Math.Abs(Utils.CovertMetersToInches(image.Width * scaleX)));
-                element.get_Parameter(BuiltInParameter.RASTER_SHEETHEIGHT).Set(Math.Abs(Utils.CovertMetersToInches(image.Height * scaleY)));
+                element.get_Parameter(BuiltInParameter.RASTER_SHEETWIDTH).Set(Math.Abs(Utils.ConvertMetersToInches(image.Width * scaleX)));
+                element.get_Parameter(BuiltInParameter.RASTER_SHEETHEIGHT).Set(Math.Abs(Utils.ConvertMetersToInches(image.Height * scaleY)));
 
                 if (Math.Abs(rot) > 0)
                 {

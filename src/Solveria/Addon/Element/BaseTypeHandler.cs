@@ -108,8 +108,8 @@ namespace Solveria.Addon.Element
                                 info.CompositeQuantities.AddLayer(new TLayerQuantity
                                 {
                                     BuildingMaterialId = mid.ToString(),
-                                    Volume = f * Solveria.Common.Utils.CovertToM3(  ho.GetMaterialVolume(mid)),
-                                    Surface = f * Solveria.Common.Utils.CovertToM2(  ho.GetMaterialArea(mid, false))
+                                    Volume = f * Solveria.Common.Utils.ConvertToM3(  ho.GetMaterialVolume(mid)),
+                                    Surface = f * Solveria.Common.Utils.ConvertToM2(  ho.GetMaterialArea(mid, false))
                                 });
                             }
                             else
@@ -129,8 +129,8 @@ namespace Solveria.Addon.Element
                         {
                             info.CompositeQuantities.AddLayer(new TLayerQuantity
                             {
-                                Volume =  Solveria.Common.Utils.CovertToM3(  ho.GetMaterialVolume(mid)),
-                                Surface = Solveria.Common.Utils.CovertToM2(  ho.GetMaterialArea(mid, false)),
+                                Volume =  Solveria.Common.Utils.ConvertToM3(  ho.GetMaterialVolume(mid)),
+                                Surface = Solveria.Common.Utils.ConvertToM2(  ho.GetMaterialArea(mid, false)),
                                 BuildingMaterialId = mid.ToString()
                             });
                         }

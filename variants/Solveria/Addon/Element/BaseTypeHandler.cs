@@ -103,8 +103,8 @@ namespace Solveria.Addon.Element
                                 info.CompositeQuantities.AddLayer(new MelroBex.Handlers.Element.Definitions.TLayerQuantity()
                                 {
                                     BuildingMaterialId = (MelroBex.Handlers.Element.Definitions.TStringId)matID.ToString(),
-                                    Volume = coef * ho.GetMaterialVolume(matID).CovertToM3(),
-                                    Surface = coef * ho.GetMaterialArea(matID, false).CovertToM2()
+                                    Volume = coef * ho.GetMaterialVolume(matID).ConvertToM3(),
+                                    Surface = coef * ho.GetMaterialArea(matID, false).ConvertToM2()
                                 });
                             }
                             else
@@ -124,8 +124,8 @@ namespace Solveria.Addon.Element
                         {
                             info.CompositeQuantities.AddLayer(new MelroBex.Handlers.Element.Definitions.TLayerQuantity()
                             {
-                                Volume = ho.GetMaterialVolume(v).CovertToM3(),
-                                Surface = ho.GetMaterialArea(v, false).CovertToM2(),
+                                Volume = ho.GetMaterialVolume(v).ConvertToM3(),
+                                Surface = ho.GetMaterialArea(v, false).ConvertToM2(),
                                 BuildingMaterialId = (MelroBex.Handlers.Element.Definitions.TStringId)v.ToString()
                             });
                         }
