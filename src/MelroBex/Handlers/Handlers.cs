@@ -198,32 +198,3 @@ namespace MelroBex.Handlers
         }
     }
 }
-
-// Namespaces the product's `using` lines name although it uses no type of them.
-namespace MelroBex.Handlers.Document
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace MelroBex.Handlers.Family
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace MelroBex.Handlers.Element.Filters
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace MelroBex.KatalogChangesTypes
-{
-    internal static class NamespaceMarker
-    {
-    }
-}

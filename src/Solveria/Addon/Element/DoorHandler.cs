@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MelroBex.Handlers;
-using MelroBex.Handlers.Document;
 using MelroBex.Handlers.Element;
 using MelroBex.Handlers.Element.Definitions;
 using System;

@@ -18,7 +18,6 @@ using MelroBex.SolveriaGeometry;
 using MelroBex.Handlers;
 using MelroBex.Handlers.Element;
 using MelroBex.Handlers.Element.Definitions;
-using MelroBex.Handlers.Element.Filters;
 using Point3D = MelroBex.SolveriaGeometry.Point3D;
 using Point2D = MelroBex.SolveriaGeometry.Point2D;
 using Document = Autodesk.Revit.DB.Document;
