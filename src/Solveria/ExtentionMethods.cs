@@ -72,8 +72,7 @@ namespace Solveria
 
             IList<ElementId> ids = hostObject.FindInserts(true, true, true, true);
 
-            double area = 0;
-            area = hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
+            double area = hostObject.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
             double vol = hostObject.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble();
             double[] result = { Utils.ConvertToM2(area), Utils.ConvertToM3(vol) };
 
