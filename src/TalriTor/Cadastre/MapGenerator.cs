@@ -240,9 +240,8 @@ namespace TalriTor.Cadastre
 
                 if (fs == null)
                 {                                        
-                    string symbolPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Assembly.GetExecutingAssembly().Location, @"..\..\Resources\MapSymbols"));
-                    string symbolsFolder = symbolPath;
-                    symbolPath = System.IO.Path.Combine(symbolPath, use.SymbolId.Trim(new char[] { '#' }))+".rfa";
+                    string symbolsFolder = System.IO.Path.GetFullPath(System.IO.Path.Combine(Assembly.GetExecutingAssembly().Location, @"..\..\Resources\MapSymbols"));
+                    string symbolPath = System.IO.Path.Combine(symbolsFolder, use.SymbolId.Trim(new char[] { '#' }))+".rfa";
 
                     if (IsInsideFolder(symbolPath, symbolsFolder) && System.IO.File.Exists(symbolPath))
                     {
